@@ -1,0 +1,11 @@
+using System.Security.Cryptography;
+
+namespace MelsaFen.Business
+{
+    public enum HashType
+    {
+        MD5,
+        SHA1,
+        SHA512
+    }
+}
