@@ -63,6 +63,7 @@ namespace MelsaFen
                     GardatixMessageBox.Show(this, "\n\n" + TranslateHelper.checkAndTranslate("Lisans başarıyla güncellendi."), TranslateHelper.checkAndTranslate("Başarılı!"), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                     timer.Dispose();
                     this.Close();
+                    return;
                 }
                 else
                     lblMessage.Text = verify.Message;
@@ -72,7 +73,7 @@ namespace MelsaFen
             {
                 // exMessage is never reset, so an error from any earlier poll outranks the latest
                 // server message in the final report.
-                exMessage = ex.FormatUserError();
+                exMessage = LicenseHelper.FormatUserError(ex);
             }
 
             // After 15 polls the pending renewal uuid is cleared and the screen closes.

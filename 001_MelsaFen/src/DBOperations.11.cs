@@ -7,12 +7,9 @@ using System.Data.Common;
 using MelsaFen.Props;
 using System.Data.SqlServerCe;
 using System.Collections.Generic;
-using MelsaFen.utils.FundAccounting;
 using MelsaFen.DataAccess;
 using MelsaFen.utils;
 using System.Net.Http;
-using MelsaFen.utils.Integrations;
-using MelsaFen.utils.Services;
 
 namespace MelsaFen
 {

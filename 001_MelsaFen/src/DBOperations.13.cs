@@ -6,9 +6,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Text;
 using MelsaFen.Business;
-using MelsaFen.ContentPage;
-using MelsaFen.ContentPage.Language;
-using MelsaFen.ContentPage.Printer;
 using MelsaFen.DataAccess;
 using MelsaFen.Props;
 using MelsaFen.utils;
@@ -114,7 +111,7 @@ namespace MelsaFen
         }
 
         public List<Data.utils.ACCOUNTS>
-            GetAccounts(int accountid, string name, int type, string phone)
+            GetAccounts(int accountid = -1, string name = null, int type = -1, string phone = null)
         {
             using (var db = new Data.utils.StockDatabaseEntities())
             {
@@ -270,7 +267,7 @@ namespace MelsaFen
                 {
                     // The balance is the signed sum of all non-deleted entries of that account.
                     // Sum returns null on an empty set, which becomes 0.
-                    var result = db.ACCOUNTHISTORY.Where(x => x.ACCOUNTID == accountId && x.DELETED == false).Sum(x => x.PRICE);
+                    var result = db.ACCOUNTHISTORY.Where(x => x.ACCOUNTID == accountId && x.DELETED == false).Sum(x => (double?)x.PRICE);
                     return result ?? 0;
                 }
                 return 0;

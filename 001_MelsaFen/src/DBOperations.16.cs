@@ -144,7 +144,6 @@ namespace MelsaFen
 
 
 
-        private static readonly object BarcodeValueHistorySchemaLock = new object();
 
         /// <summary>
         /// One row read from a stock import, with category, subcategory, brand and unit given by

@@ -7,11 +7,8 @@ using System.Media;
 using System.Windows;
 using System.Windows.Threading;
 using MelsaFen.Data.utils;
-using MelsaFen.Helper.SoundHelper;
-using MelsaFen.Model.utils;
 using MelsaFen.Props;
 using MelsaFen.utils;
-using MelsaFen.Views.Views;
 
 namespace MelsaFen
 {

@@ -34,11 +34,11 @@ namespace MelsaFen
         /// Every numeric filter treats -1 as "no filter", so a caller cannot search for an actual
         /// value of -1. A null barcode or name likewise turns that filter off.
         /// </summary>
-        public List<BARCODEDIMENSION> GetAllProducts(string barcode, string name, int catid, int subcatid, int unitid, int brandid
-            , double lowquantity, double highquantity
-            , double lowsalesprice, double highsalesprice
-            , double lowbuyingprice, double highbuyingprice
-            , bool lossProducts, bool stockuotProducts)
+        public List<BARCODEDIMENSION> GetAllProducts(string barcode = null, string name = null, int catid = -1, int subcatid = -1, int unitid = -1, int brandid = -1
+            , double lowquantity = -1, double highquantity = -1
+            , double lowsalesprice = -1, double highsalesprice = -1
+            , double lowbuyingprice = -1, double highbuyingprice = -1
+            , bool lossProducts = false, bool stockuotProducts = false)
         {
             // The remote result is returned as it comes, without the menu mode filter applied
             // below.

@@ -8,7 +8,7 @@ using MelsaFen.DataAccess;
 using MelsaFen.Props;
 using MelsaFen.utils;
 using MelsaFen.Model.Api.Response;
-using static MelsaFen.Business.Enums;
+using MelsaFen.Business.Enums;
 using Common = MelsaFen.utils.Common;
 
 namespace MelsaFen

@@ -6,10 +6,7 @@ using MelsaFen.Business;
 using MelsaFen.Data.utils;
 using MelsaFen.DataAccess;
 using MelsaFen.utils;
-using MelsaFen.utils.modules;
 using MelsaFen.utils.Restaurant;
-using MelsaFen.Notifications;
-using MelsaFen.viewModal;
 using MelsaFen.Props;
 using MireVik;
 

@@ -45,7 +45,7 @@ namespace MelsaFen
                     }
                     else
                     {
-                        GardatixMessageBox.Show(this, "\n\n" + string.Format("Bu isimle bir alt kategori zaten mevcut! Lütfen farklı bir alt kategori ismi girerek tekrar deneyiniz.".checkAndTranslate()), string.Format("Uyarı!".checkAndTranslate()), MessageBoxButtons.OK, MessageBoxIcon.Warning, true);
+                        GardatixMessageBox.Show(this, "\n\n" + string.Format(TranslateHelper.checkAndTranslate("Bu isimle bir alt kategori zaten mevcut! Lütfen farklı bir alt kategori ismi girerek tekrar deneyiniz.")), string.Format(TranslateHelper.checkAndTranslate("Uyarı!")), MessageBoxButtons.OK, MessageBoxIcon.Warning, true);
                         // The taken name is cleared so a different one must be typed.
                         editSubCatText.Text = "";
                         editSubCatText.Focus();
@@ -53,13 +53,13 @@ namespace MelsaFen
                 }
                 else
                 {
-                    GardatixMessageBox.Show(this, "\n\n" + string.Format("Alt kategori ismi girilmemiş! Lütfen yeni alt kategori ismi giriniz.".checkAndTranslate()), string.Format("Uyarı!".checkAndTranslate()), MessageBoxButtons.OK, MessageBoxIcon.Warning, true);
+                    GardatixMessageBox.Show(this, "\n\n" + string.Format(TranslateHelper.checkAndTranslate("Alt kategori ismi girilmemiş! Lütfen yeni alt kategori ismi giriniz.")), string.Format(TranslateHelper.checkAndTranslate("Uyarı!")), MessageBoxButtons.OK, MessageBoxIcon.Warning, true);
                     editSubCatText.Focus();
                 }
             }
             else
             {
-                GardatixMessageBox.Show(this, "\n\n" + string.Format("Alt kategori seçilmemiş! Lütfen ismini değiştirmek istediğiniz alt kategoriyi seçiniz.".checkAndTranslate()), string.Format("Uyarı!".checkAndTranslate()), MessageBoxButtons.OK, MessageBoxIcon.Warning, true);
+                GardatixMessageBox.Show(this, "\n\n" + string.Format(TranslateHelper.checkAndTranslate("Alt kategori seçilmemiş! Lütfen ismini değiştirmek istediğiniz alt kategoriyi seçiniz.")), string.Format(TranslateHelper.checkAndTranslate("Uyarı!")), MessageBoxButtons.OK, MessageBoxIcon.Warning, true);
             }
         }
 

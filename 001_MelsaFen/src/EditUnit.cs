@@ -38,7 +38,7 @@ namespace MelsaFen
             // rename below.
             this.unitCombobox.DataSource = this.bag.GetAllUnits().Select<UNITDIMENSION, string>((Func<UNITDIMENSION, string>)(x => x.NAME)).ToList();
             this.BackColor = ColorTranslator.FromHtml("#0195AE");
-            TranslateHelper.Translate(this.Controls, (Control)this);
+            TranslateHelper.Translate(this.Controls, this);
         }
 
         private void btnEdit1_Click(object sender, EventArgs e)

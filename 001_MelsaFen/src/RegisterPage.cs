@@ -9,15 +9,12 @@ using Newtonsoft.Json.Linq;
 using MelsaFen.utils;
 using System.Data.Entity;
 using System.Management;
-using MelsaFen.Access;
-using MelsaFen.Class;
-using MelsaFen.Data.Model;
 using MetroFramework;
 using MetroFramework.Forms;
 using Microsoft.Win32;
-using MelsaFen.Class.Provider;
 using MelsaFen.utils.Register;
-using MelsaFen.Business.Component.GeneralPages;
+using MelsaFen.Business;
+using MelsaFen.utils.Restaurant;
 
 namespace MelsaFen
 {
@@ -645,6 +642,284 @@ eklenmesi gerekmektedir.<o:p></o:p></span></p>
                 this.Region = System.Drawing.Region.FromHrgn(CreateRoundRectRgn(0, 0, this.Width, this.Height, 25, 25));
             }
             catch { }
+        }
+
+        private MelsaFen.Component.GeneralPages.WpfRegisterView _wpfRegisterView;
+        private System.Windows.Forms.Integration.ElementHost _wpfHost;
+
+        /// <summary>Kaydet'te görünümde seçilen kullanım modu (MARKET / RESTAURANT); kayıtla birlikte yazılır.</summary>
+        private string _pendingAppMode;
+
+        /// <summary>Formun üstüne ince vurgu şeridi çizilsin mi (kayıt görünümü kenara oturunca kapatılır).</summary>
+        public bool ShowTopAccentStrip { get; set; } = true;
+
+        public RegisterPage()
+        {
+            InitializeComponent();
+        }
+
+        protected override void OnPaint(PaintEventArgs e)
+        {
+            base.OnPaint(e);
+            if (!ShowTopAccentStrip)
+                return;
+            using (var brush = new SolidBrush(ColorTranslator.FromHtml("#0195AE")))
+                e.Graphics.FillRectangle(brush, 0, 0, Width, 4);
+        }
+
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern IntPtr CreateRoundRectRgn(int left, int top, int right, int bottom, int widthEllipse, int heightEllipse);
+
+        /// <summary>Kayıt formu her temada açık paletle çizilir.</summary>
+        public void RefreshWpfRegisterTheme()
+        {
+            if (_wpfRegisterView != null)
+                MelsaFen.utils.WpfToolWindowTheme.ApplyRegisterFormLightPalette(_wpfRegisterView);
+        }
+
+        /// <summary>Görünümdeki alanları doğrular; sorun yoksa sözleşme onayı (ve Kaydet) açılır.</summary>
+        private void CheckRequiredWpfFieldsAndEnableContract()
+        {
+            var v = _wpfRegisterView;
+            if (v == null)
+                return;
+            v.ShowFieldProblems(ValidateRequiredFields(
+                v.GetActualText(v.txtCompanyName), v.GetActualText(v.txtName), v.GetActualText(v.txtSurname),
+                v.GetActualText(v.txtPhone), v.GetActualText(v.txtEmail),
+                v.SelectedProvinceName, v.SelectedDistrictName, v.GetActualText(v.txtStreet), v.GetActualText(v.txtNo),
+                v.GetActualText(v.txtTaxNo), v.cmbCigaretteAlcohol.SelectedIndex,
+                v.GetActualText(v.txtCigaretteTapdk), v.GetActualText(v.txtAlcoholTapdk),
+                v.SelectedAppMode == "RESTAURANT", v.GetActualText(v.txtInstallerPhone)));
+        }
+
+        /// <summary>
+        /// Kayıt alanlarının hatalarını (kullanıcıya gösterilecek satırlar) döner; boş liste kayda hazır
+        /// demektir. <paramref name="tobaccoAlcoholIndex"/>: 0 yok, 1 sigara, 2 alkol, 3 sigara ve alkol.
+        /// </summary>
+        internal static System.Collections.Generic.List<string> ValidateRequiredFields(string companyName, string name,
+            string surname, string phone, string email, string province, string district, string street, string doorNo,
+            string taxNo, int tobaccoAlcoholIndex, string cigaretteTapdk, string alcoholTapdk, bool restaurant,
+            string installerPhone)
+        {
+            var problems = new System.Collections.Generic.List<string>();
+            void Check(FieldCheck c) { if (c.IsError) problems.Add(c.Message); }
+            void Describe(string problem) { if (!string.IsNullOrEmpty(problem)) problems.Add(problem); }
+
+            Check(RegisterFieldValidators.CheckCompanyName(companyName));
+            Check(RegisterFieldValidators.CheckPersonName(name, "Ad"));
+            Check(RegisterFieldValidators.CheckPersonName(surname, "Soyad"));
+            Describe(PhoneDisplayFormat.DescribeProblem(phone));
+            Check(RegisterFieldValidators.CheckEmail(email));
+            if (string.IsNullOrWhiteSpace(province) || string.IsNullOrWhiteSpace(district))
+                problems.Add("İl ve ilçe seçilmelidir.");
+            Check(RegisterFieldValidators.CheckStreet(street));
+            Check(RegisterFieldValidators.CheckDoorNumber(doorNo, out _, out _));
+            Describe(TurkishIdentityValidator.DescribeProblem(taxNo));
+            if (tobaccoAlcoholIndex == 1 || tobaccoAlcoholIndex == 3)
+                DescribeTapdk(problems, "Sigara", cigaretteTapdk, TapdkValidator.TapdkKind.Cigarette);
+            if (tobaccoAlcoholIndex == 2 || tobaccoAlcoholIndex == 3)
+                DescribeTapdk(problems, "Alkol", alcoholTapdk,
+                    restaurant ? TapdkValidator.TapdkKind.AlcoholRestaurant : TapdkValidator.TapdkKind.AlcoholRetail);
+            if (!string.IsNullOrWhiteSpace(installerPhone))
+                Describe(PhoneDisplayFormat.DescribeProblem(installerPhone));
+            return problems;
+        }
+
+        private static void DescribeTapdk(System.Collections.Generic.List<string> problems, string label, string value, TapdkValidator.TapdkKind kind)
+        {
+            var result = TapdkValidator.Validate(value, kind);
+            if (result.IsEmpty)
+                problems.Add(label + " Tapdk No gerekli. Örnek: " + TapdkValidator.ExampleFor(kind));
+            else if (!result.IsAcceptable)
+                problems.Add(label + " Tapdk No: " + result.Message);
+        }
+
+        /// <summary>
+        /// Kaydet: firma kaydını yazar (kurulumdaki yer tutucunun yerine), kullanım modunu ve yapısal adresi
+        /// saklar, ardından lisans ister. Ret (220) gelirse alanlar işaretlenip düzeltme istenir.
+        /// </summary>
+        private void metroTile1_Click(object sender, EventArgs e)
+        {
+            if (TranslateHelper.choosenLanguage != "AR" && !metroCheckBoxContrat.Checked)
+            {
+                ThemedMessageBox.ShowFromWinForms(this, "Devam etmek için kullanıcı sözleşmesini onaylayın.", "Sözleşme",
+                    System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Exclamation);
+                return;
+            }
+
+            MelsaFen.Data.utils.COMPANY company;
+            try
+            {
+                var dbo = new DBOperations();
+                company = new MelsaFen.Data.utils.COMPANY
+                {
+                    COMPANYNAME = RegisterFieldValidators.CollapseSpaces(companyNameTxt.Text),
+                    CONTACTNAME = RegisterFieldValidators.TitleCaseAll(nameTxt.Text.Trim()),
+                    CONTACTSURNAME = RegisterFieldValidators.TitleCaseAll(surnameTxt.Text.Trim()),
+                    CONTACTMOBILE = phoneTxt.Text,
+                    CONTACTEMAIL = emailTxt.Text.Trim(),
+                    COMPANYADRESS = (neighborhoodMetroTextBox.Text + " " + RegisterFieldValidators.NormalizeStreet(streetMetroTextBox.Text)
+                        + " No:" + noMetroTextBox.Text.Trim() + " " + districtMetroTextBox.Text + "/" + provinceMetroTextBox.Text).Trim(),
+                    COMPANYSIZE = companySize.Text,
+                    COMPANYTYPE = companyType.Text,
+                    COMPANYTURNOVER = companyTurnover.Text,
+                    COMPANYTAKEAWAY = companyTakeaway.Text,
+                    INSTALLATIONTYPE = CmbKurulumTipi.Text,
+                    INSTALLER = installerTextBox.Text.Trim(),
+                    INSTALLERPHONE = metroTextBox1.Text,
+                    CIGARETTETAPDK = TapdkValidator.Normalize(cigaretteTapdkTextBox.Text),
+                    ALCOHOLTAPDK = TapdkValidator.Normalize(alcoholTapdkTextBox.Text),
+                    CUSTOMERCODE = customerCodeTextBox.Text.Trim(),
+                    COMPANYTAXNO = TurkishIdentityValidator.OnlyDigits(vergiKimlikNoTextBox.Text),
+                    REGISTRATIONDATE = DateTime.Now,
+                    LICENSEKEY = ""
+                };
+                // Firma kimliği makineye bağlı lisans kimliğidir.
+                company.ID = company.LICENSEID = Hash.GetIDs(company);
+                SaveCompany(dbo, company);
+                RestaurantMode.UpdateMode(_pendingAppMode);
+                string doorNumber, doorSuffix;
+                RegisterFieldValidators.CheckDoorNumber(noMetroTextBox.Text, out doorNumber, out doorSuffix);
+                RegistrationAddressStore.Save(new RegistrationAddressStore.StructuredAddress
+                {
+                    Province = provinceMetroTextBox.Text,
+                    District = districtMetroTextBox.Text,
+                    Neighbourhood = neighborhoodMetroTextBox.Text,
+                    Street = RegisterFieldValidators.NormalizeStreet(streetMetroTextBox.Text),
+                    DoorNumber = doorNumber,
+                    DoorSuffix = doorSuffix,
+                    PickedFromList = TurkishAddressData.FindDistrict(provinceMetroTextBox.Text, districtMetroTextBox.Text) != null
+                });
+            }
+            catch (Exception ex)
+            {
+                Logger.Error("RegisterPage.Save", ex.ToString());
+                ThemedMessageBox.ShowFromWinForms(this, "Kayıt yapılamadı:\n" + LicenseHelper.FormatUserError(ex), "Hata",
+                    System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+                return;
+            }
+
+            if (!RequestLicense(company))
+                return;
+            DialogResult = DialogResult.OK;
+            Close();
+        }
+
+        /// <summary>Kurulumdaki yer tutucu firma varsa onun yerine, yoksa mevcut kaydın yerine yazar (tek firma).</summary>
+        private static void SaveCompany(DBOperations dbo, MelsaFen.Data.utils.COMPANY company)
+        {
+            var current = dbo.GetAllCompany().FirstOrDefault();
+            if (current != null && Program.IsPlaceholderCompany(current))
+            {
+                dbo.UpdateCompanyTrial(company);
+                return;
+            }
+            using (var db = new MelsaFen.Data.utils.StockDatabaseEntities())
+            {
+                db.COMPANY.RemoveRange(db.COMPANY.ToList());
+                db.COMPANY.Add(company);
+                db.SaveChanges();
+            }
+        }
+
+        /// <summary>
+        /// Lisans sunucusundan anahtar ister. Yalnız bu makinenin kimliğine uyan anahtar kaydedilir;
+        /// yoksa lisans girişi (QR) sonraki adımdır. Ret gelirse bekletilir ve kullanıcı düzeltmek isterse
+        /// form açık kalır (false döner).
+        /// </summary>
+        private bool RequestLicense(MelsaFen.Data.utils.COMPANY company)
+        {
+            MelsaFen.Model.Api.Response.NewLicenseResponse response;
+            try
+            {
+                response = LicenseHelper.SendNewLicense(company);
+            }
+            catch (Exception ex)
+            {
+                Logger.Error("RegisterPage.SendNewLicense", ex.ToString());
+                ThemedMessageBox.ShowFromWinForms(this, "Kayıt alındı, ancak lisans talebi karşılanmadı:\n" + LicenseHelper.FormatUserError(ex)
+                    + "\n\nLisans anahtarını bir sonraki ekrandan girebilirsiniz.", "Lisans",
+                    System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
+                return true;
+            }
+
+            if (LicenseRejection.IsRejection(response))
+            {
+                var info = LicenseRejection.Parse(response);
+                LicenseRejection.SavePending(info);
+                if (ThemedMessageBox.ShowFromWinForms(this, info.BuildMessage(), "Lisans Onaylanmadı",
+                        System.Windows.MessageBoxButton.YesNo, System.Windows.MessageBoxImage.Warning) == System.Windows.MessageBoxResult.Yes)
+                {
+                    ApplyPendingRejectionToView();
+                    return false;
+                }
+                return true;
+            }
+
+            LicenseRejection.ClearPending();
+            if (response != null && !string.IsNullOrEmpty(response.LicenseKey)
+                && response.LicenseKey == HashHelper.CreateLicenseKey(company.LICENSEID))
+                new DBOperations().EnterLicense(response.LicenseKey);
+            return true;
+        }
+
+        private void metroTile2_Click(object sender, EventArgs e)
+        {
+            DialogResult = DialogResult.Cancel;
+            Close();
+        }
+
+        /// <summary>Ek kasa eşleşti: uygulama ek kasa olarak yeniden başlar (kayıt ana kasada).</summary>
+        private void OnEkKullaniciPairSucceeded()
+        {
+            Application.Restart();
+        }
+
+        /// <summary>Bekleyen lisans reddi varsa kayıtlı bilgileri forma geri yükler ve düzeltilecek alanları işaretler.</summary>
+        private void ApplyPendingRejectionToView()
+        {
+            var info = LicenseRejection.LoadPending();
+            if (info == null || _wpfRegisterView == null)
+                return;
+            var v = _wpfRegisterView;
+            var company = new DBOperations().GetAllCompany().FirstOrDefault();
+            if (company != null && !Program.IsPlaceholderCompany(company))
+            {
+                v.txtCompanyName.Text = company.COMPANYNAME;
+                v.txtName.Text = company.CONTACTNAME;
+                v.txtSurname.Text = company.CONTACTSURNAME;
+                v.txtPhone.Text = company.CONTACTMOBILE;
+                v.txtEmail.Text = company.CONTACTEMAIL;
+                v.txtTaxNo.Text = company.COMPANYTAXNO;
+                v.txtCigaretteTapdk.Text = company.CIGARETTETAPDK;
+                v.txtAlcoholTapdk.Text = company.ALCOHOLTAPDK;
+                v.txtCustomerCode.Text = company.CUSTOMERCODE;
+                v.txtInstaller.Text = company.INSTALLER;
+                v.txtInstallerPhone.Text = company.INSTALLERPHONE;
+            }
+            var address = RegistrationAddressStore.Load();
+            if (address != null)
+            {
+                v.cmbProvince.Text = address.Province;
+                v.cmbDistrict.Text = address.District;
+                v.cmbNeighbourhood.Text = address.Neighbourhood;
+                v.txtStreet.Text = address.Street;
+                v.txtNo.Text = string.IsNullOrEmpty(address.DoorSuffix) ? address.DoorNumber : address.DoorNumber + "/" + address.DoorSuffix;
+            }
+            v.MarkRejectedFields(info);
+            CheckRequiredWpfFieldsAndEnableContract();
+        }
+
+        /// <summary>İlk kayıtta kurulum öncesi kontrolleri gösterir; kullanıcı devam etmezse kayıt kapanır.</summary>
+        private void ShowPreflightIfNeeded()
+        {
+            if (LicenseRejection.LoadPending() != null)
+                return;
+            var preflight = new MelsaFen.Component.GeneralPages.WpfPreflightWindow();
+            new System.Windows.Interop.WindowInteropHelper(preflight) { Owner = Handle };
+            preflight.ShowDialog();
+            if (!preflight.Proceed)
+                metroTile2_Click(null, null);
         }
     }
 }

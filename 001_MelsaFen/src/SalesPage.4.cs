@@ -15,25 +15,17 @@ using System.Windows.Interop;
 
 
 using System.Windows.Threading;
-using MelsaFen.Component.CustomerPages;
-using MelsaFen.Component.ProductPages;
 using MelsaFen.Component.SaleOnCreditPages;
 using MelsaFen.Component.SalesPages;
 using MelsaFen.Component.StockPages;
 using MelsaFen.Data.utils;
 using MelsaFen.Props;
-using MelsaFen.Props.CustomerPages;
-using MelsaFen.Props.ProductPages;
-using MelsaFen.Props.SalesPages;
-using MelsaFen.Props.StockPages;
 using MelsaFen.utils;
 using MelsaFen.utils.GardatixMessageBox;
-using WelsaviapartialLib;
 using System.Net.Http.Headers;
 using System.Net.Http;
 using System.Windows.Media.Animation;
 using System.Printing;
-using MelsaFen.Component.PrintReceipt;
 using System.CodeDom;
 using System.Windows.Controls.Primitives;
 using ZXing.Rendering;
@@ -41,12 +33,7 @@ using System.Drawing.Imaging;
 using Ionic.Zlib;
 using Newtonsoft.Json.Linq;
 using static MelsaFen.SalesPage;
-using static MelsaFen.utils.POSDevice;
-using static MelsaFen.utils.ProductHelper;
-using LibraryTest;
 using MelsaFen.CustomerDisplay;
-using MelsaFen.Service;
-using MelsaFen.PaymentExtensions;
 using MelsaFen.Business;
 
 namespace MelsaFen

@@ -4,6 +4,8 @@ namespace MelsaFen
 {
     public partial class SalesPage : MetroForm
     {
+        private System.ComponentModel.IContainer components = null;
+
         private void InitializeComponent()
         {
             System.Windows.Forms.DataGridViewCellStyle dataGridViewCellStyle1 = new System.Windows.Forms.DataGridViewCellStyle();
@@ -1124,5 +1126,62 @@ namespace MelsaFen
             this.ResumeLayout(false);
             this.PerformLayout();
         }
+
+        private MetroFramework.Controls.MetroTextBox amountTextBox;
+        private MetroFramework.Controls.MetroTextBox barcodeTextBox;
+        private System.Windows.Forms.Label totalAmountlabel1;
+        private System.Windows.Forms.Button remainderPageButton;
+        private MetroFramework.Controls.MetroTile helpButton;
+        private System.Windows.Forms.FlowLayoutPanel flowLayoutPanel1;
+        private MetroFramework.Controls.MetroButton filterProductByNameButton;
+        private MetroFramework.Controls.MetroComboBox salesPriceComboBox;
+        private MetroFramework.Controls.MetroButton changeAmountButton;
+        private MetroFramework.Controls.MetroTile clearCartButton;
+        private MetroFramework.Controls.MetroTile removeProductButton;
+        private System.Windows.Forms.GroupBox paymentGroup;
+        private MetroFramework.Controls.MetroRadioButton partialRadio;
+        private MetroFramework.Controls.MetroRadioButton onCreditRadio;
+        private MetroFramework.Controls.MetroRadioButton foodCardRadio;
+        private MetroFramework.Controls.MetroRadioButton creditCardRadio;
+        private MetroFramework.Controls.MetroRadioButton cashRadio;
+        private MetroFramework.Controls.MetroTile submitButton;
+        private MetroFramework.Controls.MetroTile paketServisButton;
+        private MetroFramework.Controls.MetroTile printButton;
+        private MetroFramework.Controls.MetroTile productReturnButton;
+        private MetroFramework.Controls.MetroTile discountTile;
+        private MetroFramework.Controls.MetroTile seePriceButton;
+        private MetroFramework.Controls.MetroTile addCashButton;
+        private MetroFramework.Controls.MetroPanel metroPanel3;
+        private MetroFramework.Controls.MetroLabel remainderLabel;
+        private MetroFramework.Controls.MetroTextBox remainderTextBox;
+        private MetroFramework.Controls.MetroLabel metroLabel1;
+        private MetroFramework.Controls.MetroComboBox cmbTeraziPortu;
+        private MetroFramework.Controls.MetroTextBox txtAgirlik;
+        private System.Windows.Forms.Panel panel1;
+        private System.Windows.Forms.PictureBox pictureBox3;
+        private System.Windows.Forms.Panel flowLayoutPanel3;
+        private System.Windows.Forms.Splitter quickSalesSplitter;
+        private MetroFramework.Controls.MetroPanel metroPanel2;
+        private MetroFramework.Controls.MetroPanel metroPanel4;
+        private MetroFramework.Controls.MetroGrid salesGrid;
+        private System.Windows.Forms.DataGridViewTextBoxColumn INDEX;
+        private System.Windows.Forms.DataGridViewTextBoxColumn NAME;
+        private System.Windows.Forms.DataGridViewTextBoxColumn QUANTITY;
+        private System.Windows.Forms.DataGridViewTextBoxColumn SALESPRICE;
+        private System.Windows.Forms.DataGridViewTextBoxColumn KDV;
+        private System.Windows.Forms.DataGridViewTextBoxColumn STOCKQUANTITY;
+        private System.Windows.Forms.DataGridViewTextBoxColumn TOTALPRICE;
+        private System.Windows.Forms.DataGridViewTextBoxColumn BARCODE;
+        private MetroFramework.Controls.MetroPanel metroPanel1;
+        private MetroFramework.Controls.MetroTile quicksalesOpenCloseMetroTile;
+        private MetroFramework.Controls.MetroTabControl metroTabControl1;
+        private MetroFramework.Controls.MetroTabPage metroTabPage1;
+        private MetroFramework.Controls.MetroTabPage metroTabPage3;
+        private MetroFramework.Controls.MetroTile metroTile1;
+        private System.Windows.Forms.FlowLayoutPanel flowLayoutPanel2;
+        private MetroFramework.Controls.MetroLabel metroLabel2;
+        private System.Windows.Forms.PictureBox pictureBox2;
+        private MetroFramework.Controls.MetroTile keyboardButton;
+        private System.Windows.Forms.PictureBox notificationPcitureBox;
     }
 }

@@ -9,12 +9,8 @@ using MetroFramework.Controls;
 using MetroFramework;
 using MelsaFen.Model;
 using MelsaFen.utils;
-using MelsaFen.Component.Prints;
 using MelsaFen.Props;
-using MelsaFen.utils.POSPrint;
 using POSPrint = MelsaFen.utils.POSPrint;
-using ExceptionHandler;
-using MelsaFen.Components;
 
 namespace MelsaFen.Component
 {

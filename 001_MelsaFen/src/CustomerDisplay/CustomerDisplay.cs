@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows;
-using DrawingScreen = System.Drawing.Screen;
+using DrawingScreen = System.Windows.Forms.Screen;
 using DrawingRectangle = System.Drawing.Rectangle;
 using MelsaFen.Business;
 using MelsaFen.Data.utils;

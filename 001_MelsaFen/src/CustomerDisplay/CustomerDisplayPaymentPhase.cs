@@ -1,6 +1,5 @@
 using System.Drawing.Text;
 using System.Windows.Forms;
-using MelsaFen.Component.MainPage;
 using MelsaFen.utils;
 
 namespace MelsaFen.CustomerDisplay

@@ -168,7 +168,7 @@ namespace MelsaFen.CustomerDisplay
             // hide this new one.
             _paymentHideTimer.Stop();
 
-            if (status == null || status.Phase == CustomerDisplayPaymentPhase.Hidden)
+            if (status == null || status.Phase == CustomerDisplayPaymentPhase.None)
             {
                 pnlPayment.Visibility = Visibility.Collapsed;
                 return;

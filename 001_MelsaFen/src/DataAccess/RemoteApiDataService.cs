@@ -279,7 +279,7 @@ namespace MelsaFen.DataAccess
             _posBootstrapped = true;
         }
 
-        private static List<BARCODEDIMENSION> MapProductList(JToken resp)
+        internal static List<BARCODEDIMENSION> MapProductList(JToken resp)
         {
             var list = new List<BARCODEDIMENSION>();
             JArray arr = null;
@@ -351,7 +351,7 @@ namespace MelsaFen.DataAccess
             return p;
         }
 
-        private static int ToInt(JToken t)
+        internal static int ToInt(JToken t)
         {
             // A missing, null or unparseable token gives 0, so a bad value cannot be told apart
             // from a real zero.
@@ -360,7 +360,7 @@ namespace MelsaFen.DataAccess
             return int.TryParse(t.ToString(), NumberStyles.Any, CultureInfo.InvariantCulture, out v) ? v : 0;
         }
 
-        private static double ToDouble(JToken t)
+        internal static double ToDouble(JToken t)
         {
             if (t == null || t.Type == JTokenType.Null) return 0;
             double v;

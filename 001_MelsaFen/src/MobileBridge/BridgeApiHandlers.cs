@@ -773,7 +773,7 @@ namespace MelsaFen.MobileBridge
                 BridgeJsonHelper.Dbl(body, "buyingPrice", "BuyingPrice"),
                 BridgeJsonHelper.Dbl(body, 20.0, "kdv", "Kdv"),
                 false,
-                BridgeJsonHelper.Int(body, 5, "criticalLevel", "CriticalLevel"));
+                BridgeJsonHelper.Int(body, 5, "criticalLevel", "CriticalLevel"), 0, 0, 0, 0);
             return BridgeHttpResult.Ok(new { ok = true });
         }
 

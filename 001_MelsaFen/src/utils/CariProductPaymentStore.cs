@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlServerCe;
 using System.Globalization;
-using OdealIntegrationHelper;
 using MelsaFen.Business;
 using MelsaFen.Props;
 
@@ -134,7 +133,7 @@ namespace MelsaFen.utils
         /// before a failure stay. Lines with quantity ≤ 0.0001 or a blank barcode are skipped, but
         /// the logged count is still lines.Count.
         /// </summary>
-        public static void AddPayments(int accountId, int historyId, IList<OdealCariSaleLine> lines)
+        public static void AddPayments(int accountId, int historyId, IList<OdealIntegrationHelper.OdealCariSaleLine> lines)
         {
             if (accountId <= 0 || lines == null || lines.Count == 0) return;
             EnsureTables();

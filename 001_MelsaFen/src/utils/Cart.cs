@@ -655,7 +655,7 @@ namespace MelsaFen.utils
             // being cleared after the sale was stored.
             try
             {
-                Utils.CashDrawerHelper.TryOpenForCashSale(paymentstatus, phl);
+                CashDrawerHelper.TryOpenForCashSale(paymentstatus, phl);
             }
             catch { }
             ClearCart();

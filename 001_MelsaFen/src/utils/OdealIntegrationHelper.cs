@@ -3433,4 +3433,13 @@ namespace MelsaFen.utils
             }
         }
     }
+
+    /// <summary>Ödeal payment/cancel gövdesi: tek alan {"referenceCode": …}.</summary>
+    public sealed class fk<T>
+    {
+        public fk(T referenceCode) { ReferenceCode = referenceCode; }
+
+        [JsonProperty("referenceCode")]
+        public T ReferenceCode { get; }
+    }
 }

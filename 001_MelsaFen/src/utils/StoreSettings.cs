@@ -4,7 +4,6 @@ using System.Data.SqlServerCe;
 using System.IO;
 using Newtonsoft.Json;
 using MelsaFen.Business;
-using MelsaFen.Business.Helper;
 using MelsaFen.Component.GeneralPages;
 
 namespace MelsaFen.utils

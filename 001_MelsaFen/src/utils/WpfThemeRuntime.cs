@@ -313,7 +313,7 @@ namespace MelsaFen.utils
                 // those two.
                 if (windowBg == null || textFg == null)
                 {
-                    var s = WpfThemePreset.GetUiScheme(presetId, dark: true);
+                    var s = WpfThemePreset.GetUiScheme(presetId, isDark: true);
                     if (windowBg == null)
                         windowBg = ModalHexBrush(s.ModInputBg);
                     if (textFg == null)

@@ -79,7 +79,7 @@ namespace MelsaFen.Component.AnalyticsPages
             // in the XAML resolve.
             utils.WpfToolWindowTheme.MergePresetDictionariesBeforeInitializeComponent(this);
             InitializeComponent();
-            utils.WpfToolWindowTheme.Prepare(this, enableSelectAndCopy: true);
+            utils.WpfToolWindowTheme.Prepare(this, true);
             // Lets keyboard input reach this window when it is opened modelessly from Windows
             // Forms.
             System.Windows.Forms.Integration.ElementHost.EnableModelessKeyboardInterop(this);

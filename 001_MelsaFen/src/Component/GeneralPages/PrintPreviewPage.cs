@@ -194,7 +194,7 @@ namespace MelsaFen.Component.GeneralPages
             this.SuspendLayout();
 
             this.previewPanel.BackColor = Color.White;
-            this.previewPanel.BorderStyle = BorderStyle.FixedSingle;
+            this.previewPanel.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
             this.previewPanel.Location = new Point(23, 80);
             this.previewPanel.Name = "previewPanel";
             this.previewPanel.Size = new Size(340, 450);

@@ -10,7 +10,7 @@ namespace MelsaFen.Component.GeneralPages
         public WpfBasketProductUpdateHelpWindow()
         {
             InitializeComponent();
-            WpfToolWindowTheme.Prepare(this, dragByClient: true);
+            WpfToolWindowTheme.Prepare(this, true);
             Loaded += (_, __) => TrySetWindowIcon();
         }
 

@@ -9,7 +9,6 @@ using MelsaFen.Component.StockPages;
 using MelsaFen.Data.utils;
 using MelsaFen.Model.Api.Response;
 using MelsaFen.utils;
-using utils;
 
 namespace MelsaFen.Component.GeneralPages
 {
@@ -45,7 +44,7 @@ namespace MelsaFen.Component.GeneralPages
         public WpfBasketProductUpdateWindow()
         {
             InitializeComponent();
-            WpfToolWindowTheme.Prepare(this, dragByClient: true);
+            WpfToolWindowTheme.Prepare(this, true);
             System.Windows.Forms.Integration.ElementHost.EnableModelessKeyboardInterop(this);
         }
 

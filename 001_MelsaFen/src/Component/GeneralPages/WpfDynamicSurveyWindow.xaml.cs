@@ -9,7 +9,7 @@ using System.Windows.Media.Imaging;
 using System.Windows.Interop;
 using System.Windows.Forms.Integration;
 using MelsaFen.Business;
-using MelsaFen.Model.Api.Response.DynamicSurveyResponse;
+using static MelsaFen.Model.Api.Response.DynamicSurveyResponse;
 using MelsaFen.utils;
 
 namespace MelsaFen.Component.GeneralPages

@@ -326,7 +326,7 @@ namespace MelsaFen.Component.GeneralPages
 
             try
             {
-                var banner = this.FindName("LicenseBanner") as Border;
+                var banner = this.FindName("LifetimeBanner") as Border;
                 var bannerText = this.FindName("LicenseBannerText") as TextBlock;
                 if (banner != null && bannerText != null)
                 {

@@ -2,8 +2,6 @@ using Microsoft.Win32;
 using Microsoft.Win32.TaskScheduler;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using MelsaFen.business;
-using MelsaFen.Component.Middle.pages;
 using MelsaFen.utils;
 using System;
 using System.Configuration.Install;
@@ -13,15 +11,8 @@ using System.Net.Http;
 using System.Security.Cryptography;
 using System.Windows;
 using System.Windows.Controls;
-using TrendPosDatabase.DatabaseModels;
 using MireVik;
-using MireVik.apiResults;
-using MireVik.utils;
-using MelsaFen.Property;
-using MelsaFen.Utils;
-using MelsaFen.MelsaFen.utils;
 using MelsaFen.Data;
-using MelsaFen.utils.Extensions;
 using ZXing;
 
 namespace MelsaFen.Component.GeneralPages

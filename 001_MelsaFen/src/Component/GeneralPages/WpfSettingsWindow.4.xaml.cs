@@ -12,7 +12,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using MelsaFen.utils;
 using MelsaFen.Business;
-using Tulpar;
 using System.Diagnostics;
 using System.Data.OleDb;
 using System.Threading.Tasks;

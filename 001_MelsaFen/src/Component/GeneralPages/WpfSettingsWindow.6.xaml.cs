@@ -7,7 +7,6 @@ using System.Windows.Threading;
 using MelsaFen.MobileBridge;
 using MelsaFen.Model;
 using MelsaFen.utils;
-using MelsaFen.utils.Helpers;
 
 namespace MelsaFen.Component.GeneralPages
 {
@@ -130,6 +129,8 @@ namespace MelsaFen.Component.GeneralPages
             // service.
             CloudBridgeService.Instance.StateChanged -= MobileBridge_StateChanged;
             CloudBridgeService.Instance.StateChanged += MobileBridge_StateChanged;
+            Closed -= MobileAccess_Closed;
+            Closed += MobileAccess_Closed;
 
             var cfg = CloudBridgeConfig.Load();
             if (chkMobileCloudEnabled != null) chkMobileCloudEnabled.IsChecked = cfg.MobileCloudEnabled;
@@ -292,7 +293,7 @@ namespace MelsaFen.Component.GeneralPages
                 _deviceListRefreshTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(30) };
                 // The 30-second list refresh makes network requests; the 2-second tick only
                 // rebuilds labels.
-                _deviceListRefreshTimer.Tick += async (s, ev) => await RefreshPairedDevicesListAsync().ConfigureAwait(true);
+                _deviceListRefreshTimer.Tick += MobileAccessRefreshTimer_Tick;
             }
             _deviceListRefreshTimer.Start();
         }

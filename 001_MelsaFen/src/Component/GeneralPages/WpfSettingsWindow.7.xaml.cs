@@ -448,7 +448,7 @@ namespace MelsaFen.Component.GeneralPages
         private void BuildLanguagePage(Grid host)
         {
             pnlLanguage = AddPage(host);
-            cmbLanguage = AddComboBox(pnlLanguage, "Dil");
+            cmbLanguage = AddComboBox(pnlLanguage, "Dil", "Türkçe", "English", "العربية");
             btnSaveLanguage = AddButton(pnlLanguage, "Kaydet", btnSaveLanguage_Click);
         }
 
@@ -480,7 +480,7 @@ namespace MelsaFen.Component.GeneralPages
             btnTestCashDrawer = AddButton(pnlPrinterSettings, "Çekmeceyi Test Et", btnTestCashDrawer_Click);
             txtScaleBegin = AddTextBox(pnlPrinterSettings, "Terazi başlangıç");
             txtScaleEnd = AddTextBox(pnlPrinterSettings, "Terazi bitiş");
-            cmbScaleType = AddComboBox(pnlPrinterSettings, "Terazi tipi");
+            cmbScaleType = AddComboBox(pnlPrinterSettings, "Terazi tipi", "Ağırlık (gram)", "Fiyat");
             txtPrintTitle = AddTextBox(pnlPrinterSettings, "Başlık");
             // Only the title, subtitle and three font-size boxes refresh the receipt preview as
             // the user types. The separator character and the scale fields do not trigger it.
@@ -536,9 +536,9 @@ namespace MelsaFen.Component.GeneralPages
             txtLabelWidth.TextChanged += LabelPreview_Changed;
             txtLabelHeight = AddTextBox(body, "Etiket yüksekliği");
             txtLabelHeight.TextChanged += LabelPreview_Changed;
-            cmbLabelTextAlign = AddComboBox(body, "Yatay hizalama");
+            cmbLabelTextAlign = AddComboBox(body, "Yatay hizalama", "Sola", "Ortaya", "Sağa");
             cmbLabelTextAlign.SelectionChanged += LabelPreview_Changed;
-            cmbLabelVerticalAlign = AddComboBox(body, "Dikey hizalama");
+            cmbLabelVerticalAlign = AddComboBox(body, "Dikey hizalama", "Üste", "Ortaya", "Alta");
             cmbLabelVerticalAlign.SelectionChanged += LabelPreview_Changed;
             rbLabelPortrait = AddRadio(body, "Dikey", "LabelOrientation");
             rbLabelLandscape = AddRadio(body, "Yatay", "LabelOrientation");
@@ -577,7 +577,7 @@ namespace MelsaFen.Component.GeneralPages
             chkPosEnableIngenico = AddCheck(body, "Ingenico", ChkPosEnable_Changed);
 
             pnlPosPrimary = Add(body, new StackPanel());
-            cmbPosPrimary = AddComboBox(pnlPosPrimary, "Ana POS");
+            cmbPosPrimary = AddComboBox(pnlPosPrimary, "Ana POS", "Ödeal", "Token (Beko)", "Hugin", "Ingenico");
 
             var thisPcContent = new StackPanel();
             // This Border has no border thickness, so it only groups the per-machine override.
@@ -586,9 +586,9 @@ namespace MelsaFen.Component.GeneralPages
             pnlPosThisPc = Add(body, new Border { Child = thisPcContent, Margin = new Thickness(4) });
             chkPosUseLocalPreferred = AddCheck(thisPcContent, "Bu bilgisayarda farklı POS kullan", ChkPosLocalPreferred_Changed);
             pnlPosLocalPreferred = Add(thisPcContent, new StackPanel());
-            cmbPosLocalPreferred = AddComboBox(pnlPosLocalPreferred, "Bu bilgisayarın POS'u");
+            cmbPosLocalPreferred = AddComboBox(pnlPosLocalPreferred, "Bu bilgisayarın POS'u", "Ödeal", "Token (Beko)", "Hugin", "Ingenico");
 
-            cmbOdealIntegrationType = AddComboBox(body, "Entegrasyon tipi");
+            cmbOdealIntegrationType = AddComboBox(body, "Entegrasyon tipi", "Kapalı", "Ödeal", "Token (Beko)", "Hugin", "Ingenico");
             cmbOdealIntegrationType.SelectionChanged += cmbOdealIntegrationType_SelectionChanged;
 
             pnlPosConfigPicker = Add(body, new StackPanel());
@@ -646,7 +646,7 @@ namespace MelsaFen.Component.GeneralPages
             txtTokenDeviceSerial = AddTextBox(pnlTokenCloudOnly, "Cihaz seri no");
             txtTokenClientSecret = AddTextBox(pnlTokenCloudOnly, "İstemci gizli anahtarı");
             txtTokenBranchId = AddTextBox(pnlTokenCloudOnly, "Şube no");
-            cmbTokenBasketMode = AddComboBox(pnlTokenCloudOnly, "Sepet modu");
+            cmbTokenBasketMode = AddComboBox(pnlTokenCloudOnly, "Sepet modu", "Anlık (tek sepet)", "Çoklu sepet");
             txtTokenFoodOperatorId = AddTextBox(pnlTokenCloudOnly, "Yemek kartı operatörü");
             btnTokenTestConnection = AddButton(pnlTokenCloudOnly, "Bağlantıyı Test Et", btnTokenTestConnection_Click);
             txtTokenFiscalHint = AddText(pnlTokenCloudOnly, "");
@@ -678,7 +678,7 @@ namespace MelsaFen.Component.GeneralPages
             txtHuginSerialNo = AddTextBox(pnlHuginInnerDetails, "Seri no");
             txtHuginHardwareId = AddTextBox(pnlHuginInnerDetails, "Donanım no");
             btnHuginDetectMac = AddButton(pnlHuginInnerDetails, "MAC Adresini Bul", btnHuginDetectMac_Click);
-            cmbHuginFoodType = AddComboBox(pnlHuginInnerDetails, "Yemek kartı tipi");
+            cmbHuginFoodType = AddComboBox(pnlHuginInnerDetails, "Yemek kartı tipi", "POS üzerinden (VOUCHER_POS)", "Yemek çeki (VOUCHER)");
             btnHuginTestConnection = AddButton(pnlHuginInnerDetails, "Bağlantıyı Test Et", btnHuginTestConnection_Click);
             btnHuginFetchDepts = AddButton(pnlHuginInnerDetails, "Departmanları Getir", btnHuginFetchDepts_Click);
             txtHuginDeptMap = AddText(pnlHuginInnerDetails, "");
@@ -795,7 +795,15 @@ namespace MelsaFen.Component.GeneralPages
             lblPairedDevice = AddText(body, "");
             // The device grid is read-only. Its columns are generated from whatever items source
             // is bound elsewhere.
-            dgPairedDevices = Add(body, new DataGrid { IsReadOnly = true, Margin = new Thickness(4), MinHeight = 120 });
+            dgPairedDevices = Add(body, new DataGrid { IsReadOnly = true, Margin = new Thickness(4), MinHeight = 120, AutoGenerateColumns = false });
+            foreach (var col in new[] { "DeviceModel|Cihaz", "TypeLabel|Tür", "LastSeenText|Son erişim", "Status|Durum" })
+                dgPairedDevices.Columns.Add(new DataGridTextColumn { Header = col.Split('|')[1], Binding = new System.Windows.Data.Binding(col.Split('|')[0]) });
+            // Column 4: the row's disconnect button carries its PairedDeviceInfo in Tag (btnDisconnectDevice_Click).
+            var disconnect = new FrameworkElementFactory(typeof(Button));
+            disconnect.SetValue(ContentControl.ContentProperty, "Kopar");
+            disconnect.SetBinding(FrameworkElement.TagProperty, new System.Windows.Data.Binding());
+            disconnect.AddHandler(System.Windows.Controls.Primitives.ButtonBase.ClickEvent, new RoutedEventHandler(btnDisconnectDevice_Click));
+            dgPairedDevices.Columns.Add(new DataGridTemplateColumn { Header = "Bağlantı", CellTemplate = new DataTemplate { VisualTree = disconnect } });
             btnRefreshDevices = AddButton(body, "Cihazları Yenile", btnRefreshDevices_Click);
         }
 
@@ -806,7 +814,7 @@ namespace MelsaFen.Component.GeneralPages
             chkCustomerDisplayEnabled = AddCheck(body, "Müşteri ekranı aktif");
             btnBrowseCustomerMedia = AddButton(body, "Gözat", btnBrowseCustomerMedia_Click);
             txtCustomerMediaPath = AddTextBox(body, "Medya klasörü");
-            cmbCustomerImageMode = AddComboBox(body, "Görsel modu");
+            cmbCustomerImageMode = AddComboBox(body, "Görsel modu", "Sığdır", "Doldur", "Orijinal boyut");
             txtCustomerSlideSec = AddTextBox(body, "Slayt süresi (sn)");
             txtCustomerMonitor = AddTextBox(body, "Monitör");
             lblCustomerDisplayHint = AddText(body, "");
@@ -923,13 +931,16 @@ namespace MelsaFen.Component.GeneralPages
 
         /// <summary>
         /// Only the ComboBox is returned. As with AddTextBox, its caption stays visible if only the
-        /// box is collapsed. Items are not added here and must be filled elsewhere before a
-        /// selection exists.
+        /// box is collapsed. Fixed items are given in the order of the index mapping the page code
+        /// uses; combos without them (printer, NIC, device panel) are filled elsewhere.
         /// </summary>
-        private static ComboBox AddComboBox(Panel parent, string label)
+        private static ComboBox AddComboBox(Panel parent, string label, params string[] items)
         {
             AddText(parent, label);
-            return Add(parent, new ComboBox { Margin = new Thickness(4) });
+            var cmb = Add(parent, new ComboBox { Margin = new Thickness(4) });
+            foreach (var item in items)
+                cmb.Items.Add(item);
+            return cmb;
         }
     }
 }

@@ -32,7 +32,7 @@ namespace MelsaFen.Component.GeneralPages
                 ? "Mevcut tüm örnek ürün resimleri internetten yeniden indirilip ÜZERİNE YAZILACAK. Devam edilsin mi?"
                 : "Mevcut resmi olmayan örnek ürünler için internetten resim indirilecek (~30-40 ürün, birkaç MB). Devam edilsin mi?";
             if (ThemedMessageBox.Show(this, msg, "Örnek Resimleri İndir",
-                    MessageBoxButton.YesNo, MessageBoxImage.Question, enableCapture: true)
+                    MessageBoxButton.YesNo, MessageBoxImage.Question)
                 != MessageBoxResult.Yes)
             {
                 // The early return skips the finally block, so the flag has to be cleared here or
@@ -86,7 +86,7 @@ namespace MelsaFen.Component.GeneralPages
                     lblSampleImageStatus.Text = "Eşleşme yok. Detay için bilgi penceresine bakın.";
                     ThemedMessageBox.Show(this,
                         "Eşleşen seed ürünü bulunamadı." + firstErr,
-                        "Örnek Resimler", MessageBoxButton.OK, MessageBoxImage.Warning, enableCapture: true);
+                        "Örnek Resimler", MessageBoxButton.OK, MessageBoxImage.Warning);
                 }
                 else
                 {
@@ -109,8 +109,7 @@ namespace MelsaFen.Component.GeneralPages
                     ThemedMessageBox.Show(this, body,
                         "Örnek Resimler",
                         MessageBoxButton.OK,
-                        result.Failed > 0 ? MessageBoxImage.Warning : MessageBoxImage.Information,
-                        enableCapture: true);
+                        result.Failed > 0 ? MessageBoxImage.Warning : MessageBoxImage.Information);
                 }
             }
             catch (Exception ex)
@@ -120,7 +119,7 @@ namespace MelsaFen.Component.GeneralPages
                 lblSampleImageStatus.Text = "Hata: " + ex.Message;
                 ThemedMessageBox.Show(this,
                     "Örnek resim indirme hatası:\n" + ex.Message,
-                    "Hata", MessageBoxButton.OK, MessageBoxImage.Error, enableCapture: true);
+                    "Hata", MessageBoxButton.OK, MessageBoxImage.Error);
             }
             finally
             {

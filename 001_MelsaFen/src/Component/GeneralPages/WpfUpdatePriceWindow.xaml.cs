@@ -9,7 +9,6 @@ using MelsaFen.utils;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
-using MelsaFen.model;
 using System.Windows.Media;
 using MelsaFen.Component;
 

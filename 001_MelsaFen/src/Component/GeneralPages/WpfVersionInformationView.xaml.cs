@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Controls;
 using MelsaFen.utils;
-using MelsaFen.Business.APIs;
 
 namespace MelsaFen.Component.GeneralPages
 {

@@ -69,7 +69,7 @@ namespace MelsaFen.Component.GeneralPages
             // resolves styles from them while it is parsed.
             WpfToolWindowTheme.MergePresetDictionariesBeforeInitializeComponent(this);
             InitializeComponent();
-            WpfToolWindowTheme.Prepare(this, fixedSize: false);
+            WpfToolWindowTheme.Prepare(this);
             // Lets this modeless WPF window receive keyboard input when the host message loop is
             // Windows Forms.
             System.Windows.Forms.Integration.ElementHost.EnableModelessKeyboardInterop(this);

@@ -1551,7 +1551,7 @@ namespace MelsaFen.Component.InvoicePages
             this.salesGrid.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
             this.salesGrid.AutoSizeRowsMode = DataGridViewAutoSizeRowsMode.AllCells;
             this.salesGrid.BackgroundColor = Color.FromArgb(255, 255, 255);
-            this.salesGrid.BorderStyle = BorderStyle.None;
+            this.salesGrid.BorderStyle = System.Windows.Forms.BorderStyle.None;
             this.salesGrid.CellBorderStyle = DataGridViewCellBorderStyle.None;
             this.salesGrid.ClipboardCopyMode = DataGridViewClipboardCopyMode.Disable;
             this.salesGrid.ColumnHeadersBorderStyle = DataGridViewHeaderBorderStyle.Sunken;

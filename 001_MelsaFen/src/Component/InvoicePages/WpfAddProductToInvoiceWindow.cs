@@ -30,7 +30,7 @@ namespace MelsaFen.Component.InvoicePages
         public WpfAddProductToInvoiceWindow(CustomBarcodedimension product)
         {
             InitializeComponent();
-            WpfToolWindowTheme.Prepare(this, includeValidationStyles: true);
+            WpfToolWindowTheme.Prepare(this, true);
             Product = product;
             Loaded += OnLoaded;
         }

@@ -19,7 +19,7 @@ namespace MelsaFen.Component.InvoicePages
             // null checks; every field then shows its fallback text.
             _model = model ?? new EInvoiceReceiptModel();
             InitializeComponent();
-            WpfToolWindowTheme.Prepare(this, includeValidationStyles: true);
+            WpfToolWindowTheme.Prepare(this, true);
             // Lets keyboard input reach this window when it is shown from a Windows Forms host.
             ElementHost.EnableModelessKeyboardInterop(this);
             // Binding waits for Loaded so the named controls created by InitializeComponent are in

@@ -24,7 +24,7 @@ namespace MelsaFen.Component.InvoicePages
         public WpfFindCompaniesWindow()
         {
             InitializeComponent();
-            WpfToolWindowTheme.Prepare(this, includeValidationStyles: true);
+            WpfToolWindowTheme.Prepare(this, true);
             MainGrid.ItemsSource = _rows;
             Loaded += (_, __) =>
             {

@@ -3,12 +3,9 @@ using MetroFramework.Forms;
 using System;
 using System.ComponentModel;
 using System.Windows.Forms;
-using MelsaFen.AuthModule;
 using MelsaFen.Business;
-using MelsaFen.BusinessFactory;
 using MelsaFen.Model;
 using MelsaFen.utils;
-using MelsaFen.utils.MaskedTextBox;
 using MelsaFen.utils.GardatixMessageBox;
 
 namespace MelsaFen.Component.ProductUpdate

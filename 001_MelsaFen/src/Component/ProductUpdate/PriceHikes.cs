@@ -5,9 +5,6 @@ using MelsaFen.Props;
 using MelsaFen.utils.GardatixMessageBox;
 using MelsaFen.utils;
 using MelsaFen.Model;
-using MelsaFen.BusinessFactory;
-using MelsaFen.Business.ServiceClients;
-using MelsaFen.Data.Request;
 
 namespace MelsaFen.Component.ProductUpdate
 {

@@ -9,7 +9,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 using MelsaFen.Business;
-using MelsaFen.Business.utils;
 using MelsaFen.Data;
 using MelsaFen.Data.utils;
 using MelsaFen.utils;
@@ -46,7 +45,7 @@ namespace MelsaFen.Component.ReportPages
         public WpfSalesReportWindow()
         {
             InitializeComponent();
-            WpfToolWindowTheme.Prepare(this, modal: true);
+            WpfToolWindowTheme.Prepare(this, true);
             System.Windows.Forms.Integration.ElementHost.EnableModelessKeyboardInterop(this);
         }
 
@@ -183,7 +182,7 @@ namespace MelsaFen.Component.ReportPages
             {
                 new WpfKeyValueComboItem { Key = -1, Value = allCats }
             };
-            catItems.AddRange((_dbo.GetAllCategories(null, forChartFilter: true) ?? new List<CATDIMENSION>())
+            catItems.AddRange((_dbo.GetAllCategories(null, true) ?? new List<CATDIMENSION>())
                 .Select(x => new WpfKeyValueComboItem
                 {
                     Key = x.CATID,

@@ -110,8 +110,7 @@ namespace MelsaFen.Component.SaleOnCreditPages
                     TranslateHelper.checkAndTranslate("Ödenmemiş cari ürün bulunamadı. Tüm ürünler tahsil edilmiş olabilir veya satış fişi bağlı değil."),
                     TranslateHelper.checkAndTranslate("Bilgi"),
                     MessageBoxButton.OK,
-                    MessageBoxImage.Information,
-                    iletiKapat: true);
+                    MessageBoxImage.Information);
             }
         }
 
@@ -171,7 +170,7 @@ namespace MelsaFen.Component.SaleOnCreditPages
             // requires at least one kuruş to collect.
             if (selected.Count == 0 || SelectedTotal < 0.01)
             {
-                ThemedMessageBox.Show(this, TranslateHelper.checkAndTranslate("Lütfen en az bir ürün seçin."), TranslateHelper.checkAndTranslate("Uyarı!"), MessageBoxButton.OK, MessageBoxImage.Warning, iletiKapat: true);
+                ThemedMessageBox.Show(this, TranslateHelper.checkAndTranslate("Lütfen en az bir ürün seçin."), TranslateHelper.checkAndTranslate("Uyarı!"), MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
             }
 

@@ -6,7 +6,6 @@ using System.Windows.Forms.Integration;
 using System.Windows.Input;
 using System.Windows.Interop;
 using MelsaFen.utils;
-using MelsaFen.Data.Operations;
 
 namespace MelsaFen.Component.SaleOnCreditPages
 {
@@ -23,13 +22,13 @@ namespace MelsaFen.Component.SaleOnCreditPages
         {
             _accountId = accountId;
             InitializeComponent();
-            WpfToolWindowTheme.Prepare(this, fitWorkArea: true);
+            WpfToolWindowTheme.Prepare(this, true);
             this.Loaded += (_, __) =>
             {
                 WpfWindowPlacementHelper.FitToWorkArea(
                     this,
-                    widthFraction: 0.94,
-                    heightFraction: 0.92);
+                    widthRatio: 0.94,
+                    heightRatio: 0.92);
             };
             // Lets text boxes receive keyboard input when this WPF window is shown modelessly from
             // a Windows Forms host.

@@ -5,7 +5,6 @@ using MelsaFen.Business;
 using MelsaFen.Data.utils;
 using System.Windows.Media;
 using MelsaFen.Component;
-using MelsaFen.Component.Dashboard;
 using MelsaFen.utils;
 
 namespace MelsaFen.Component.SaleOnCreditPages

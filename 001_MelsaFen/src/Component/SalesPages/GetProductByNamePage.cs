@@ -249,7 +249,7 @@ namespace MelsaFen.Component.SalesPages
             productGrid.AllowUserToResizeRows = false;
             productGrid.AutoSizeRowsMode = DataGridViewAutoSizeRowsMode.AllCells;
             productGrid.BackgroundColor = System.Drawing.Color.FromArgb(255, 255, 255);
-            productGrid.BorderStyle = BorderStyle.None;
+            productGrid.BorderStyle = System.Windows.Forms.BorderStyle.None;
             productGrid.CellBorderStyle = DataGridViewCellBorderStyle.None;
             productGrid.ClipboardCopyMode = DataGridViewClipboardCopyMode.Disable;
             productGrid.ColumnHeadersBorderStyle = DataGridViewHeaderBorderStyle.Sunken;

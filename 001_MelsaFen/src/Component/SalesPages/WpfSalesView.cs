@@ -102,7 +102,7 @@ namespace MelsaFen.Component.SalesPages
             // "1".
             try
             {
-                MelsaFen.Business.DBOperations oDB = new MelsaFen.Business.DBOperations();
+                MelsaFen.DBOperations oDB = new MelsaFen.DBOperations();
                 int printControl = oDB.GetPrintControl();
                 string multiPriceStatus = oDB.GetSetting("MULTISALESPRICESTATUS");
                 if (printControl == 3)

@@ -30,7 +30,7 @@ namespace MelsaFen.Component.StockPages
             // deleted-products table from it.
             _productSource = productSource;
             InitializeComponent();
-            WpfToolWindowTheme.Prepare(this, titleBar: true);
+            WpfToolWindowTheme.Prepare(this, true);
             Loaded += (_, __) =>
                 WpfWindowPlacementHelper.FitToWorkArea(this, 0.96, 0.92, 960, 880);
             onSavedCallback = onSaved;

@@ -5,7 +5,6 @@ using System.Windows.Interop;
 using System.Windows.Forms.Integration;
 using MelsaFen.Data.utils;
 using MelsaFen.utils;
-using DBOperations = MelsaFen.Data.utils.DBOperations;
 
 namespace MelsaFen.Component.StockPages
 {
@@ -137,7 +136,7 @@ namespace MelsaFen.Component.StockPages
             // Barkod geçersizse uyarı göster
             if (!BarcodeFiltering.checkBarcode(barcodeStr))
             {
-                GardatixMessageBox.GardatixMessageBox.Show(owner, "\n\n" + string.Format(TranslateHelper.checkAndTranslate("Lütfen sadece ürün üzerindeki sayılardan oluşan barkodu okutunuz."), new object[0]), TranslateHelper.checkAndTranslate("Uyarı!"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation, true);
+                utils.GardatixMessageBox.GardatixMessageBox.Show(owner, "\n\n" + string.Format(TranslateHelper.checkAndTranslate("Lütfen sadece ürün üzerindeki sayılardan oluşan barkodu okutunuz."), new object[0]), TranslateHelper.checkAndTranslate("Uyarı!"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation, true);
                 return;
             }
 

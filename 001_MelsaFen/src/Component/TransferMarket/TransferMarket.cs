@@ -70,9 +70,9 @@ namespace MelsaFen.Component.TransferMarket
 
 		private void TransferMarket_Load(object sender, EventArgs e)
 		{
-			this.Controls.Translate(null);
-			groupBox2.Controls.Translate(this);
-			metroPanel1.Controls.Translate(null);
+			TranslateHelper.Translate(this.Controls, null);
+			TranslateHelper.Translate(groupBox2.Controls, this);
+			TranslateHelper.Translate(metroPanel1.Controls, null);
 		}
 	}
 }

@@ -15,6 +15,7 @@ using MelsaFen.Business;
 using Newtonsoft.Json;
 using System.Windows;
 using MelsaFen.Model.Api.Response;
+using GardatixMessageBox = MelsaFen.utils.GardatixMessageBox;
 
 namespace MelsaFen.Component.UpdateDatabasePage
 {

@@ -215,8 +215,8 @@ namespace MelsaFen.utils.EInvoice
             {
                 if (!PosIntegrationConfig.IsHuginEnabled())
                     return "Hugin S1 bu PC’de kapalı. Ayarlar → POS’tan açın.";
-                var hb = MelsaFen.Business.HuginIntegrationHelper.BaseUrl ?? "";
-                return "Hugin S1 PC Link: yerel satış kayıtları · " + hb + (string.IsNullOrWhiteSpace(MelsaFen.Business.HuginIntegrationHelper.SerialNo) ? " · eşleşme yok" : " · " + MelsaFen.Business.HuginIntegrationHelper.SerialNo);
+                var hb = HuginIntegrationHelper.BaseUrl ?? "";
+                return "Hugin S1 PC Link: yerel satış kayıtları · " + hb + (string.IsNullOrWhiteSpace(HuginIntegrationHelper.SerialNo) ? " · eşleşme yok" : " · " + HuginIntegrationHelper.SerialNo);
             }
 
             return "Entegratör seçin.";

@@ -1,0 +1,102 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using MelsaFen.Component.GeneralPages;
+using MelsaFen.CustomerDisplay;
+using MelsaFen.Data.utils;
+using MelsaFen.MobileBridge;
+using MelsaFen.utils;
+using Xunit;
+
+namespace MelsaFen.Tests.Ring
+{
+    /// <summary>Settings window (issue 8): what each tab's Save writes, read back the way the tab reopens; WPF itself does not run under Mono.</summary>
+    [Collection("StockDatabase")]
+    public class SettingsTests : IClassFixture<FreshStockDatabase>
+    {
+        public SettingsTests(FreshStockDatabase fx) { }
+
+        [Fact]
+        public void Tabs_SaveThroughTheirStoreCalls_ReopenShowsThem_OutOfRangeValuesRefused()
+        {
+            var db = new DBOperations();
+            db.UpdateSetting("QUICKSALESSTATUS", "1");                  // Hızlı satış
+            db.SetQuickSalesMaxCount(35);
+            db.SetPrintType("POS-58");                                  // Yazıcı
+            db.SetPrintControl("2");
+            db.SetScalesType("2");
+            KdvRatesHelper.SaveRates(db, new List<double> { 20, 150, 1, -5, 10, 10 });   // KDV: 150 and -5 refused
+            CustomerDisplayConfig.Save(true, " C:\\medya ", 500, -2, "fill");             // Müşteri ekranı: clamped
+
+            var reopened = new DBOperations();
+            Assert.Equal("1", reopened.QuickSalesStatusControl());
+            Assert.Equal(35, reopened.GetQuickSalesMaxCount());
+            Assert.Equal("POS-58", reopened.GetPrintType());
+            Assert.Equal(2, reopened.GetPrintControl());
+            Assert.Equal("2", reopened.GetScalesType());
+            Assert.Equal(new[] { 1.0, 10, 20 }, KdvRatesHelper.GetRates(reopened));
+            Assert.True(CustomerDisplayConfig.IsEnabled());
+            Assert.Equal("C:\\medya", reopened.GetSetting(CustomerDisplayConfig.MediaPathKey));
+            Assert.Equal(120, CustomerDisplayConfig.GetSlideSeconds());
+            Assert.Equal(0, CustomerDisplayConfig.GetPreferredMonitorIndex());
+            Assert.Equal("FILL", CustomerDisplayConfig.GetImageMode());
+        }
+
+        [Fact]
+        public void StockTools_ResetQuantitiesWritesHistory_PurgeRefusedWithoutAdminSession()
+        {
+            var db = new DBOperations();
+            db.AddCategory("KATS8");
+            int cat = db.GetCategoryID("KATS8");
+            db.AddSubCat("ALTS8", cat);
+            db.AddBrand("MARKAS8");
+            db.AddUnit("BIRIMS8");
+            db.AddBarcodeDimension("869000800001", "urun s8", cat, db.GetSubCategoryID("ALTS8"), db.GetBrandID("MARKAS8"),
+                db.GetUnitID("BIRIMS8"), 7, 12, 8, 10, false, 5, 0, 0, 0, 0);
+
+            Assert.True(CrudWpfOperations.RunStockReset(db, 0));
+            Assert.Equal(0, db.GetProduct("869000800001").QUANTITY);
+            Assert.Equal(12, db.GetProduct("869000800001").SALESPRICE);
+            Assert.Contains(db.ProductBarcodeValueHistoryAll("869000800001"), h => h.TYPE == 6);
+
+            Assert.False(KdvRatesAccess.CanManage);
+            Assert.False(CrudWpfOperations.RunStockReset(db, 3));
+            Assert.NotNull(db.GetProduct("869000800001"));
+        }
+
+        [Fact]
+        public void MobileAccess_LanIpLockAndBadIpRefused_StoreIdentityOnlyFromARealCompanyRow()
+        {
+            BridgeLanAddress.SetManualLanIp("192.168.1.20", true);
+            Assert.True(BridgeLanAddress.IsLanIpLocked());
+            Assert.Equal("192.168.1.20", BridgeLanAddress.TryGetPreferredIPv4());
+            Assert.Throws<ArgumentException>(() => BridgeLanAddress.SetManualLanIp("300.1.1.1", true));
+            Assert.Equal("192.168.1.20", BridgeLanAddress.TryGetPreferredIPv4());
+            Assert.Equal("http://127.0.0.1:8443", BridgeLanAddress.NormalizeForLocalHttpClient("http://0.0.0.0:8443/"));
+
+            using (var ef = new StockDatabaseEntities())
+            {
+                ef.COMPANY.Add(new COMPANY { ID = "020FFA977FCCA728198668AC8CBC0FB124732BE34BD8FEAB91F64D681BB53D27", COMPANYNAME = "FENRIRA", CONTACTNAME = "FENRIRA", COMPANYADRESS = "FENRIRA" });
+                ef.SaveChanges();
+            }
+            Assert.False(BridgeStoreContext.Load("secret", false).IsValid);
+
+            using (var ef = new StockDatabaseEntities())
+            {
+                ef.COMPANY.Remove(ef.COMPANY.Single(c => c.COMPANYNAME == "FENRIRA"));
+                ef.COMPANY.Add(new COMPANY { ID = "A1B2", COMPANYNAME = "BAKKAL", LICENSEID = "L-9", LICENSEKEY = "KEY-1" });
+                ef.SaveChanges();
+            }
+            var store = BridgeStoreContext.Load("secret", false);
+            Assert.Equal("A1B2", store.StoreId);
+            Assert.Equal("L-9", store.LicenseId);
+            Assert.True(store.HasRealLicense);
+
+            BridgeDeviceGuard.MarkRevoked("tel-1");
+            var device = new PairedDeviceInfo { DeviceId = "tel-1", ClientType = "desktop" };
+            BridgeDeviceGuard.Enrich(device);
+            Assert.Equal("Ek PC", device.TypeLabel);
+            Assert.StartsWith("Kesildi", device.Status);
+        }
+    }
+}
