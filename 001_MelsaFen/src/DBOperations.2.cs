@@ -266,7 +266,7 @@ namespace MelsaFen
                 string logMsg = (string.IsNullOrEmpty(sqlPart) ? "" : sqlPart + " | ") + ex.Message;
                 if (logMsg.Length > 250) logMsg = logMsg.Substring(0, 250);
                 Logger.Error("executeQueryWithValue", logMsg);
-                ThemedMessageBox.ShowFromWinForms(null, "Veritabanı işlemi tamamlanamadı.\n\n" + ex.Message, "Hata", MessageBoxButton.OK, MessageBoxImage.Hand);
+                ShowDbMessage("Veritabanı işlemi tamamlanamadı.\n\n" + ex.Message, "Hata", true);
             }
         }
 
@@ -330,7 +330,7 @@ namespace MelsaFen
             }
             catch (Exception ex)
             {
-                ThemedMessageBox.ShowFromWinForms(null, "Silmek istediğiniz tahsilatı cari ekranından silmeniz gerekmektedir." + "\n" + ex.Message, "Uyarı", MessageBoxButton.OK, MessageBoxImage.Warning);
+                ShowDbMessage("Silmek istediğiniz tahsilatı cari ekranından silmeniz gerekmektedir." + "\n" + ex.Message, "Uyarı", false);
             }
         }
 

@@ -414,7 +414,7 @@ namespace MelsaFen
                 string key = (username ?? "").Trim();
                 string pass = password ?? "";
                 var result = sc.USER
-                    .Where(x => x.USERNAME == key && x.PASSWORD == pass)
+                    .Where(x => x.USERNAME == key && x.PASSWORD == pass && x.DELETED == false)
                     .ToList();
                 if (result.Count > 0)
                     return result;

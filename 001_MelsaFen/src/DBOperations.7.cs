@@ -416,7 +416,7 @@ namespace MelsaFen
                         {
                             if (bridgeMode)
                                 throw;
-                            ThemedMessageBox.ShowFromWinForms(null, ex.Message, "Ürün Bulunamadı", MessageBoxButton.OK, MessageBoxImage.Exclamation, true, null, null);
+                            ShowDbMessage(ex.Message, "Ürün Bulunamadı", false);
                         }
                         else
                         {
@@ -436,7 +436,7 @@ namespace MelsaFen
 
                             detailMsg += "\n\nStack Trace:\n" + ex.StackTrace;
                             
-                            ThemedMessageBox.ShowFromWinForms(null, "Satış Hatası (Detaylı Tanı):\n\n" + detailMsg + "\n\nBarkod: " + (s.BARCODE ?? ""), "Kritik Veritabanı Hatası", MessageBoxButton.OK, MessageBoxImage.Hand, true, null, null);
+                            ShowDbMessage("Satış Hatası (Detaylı Tanı):\n\n" + detailMsg + "\n\nBarkod: " + (s.BARCODE ?? ""), "Kritik Veritabanı Hatası", true);
                         }
                         return;
                     }
@@ -478,7 +478,7 @@ namespace MelsaFen
                 }
                 catch (Exception dbex)
                 {
-                    ThemedMessageBox.ShowFromWinForms(null, "Ödeme Kaydı Hatası: " + dbex.Message, "Hata", MessageBoxButton.OK, MessageBoxImage.Hand, true, null, null);
+                    ShowDbMessage("Ödeme Kaydı Hatası: " + dbex.Message, "Hata", true);
                     if (bridgeMode)
                         throw;
                 }

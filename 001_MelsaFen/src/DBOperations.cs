@@ -206,14 +206,14 @@ namespace MelsaFen
                 string msg = (string.IsNullOrEmpty(q) ? "" : q + " | ") + ex.Message;
                 if (msg.Length > 250) msg = msg.Substring(0, 250);
                 Logger.Error("executeQuery", msg);
-                ThemedMessageBox.ShowFromWinForms(null,
-                    "Veritabanı işlemi tamamlanamadı.\n\n" + ex.Message,
-                    "Hata",
-                    MessageBoxButton.OK,
-                    MessageBoxImage.Hand);
+                ShowDbMessage("Veritabanı işlemi tamamlanamadı.\n\n" + ex.Message, "Hata", true);
             }
             return executed;
         }
+
+        /// <summary>Mesaj kutusu ayrı metotta: veri metotları WPF türlerine dokunmadan yüklenir.</summary>
+        private static void ShowDbMessage(string text, string caption, bool hand) =>
+            ThemedMessageBox.ShowFromWinForms(null, text, caption, MessageBoxButton.OK, hand ? MessageBoxImage.Hand : MessageBoxImage.Exclamation, true, null, null);
 
         /// <summary>Sessiz NonQuery (MessageBox yok); hata yalnızca loglanır.</summary>
         public bool ExecuteNonQueryQuiet(string query)

@@ -298,6 +298,7 @@ namespace MelsaFen
                     nowBrand = sdb.CATDIMENSION.Where(x => !x.DELETED).ToList().FirstOrDefault(x =>
                         x.NAME != null && string.Equals(x.NAME.Trim(), oldKey, System.StringComparison.OrdinalIgnoreCase));
                 }
+                if (nowBrand == null) nowBrand = sdb.CATDIMENSION.FirstOrDefault(x => x.NAME == oldKey);
                 if (nowBrand == null)
                 {
                     throw new System.InvalidOperationException("Kategori bulunamadı: '" + oldKey + "'");
@@ -426,6 +427,7 @@ namespace MelsaFen
                     nowBrand = sdb.BRANDDIMENSION.Where(x => !x.DELETED).ToList().FirstOrDefault(x =>
                         x.NAME != null && string.Equals(x.NAME.Trim(), oldKey, System.StringComparison.OrdinalIgnoreCase));
                 }
+                if (nowBrand == null) nowBrand = sdb.BRANDDIMENSION.FirstOrDefault(x => x.NAME == oldKey);
                 if (nowBrand == null)
                 {
                     throw new System.InvalidOperationException("Marka bulunamadı: '" + oldKey + "'");

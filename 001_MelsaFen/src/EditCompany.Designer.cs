@@ -34,6 +34,7 @@ namespace MelsaFen
             this.btnEdit1.TileTextFontSize = MetroFramework.MetroTileTextSize.Tall;
             this.btnEdit1.TileTextFontWeight = MetroFramework.MetroTileTextWeight.Bold;
             this.btnEdit1.UseSelectable = true;
+            this.btnEdit1.Click += new System.EventHandler(this.btnEdit1_Click);
 
             this.companyNewNameTxt.CustomButton.Image = null;
             this.companyNewNameTxt.CustomButton.Location = new System.Drawing.Point(120, 2);

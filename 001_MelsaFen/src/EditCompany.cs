@@ -1,6 +1,8 @@
 using MetroFramework.Forms;
 using System;
+using System.Linq;
 using System.Windows.Forms;
+using MelsaFen.Data.utils;
 using MelsaFen.utils;
 using MelsaFen.utils.GardatixMessageBox;
 
@@ -42,6 +44,35 @@ namespace MelsaFen
         private void EditCompany_Load(object sender, EventArgs e)
         {
             TranslateHelper.Translate(Controls, this);
+            companyCombobox.DataSource = bag.GetAllCompany().Select(x => x.COMPANYNAME).ToList();
+        }
+
+        private void btnEdit1_Click(object sender, EventArgs e)
+        {
+            string oldName = companyCombobox.Text.Trim();
+            string newName = companyNewNameTxt.Text.Trim().ToUpper();
+            if (oldName == string.Empty)
+            {
+                GardatixMessageBox.Show(this, "\n\n" + TranslateHelper.checkAndTranslate("Firma seçilmemiş! Lütfen ismini değiştirmek istediğiniz firmayı seçiniz."), TranslateHelper.checkAndTranslate("Uyarı!"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation, true);
+                return;
+            }
+            if (newName == string.Empty)
+            {
+                GardatixMessageBox.Show(this, "\n\n" + TranslateHelper.checkAndTranslate("Firma ismi girilmemiş! Lütfen yeni firma ismi giriniz."), TranslateHelper.checkAndTranslate("Uyarı!"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation, true);
+                companyNewNameTxt.Focus();
+                return;
+            }
+            // Firma adı lisansın makine kimliğine (Hash.GetIDs) girer: sonraki girişte lisans yenileme onayı istenir.
+            using (StockDatabaseEntities db = new StockDatabaseEntities())
+            {
+                COMPANY company = db.COMPANY.FirstOrDefault(x => x.COMPANYNAME == oldName);
+                if (company != null)
+                {
+                    company.COMPANYNAME = newName;
+                    db.SaveChanges();
+                }
+            }
+            Close();
         }
     }
 }

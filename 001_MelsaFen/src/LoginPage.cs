@@ -28,8 +28,11 @@ namespace MelsaFen
         /// <summary>"Beni hatırla" bilgisinin tutulduğu HKCU alt anahtarı.</summary>
         private const string RememberKey = "Gardatix";
 
-        private readonly WpfLoginView _view;
-        private readonly ElementHost _host;
+        /// <summary>WpfLoginView'i barındıran ElementHost. Alanlar WPF türünde tutulmaz: form türü WPF'siz
+        /// ortamda da (testler) yüklenebilsin.</summary>
+        private readonly Control _host;
+
+        private WpfLoginView View => (WpfLoginView)((ElementHost)_host).Child;
 
         public LoginPage()
         {
@@ -41,14 +44,14 @@ namespace MelsaFen
             WindowState = FormWindowState.Maximized;
             ShowInTaskbar = true;
 
-            _view = new WpfLoginView();
-            _view.SetLogo(Properties.Resources.welsavia_logo);
-            _view.LoginRequested += View_LoginRequested;
-            _view.CloseRequested += (s, e) => Application.Exit();
-            _view.MinimizeRequested += (s, e) => WindowState = FormWindowState.Minimized;
-            _view.ForgotPasswordRequested += (s, e) => WpfForgotPasswordWindow.ShowDialogFromWinForms(this);
+            var view = new WpfLoginView();
+            view.SetLogo(Properties.Resources.welsavia_logo);
+            view.LoginRequested += View_LoginRequested;
+            view.CloseRequested += (s, e) => Application.Exit();
+            view.MinimizeRequested += (s, e) => WindowState = FormWindowState.Minimized;
+            view.ForgotPasswordRequested += (s, e) => WpfForgotPasswordWindow.ShowDialogFromWinForms(this);
 
-            _host = new ElementHost { Dock = DockStyle.Fill, Child = _view };
+            _host = new ElementHost { Dock = DockStyle.Fill, Child = view };
             Controls.Add(_host);
             Load += LoginPage_Load;
         }
@@ -61,7 +64,7 @@ namespace MelsaFen
                 using (var key = Registry.CurrentUser.OpenSubKey(RememberKey))
                 {
                     if (key != null)
-                        _view.LoadCredentials(key.GetValue("Username") as string, key.GetValue("Password") as string);
+                        View.LoadCredentials(key.GetValue("Username") as string, key.GetValue("Password") as string);
                 }
             }
             catch (Exception ex)
@@ -72,10 +75,10 @@ namespace MelsaFen
             // Güncelleme kontrolü arka planda; bitene kadar giriş düğmesi kilitli.
             if (DesktopClientRuntime.IsEkKasa)
                 return;
-            _view.SetStartupUpdateCheckBusy(true);
+            View.SetStartupUpdateCheckBusy(true);
             Task.Run(() => new Update().CheckUpdate()).ContinueWith(t =>
             {
-                _view.SetStartupUpdateCheckBusy(false);
+                View.SetStartupUpdateCheckBusy(false);
                 if (t.Status == TaskStatus.RanToCompletion && t.Result)
                     new Update().DoUpdate();
             }, TaskScheduler.FromCurrentSynchronizationContext());
@@ -84,14 +87,14 @@ namespace MelsaFen
         /// <summary>Tema/preset değişince giriş görünümünü yeniden boyar.</summary>
         public void RefreshWpfLoginTheme()
         {
-            _view?.ApplyPresetTheme();
+            View.ApplyPresetTheme();
         }
 
         /// <summary>Kullanıcı değiştirme: şifre temizlenir, giriş ekranı yeniden gösterilir.</summary>
         public void ShowForSwitchUser()
         {
-            _view.ClearPasswordForSwitchUser();
-            _view.ShowError("");
+            View.ClearPasswordForSwitchUser();
+            View.ShowError("");
             ShowInTaskbar = true;
             Show();
             WindowState = FormWindowState.Maximized;
@@ -107,7 +110,7 @@ namespace MelsaFen
                     : TryLocalLogin(e.Username, e.Password);
                 if (users == null || users.Count == 0)
                 {
-                    _view.ShowError(TranslateHelper.checkAndTranslate("Kullanıcı adı veya Şifre yanlış!"));
+                    View.ShowError(TranslateHelper.checkAndTranslate("Kullanıcı adı veya Şifre yanlış!"));
                     return;
                 }
 
@@ -115,7 +118,7 @@ namespace MelsaFen
                     return;
 
                 SaveRememberMe(e);
-                _view.ShowSuccess("");
+                View.ShowSuccess("");
                 var main = new MainPage();
                 main.Show();
                 Hide();
@@ -123,7 +126,7 @@ namespace MelsaFen
             catch (Exception ex)
             {
                 Logger.Error("LoginPage.Login", ex.ToString());
-                _view.ShowError(LicenseHelper.FormatLoginError(ex, DesktopClientRuntime.IsEkKasa));
+                View.ShowError(LicenseHelper.FormatLoginError(ex, DesktopClientRuntime.IsEkKasa));
             }
         }
 
@@ -143,7 +146,6 @@ namespace MelsaFen
             }
             return users;
         }
-
         /// <summary>Ek kasa: ana kasanın API'sinde oturum açar, belirteci eşleşme ayarına yazar.</summary>
         private static List<USER> TryRemoteLogin(string username, string password)
         {
@@ -171,7 +173,8 @@ namespace MelsaFen
         /// <summary>
         /// Lisans, bu makinenin donanım kimliğinden üretilen anahtarla eşleşmeli. Eşleşmiyorsa (donanım
         /// değişimi) yenileme talebi gönderilir ve onay beklenir; onaylanana kadar giriş yapılmaz.
-        /// Eşleşiyorsa sunucu kontrolü yapılır (sunucuya ulaşılamaması girişi engellemez, iptal eder).
+        /// Eşleşiyorsa sunucu kontrolü yapılır: sunucuya ulaşılamaması girişi engellemez, sunucunun iptal
+        /// ettiği lisansla giriş yapılmaz.
         /// </summary>
         private bool PassLicenseCheck()
         {
@@ -179,7 +182,7 @@ namespace MelsaFen
             COMPANY company = dbo.GetAllCompany().FirstOrDefault();
             if (company == null || string.IsNullOrEmpty(company.LICENSEKEY))
             {
-                _view.ShowError(TranslateHelper.checkAndTranslate("Lisans bulunamadı. Lütfen lisans anahtarını giriniz."));
+                View.ShowError(TranslateHelper.checkAndTranslate("Lisans bulunamadı. Lütfen lisans anahtarını giriniz."));
                 return false;
             }
 
@@ -215,16 +218,25 @@ namespace MelsaFen
                 company = dbo.GetAllCompany().FirstOrDefault();
                 if (company == null || !MachineKeyMatches(company, Hash.GetIDs(company)))
                 {
-                    _view.ShowError(TranslateHelper.checkAndTranslate("Lisans bu bilgisayar için geçerli değil. Lisans yenileme onayı bekleniyor."));
+                    View.ShowError(TranslateHelper.checkAndTranslate("Lisans bu bilgisayar için geçerli değil. Lisans yenileme onayı bekleniyor."));
                     return false;
                 }
             }
 
-            var control = LicenseHelper.SendLicenseControl(company);
+            MelsaFen.Model.Api.Response.NewLicenseResponse control = null;
+            try
+            {
+                control = LicenseHelper.SendLicenseControl(company);
+            }
+            catch (Exception ex)
+            {
+                // Sunucuya ulaşılamaması girişi engellemez (çevrimdışı kasa).
+                Logger.Error("LoginPage.LicenseControl", LicenseHelper.FormatUserError(ex));
+            }
             if (control != null && (control.Revoked == "200" || control.Revoked == "210"))
             {
                 dbo.UpdateLicenseKey("REVOKED");
-                _view.ShowError(TranslateHelper.checkAndTranslate("Lisansınız usulsüz kullanım nedeniyle iptal edilmiştir."));
+                View.ShowError(TranslateHelper.checkAndTranslate("Lisansınız usulsüz kullanım nedeniyle iptal edilmiştir."));
                 return false;
             }
             return true;

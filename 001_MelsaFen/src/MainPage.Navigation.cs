@@ -24,16 +24,17 @@ namespace MelsaFen
     {
         partial void WireNavigation()
         {
-            _view.SalesMenuClicked += (s, e) => OpenChild(new SalesPage());
-            _view.StockMenuClicked += (s, e) => OpenChild(new StockPage());
-            _view.ReportsMenuClicked += (s, e) => MainPageNavigator.OpenWpfWindow(this, () => new WpfSalesReportWindow());
-            _view.AnalyticsMenuClicked += (s, e) => MainPageNavigator.OpenWpfWindow(this, () => new WpfAnalyticsChatWindow());
-            _view.CreditMenuClicked += (s, e) => MainPageNavigator.OpenWpfWindow(this, () => new WpfCariWindow());
-            _view.InvoicesMenuClicked += (s, e) => MainPageNavigator.OpenWpfWindow(this, () => new WpfInvoiceWindow());
-            _view.PricesMenuClicked += (s, e) => MainPageNavigator.OpenWpfWindow(this, () => new WpfBasketProductUpdateWindow());
-            _view.OnlinePricesMenuClicked += (s, e) => MainPageNavigator.OpenWpfWindow(this, () => new WpfUpdatePriceWindow());
-            _view.SwitchUserRequested += (s, e) => SwitchUser();
-            _view.MenuItemClicked += OpenMenuKey;
+            View.SalesMenuClicked += (s, e) => OpenChild(new SalesPage());
+            View.StockMenuClicked += (s, e) => MainPageNavigator.OpenWpfWindow(this, () => new WpfStockWindow());
+            View.ReportsMenuClicked += (s, e) => MainPageNavigator.OpenWpfWindow(this, () => new WpfSalesReportWindow());
+            View.AnalyticsMenuClicked += (s, e) => MainPageNavigator.OpenWpfWindow(this, () => new WpfAnalyticsChatWindow());
+            View.CreditMenuClicked += (s, e) => MainPageNavigator.OpenWpfWindow(this, () => new WpfCariWindow());
+            View.InvoicesMenuClicked += (s, e) => MainPageNavigator.OpenWpfWindow(this, () => new WpfInvoiceWindow());
+            View.PricesMenuClicked += (s, e) => MainPageNavigator.OpenWpfWindow(this, () => new WpfBasketProductUpdateWindow());
+            View.OnlinePricesMenuClicked += (s, e) => MainPageNavigator.OpenWpfWindow(this, () => new WpfUpdatePriceWindow());
+            View.SwitchUserRequested += (s, e) => SwitchUser();
+            View.TopProductsMenuClicked += (s, e) => RunHandler("TopProducts", ShowTopProducts);
+            View.MenuItemClicked += OpenMenuKey;
 
             var db = new DBOperations();
             OnMenu("addCategoryToolStripMenuItem", () => new AddCategory().ShowDialog(this));
@@ -49,7 +50,7 @@ namespace MelsaFen
                 db.GetAllBrands().Select(b => new BulkDeleteItem { Id = b.BRANDID, Name = b.NAME }), db.BulkDeleteBrands));
             OnMenu("editUnitToolStripMenuItem", () => new EditUnit().ShowDialog(this));
             OnMenu("deleteUnitToolStripMenuItem", () => new DeleteUnit().ShowDialog(this));
-            OnMenu("stockToolStripMenuItem", () => OpenChild(new StockPage()));
+            OnMenu("stockToolStripMenuItem", () => MainPageNavigator.OpenWpfWindow(this, () => new WpfStockWindow()));
             OnMenu("reportsToolStripMenuItem", () => MainPageNavigator.OpenWpfWindow(this, () => new WpfSalesReportWindow()));
             OnMenu("invoicesToolStripMenuItem", () => MainPageNavigator.OpenWpfWindow(this, () => new WpfInvoiceWindow()));
             OnMenu("AddUserToolStripMenuItem", () => ShowUserWindow(false));
@@ -103,9 +104,20 @@ namespace MelsaFen
                     RunHandler(key, () => MainPageNavigator.OpenWpfWindow(this, () => new WpfReservationsWindow()));
                     break;
                 default:
-                    Logger.Info("MainPage.OpenMenuKey", "Bu anahtar için pencere yok: " + key);
+                    RunHandler(key, () => MainPageNavigator.OpenWpfWindow(this, () => WpfRestaurantSetupWindow.Create(key)));
                     break;
             }
+        }
+
+        /// <summary>Çok satanlar [F5]: bölgesel rapor (ilçe, veri yoksa il geneli); satırlar ya da raporun kullanıcı mesajı gösterilir.</summary>
+        private void ShowTopProducts()
+        {
+            var company = new DBOperations().GetAllCompany().FirstOrDefault();
+            var result = RegionalReportFetcher.Fetch(new Model.Api.Request.TopSalesProductsRequest { COMPANYID = company?.ID, ISDISTRICT = true });
+            string text = result.MessageKind != RegionalReportUserMessageKind.None ? result.UserMessage : string.Join("\n",
+                result.Response.DATA.Select(r => r.NAME + " (" + r.BARCODE + "): haftalık " + r.WEEKLYAVG + " / siz " + r.MYWEEKLYAVG + " · aylık " + r.MONTHLYAVG + " / siz " + r.MYMONTHLYAVG + " · fiyat " + r.SALESPRICEAVG + " / siz " + r.MYSALESPRICEAVG));
+            ThemedMessageBox.ShowFromWinForms(this, text, TranslateHelper.checkAndTranslate("Bölgesel Raporlar [F5]"), System.Windows.MessageBoxButton.OK,
+                result.MessageKind == RegionalReportUserMessageKind.Error ? System.Windows.MessageBoxImage.Error : System.Windows.MessageBoxImage.Information);
         }
 
         /// <summary>Modül formu ana ekranın sahipliğinde açılır; kapanınca ana ekrana dönülür.</summary>

@@ -29,9 +29,12 @@ namespace MelsaFen
         /// <summary>True iken form kapanması uygulamayı sonlandırmaz (giriş ekranına dönüş).</summary>
         public bool SuppressExitOnCloseForCashierFlow { get; set; }
 
-        private readonly WpfMainView _view;
-        private readonly ElementHost _host;
+        /// <summary>WpfMainView'i barındıran ElementHost. Alanlar WPF türünde tutulmaz: MainPage.user gibi
+        /// statik üyeler WPF'siz ortamda da (testler) kullanılabilsin.</summary>
+        private readonly Control _host;
         private readonly MenuStrip menuStrip1 = new MenuStrip { Visible = false };
+
+        private WpfMainView View => (WpfMainView)((ElementHost)_host).Child;
 
         public MainPage()
         {
@@ -45,13 +48,13 @@ namespace MelsaFen
             BuildMenuStrip();
             Controls.Add(menuStrip1);
 
-            _view = new WpfMainView();
-            _view.CloseRequested += (s, e) => Close();
-            _view.MinimizeRequested += (s, e) => WindowState = FormWindowState.Minimized;
-            _view.DashboardHotKeyBridge = HandleDashboardHotKey;
+            var view = new WpfMainView();
+            view.CloseRequested += (s, e) => Close();
+            view.MinimizeRequested += (s, e) => WindowState = FormWindowState.Minimized;
+            view.DashboardHotKeyBridge = HandleDashboardHotKey;
+            _host = new ElementHost { Dock = DockStyle.Fill, Child = view };
             WireNavigation();
 
-            _host = new ElementHost { Dock = DockStyle.Fill, Child = _view };
             Controls.Add(_host);
             _host.BringToFront();
 
@@ -71,18 +74,18 @@ namespace MelsaFen
                 var dbo = new DBOperations();
                 USER u = user != null && user.Count > 0 ? user[0] : null;
                 string status = u?.STATUS ?? "";
-                _view.SetUserInfo(u?.USERNAME, status);
+                View.SetUserInfo(u?.USERNAME, status);
                 string flags = u != null && !DesktopClientRuntime.IsEkKasa ? dbo.GetUserDashboardFlags(u.ID) : null;
-                _view.ApplyCashierRestrictions(dbo,
+                View.ApplyCashierRestrictions(dbo,
                     string.Equals(status, "Kasiyer", StringComparison.OrdinalIgnoreCase), flags,
                     string.Equals(status, "Garson", StringComparison.OrdinalIgnoreCase));
                 // Ek kasada fiyat/katalog değişiklikleri ana kasada yapılır.
                 if (DesktopClientRuntime.IsEkKasa)
-                    _view.SetDashboardPriceTilesVisible(false);
+                    View.SetDashboardPriceTilesVisible(false);
                 // Kenar menüsü (katalog, kullanıcı, sistem) yalnız yöneticiye; kasiyer kutucuklarla çalışır.
                 bool admin = string.Equals(status, "Admin", StringComparison.OrdinalIgnoreCase);
-                _view.PopulateMenu(admin ? BuildSidebarGroups() : new List<SidebarMenuGroup>());
-                _view.RefreshYouTubeFeatureVisibility();
+                View.PopulateMenu(admin ? BuildSidebarGroups() : new List<SidebarMenuGroup>());
+                View.RefreshYouTubeFeatureVisibility();
             }
             catch (Exception ex)
             {
@@ -90,7 +93,7 @@ namespace MelsaFen
             }
             finally
             {
-                _view.HideStartupLoadingOverlay();
+                View.HideStartupLoadingOverlay();
             }
         }
 
@@ -110,7 +113,7 @@ namespace MelsaFen
         /// <summary>Renk şablonunu ana görünüme ve form zeminine uygular.</summary>
         public void ApplyGlobalThemePreset(string presetId)
         {
-            _view.ApplyUiPreset(presetId);
+            View.ApplyUiPreset(presetId);
             WpfThemePreset.GetSalesPageShellColors(presetId, ThemeHelper.IsDark, out System.Drawing.Color shell);
             BackColor = shell;
             _host.BackColor = shell;
@@ -119,7 +122,7 @@ namespace MelsaFen
         /// <summary>YouTube özelliği açılıp kapanınca kenar menüsü düğmesini günceller.</summary>
         public void RefreshYouTubeUi()
         {
-            _view.RefreshYouTubeFeatureVisibility();
+            View.RefreshYouTubeFeatureVisibility();
         }
 
         /// <summary>F5 çok satanlar, F7 toplu fiyat, F8 online zam: kutucuk görünürse onun akışı.</summary>
@@ -128,9 +131,9 @@ namespace MelsaFen
             if (shift || ctrl || alt)
                 return false;
             System.Windows.Controls.Button tile =
-                key == Keys.F5 ? _view.TileTopProducts :
-                key == Keys.F7 ? _view.TileTopluFiyat :
-                key == Keys.F8 ? _view.TileOnlineZam : null;
+                key == Keys.F5 ? View.TileTopProducts :
+                key == Keys.F7 ? View.TileTopluFiyat :
+                key == Keys.F8 ? View.TileOnlineZam : null;
             if (tile == null || !tile.IsVisible)
                 return false;
             tile.RaiseEvent(new System.Windows.RoutedEventArgs(System.Windows.Controls.Primitives.ButtonBase.ClickEvent, tile));

@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using MelsaFen.utils;
 using MelsaFen.Component.SaleOnCreditPages;
 using MelsaFen.Data.utils;
+using GardatixMessageBox = MelsaFen.utils.GardatixMessageBox;
 
 namespace MelsaFen
 {

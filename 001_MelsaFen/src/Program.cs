@@ -183,6 +183,8 @@ namespace MelsaFen
                 {
                     using (var firstUser = new AddFirstUser())
                         Application.Run(firstUser);
+                    if (NeedsFirstUser(dbo))
+                        return false;
                 }
             }
 

@@ -650,21 +650,9 @@ eklenmesi gerekmektedir.<o:p></o:p></span></p>
         /// <summary>Kaydet'te görünümde seçilen kullanım modu (MARKET / RESTAURANT); kayıtla birlikte yazılır.</summary>
         private string _pendingAppMode;
 
-        /// <summary>Formun üstüne ince vurgu şeridi çizilsin mi (kayıt görünümü kenara oturunca kapatılır).</summary>
-        public bool ShowTopAccentStrip { get; set; } = true;
-
         public RegisterPage()
         {
             InitializeComponent();
-        }
-
-        protected override void OnPaint(PaintEventArgs e)
-        {
-            base.OnPaint(e);
-            if (!ShowTopAccentStrip)
-                return;
-            using (var brush = new SolidBrush(ColorTranslator.FromHtml("#0195AE")))
-                e.Graphics.FillRectangle(brush, 0, 0, Width, 4);
         }
 
         [System.Runtime.InteropServices.DllImport("gdi32.dll")]
@@ -683,55 +671,13 @@ eklenmesi gerekmektedir.<o:p></o:p></span></p>
             var v = _wpfRegisterView;
             if (v == null)
                 return;
-            v.ShowFieldProblems(ValidateRequiredFields(
+            v.ShowFieldProblems(RegisterPageValidation.ValidateRequiredFields(
                 v.GetActualText(v.txtCompanyName), v.GetActualText(v.txtName), v.GetActualText(v.txtSurname),
                 v.GetActualText(v.txtPhone), v.GetActualText(v.txtEmail),
                 v.SelectedProvinceName, v.SelectedDistrictName, v.GetActualText(v.txtStreet), v.GetActualText(v.txtNo),
                 v.GetActualText(v.txtTaxNo), v.cmbCigaretteAlcohol.SelectedIndex,
                 v.GetActualText(v.txtCigaretteTapdk), v.GetActualText(v.txtAlcoholTapdk),
                 v.SelectedAppMode == "RESTAURANT", v.GetActualText(v.txtInstallerPhone)));
-        }
-
-        /// <summary>
-        /// Kayıt alanlarının hatalarını (kullanıcıya gösterilecek satırlar) döner; boş liste kayda hazır
-        /// demektir. <paramref name="tobaccoAlcoholIndex"/>: 0 yok, 1 sigara, 2 alkol, 3 sigara ve alkol.
-        /// </summary>
-        internal static System.Collections.Generic.List<string> ValidateRequiredFields(string companyName, string name,
-            string surname, string phone, string email, string province, string district, string street, string doorNo,
-            string taxNo, int tobaccoAlcoholIndex, string cigaretteTapdk, string alcoholTapdk, bool restaurant,
-            string installerPhone)
-        {
-            var problems = new System.Collections.Generic.List<string>();
-            void Check(FieldCheck c) { if (c.IsError) problems.Add(c.Message); }
-            void Describe(string problem) { if (!string.IsNullOrEmpty(problem)) problems.Add(problem); }
-
-            Check(RegisterFieldValidators.CheckCompanyName(companyName));
-            Check(RegisterFieldValidators.CheckPersonName(name, "Ad"));
-            Check(RegisterFieldValidators.CheckPersonName(surname, "Soyad"));
-            Describe(PhoneDisplayFormat.DescribeProblem(phone));
-            Check(RegisterFieldValidators.CheckEmail(email));
-            if (string.IsNullOrWhiteSpace(province) || string.IsNullOrWhiteSpace(district))
-                problems.Add("İl ve ilçe seçilmelidir.");
-            Check(RegisterFieldValidators.CheckStreet(street));
-            Check(RegisterFieldValidators.CheckDoorNumber(doorNo, out _, out _));
-            Describe(TurkishIdentityValidator.DescribeProblem(taxNo));
-            if (tobaccoAlcoholIndex == 1 || tobaccoAlcoholIndex == 3)
-                DescribeTapdk(problems, "Sigara", cigaretteTapdk, TapdkValidator.TapdkKind.Cigarette);
-            if (tobaccoAlcoholIndex == 2 || tobaccoAlcoholIndex == 3)
-                DescribeTapdk(problems, "Alkol", alcoholTapdk,
-                    restaurant ? TapdkValidator.TapdkKind.AlcoholRestaurant : TapdkValidator.TapdkKind.AlcoholRetail);
-            if (!string.IsNullOrWhiteSpace(installerPhone))
-                Describe(PhoneDisplayFormat.DescribeProblem(installerPhone));
-            return problems;
-        }
-
-        private static void DescribeTapdk(System.Collections.Generic.List<string> problems, string label, string value, TapdkValidator.TapdkKind kind)
-        {
-            var result = TapdkValidator.Validate(value, kind);
-            if (result.IsEmpty)
-                problems.Add(label + " Tapdk No gerekli. Örnek: " + TapdkValidator.ExampleFor(kind));
-            else if (!result.IsAcceptable)
-                problems.Add(label + " Tapdk No: " + result.Message);
         }
 
         /// <summary>
@@ -920,6 +866,54 @@ eklenmesi gerekmektedir.<o:p></o:p></span></p>
             preflight.ShowDialog();
             if (!preflight.Proceed)
                 metroTile2_Click(null, null);
+        }
+    }
+
+    /// <summary>
+    /// RegisterPage'in zorunlu alan denetimi (formdan ayrı: form WPF görünümü barındırır).
+    /// </summary>
+    public static class RegisterPageValidation
+    {
+        /// <summary>
+        /// Kayıt alanlarının hatalarını (kullanıcıya gösterilecek satırlar) döner; boş liste kayda hazır
+        /// demektir. <paramref name="tobaccoAlcoholIndex"/>: 0 yok, 1 sigara, 2 alkol, 3 sigara ve alkol.
+        /// </summary>
+        public static System.Collections.Generic.List<string> ValidateRequiredFields(string companyName, string name,
+            string surname, string phone, string email, string province, string district, string street, string doorNo,
+            string taxNo, int tobaccoAlcoholIndex, string cigaretteTapdk, string alcoholTapdk, bool restaurant,
+            string installerPhone)
+        {
+            var problems = new System.Collections.Generic.List<string>();
+            void Check(FieldCheck c) { if (c.IsError) problems.Add(c.Message); }
+            void Describe(string problem) { if (!string.IsNullOrEmpty(problem)) problems.Add(problem); }
+
+            Check(RegisterFieldValidators.CheckCompanyName(companyName));
+            Check(RegisterFieldValidators.CheckPersonName(name, "Ad"));
+            Check(RegisterFieldValidators.CheckPersonName(surname, "Soyad"));
+            Describe(PhoneDisplayFormat.DescribeProblem(phone));
+            Check(RegisterFieldValidators.CheckEmail(email));
+            if (string.IsNullOrWhiteSpace(province) || string.IsNullOrWhiteSpace(district))
+                problems.Add("İl ve ilçe seçilmelidir.");
+            Check(RegisterFieldValidators.CheckStreet(street));
+            Check(RegisterFieldValidators.CheckDoorNumber(doorNo, out _, out _));
+            Describe(TurkishIdentityValidator.DescribeProblem(taxNo));
+            if (tobaccoAlcoholIndex == 1 || tobaccoAlcoholIndex == 3)
+                DescribeTapdk(problems, "Sigara", cigaretteTapdk, TapdkValidator.TapdkKind.Cigarette);
+            if (tobaccoAlcoholIndex == 2 || tobaccoAlcoholIndex == 3)
+                DescribeTapdk(problems, "Alkol", alcoholTapdk,
+                    restaurant ? TapdkValidator.TapdkKind.AlcoholRestaurant : TapdkValidator.TapdkKind.AlcoholRetail);
+            if (!string.IsNullOrWhiteSpace(installerPhone))
+                Describe(PhoneDisplayFormat.DescribeProblem(installerPhone));
+            return problems;
+        }
+
+        private static void DescribeTapdk(System.Collections.Generic.List<string> problems, string label, string value, TapdkValidator.TapdkKind kind)
+        {
+            var result = TapdkValidator.Validate(value, kind);
+            if (result.IsEmpty)
+                problems.Add(label + " Tapdk No gerekli. Örnek: " + TapdkValidator.ExampleFor(kind));
+            else if (!result.IsAcceptable)
+                problems.Add(label + " Tapdk No: " + result.Message);
         }
     }
 }

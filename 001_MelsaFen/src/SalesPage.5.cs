@@ -327,13 +327,14 @@ namespace MelsaFen
                                     // from the device before returning. Without this, the device
                                     // would keep an orphan basket while the cart stays on screen
                                     // for another try.
-                                    if (odealWait.PollResult == "USER_CANCEL" || odealWait.PollResult == "CANCELLED")
+                                    if (odealWait.PollResult != "COMPLETED")
                                     {
                                         await OdealIntegrationHelper.DeleteBasketAsync(basketId);
                                         string cancelMsg = odealWait.PollResult == "CANCELLED" ? "Cihaz ödemeyi iptal etti. Sepetiniz korundu — başka bir ödeme yöntemi seçebilirsiniz." : "Ödeme tamamlanmadı. Sepetiniz korundu — başka bir ödeme yöntemi seçebilirsiniz.";
                                         MelsaFen.utils.GardatixMessageBox.GardatixMessageBox.Show(this, "\n\n" + cancelMsg, "İptal", MessageBoxButtons.OK, MessageBoxIcon.Asterisk, true);
                                         return;
                                     }
+                                    paidOnDevice = true;
                                 }
                                 finally
                                 {

@@ -44,7 +44,18 @@ namespace MelsaFen
         private int printControl;
         private bool _saleInProgress;
         private int _saleOperationDepth;
-        private WpfSalesView _wpfView;
+        // Kasiyerin gördüğü WPF görünümü formdaki ElementHost'un içindedir (WpfThemeRuntime de onu
+        // böyle bulur); WPF tipli alan tutulmaz, böylece sınıf WPF olmayan ortamda da yüklenir.
+        private WpfSalesView _wpfView
+        {
+            get
+            {
+                foreach (ElementHost host in Controls.OfType<ElementHost>())
+                    if (host.Child is WpfSalesView view)
+                        return view;
+                return null;
+            }
+        }
         // Ödenecek tutar (sepet toplamı, 2 hane); totalAmountlabel1 bunun metnidir.
         private double totalAmountlabel2;
         private bool quicksalesstatuschange, quicksalesstatuseditactive;
@@ -59,8 +70,9 @@ namespace MelsaFen
         private Font QuickSalesFont = new Font("Segoe UI", 10F, FontStyle.Bold);
         private bool Inhibit;
         private bool isOctopusSystem;
-        private string IpNumber = WpfOctopusSocketSettingWindow.IpNumber;
-        private int Port = Convert.ToInt32(WpfOctopusSocketSettingWindow.Port);
+        // Octopus soket adresi; ayar penceresinin varsayılanları (pictureBox3 ile değiştirilir).
+        private string IpNumber = "127.0.0.1";
+        private int Port = 28015;
         private string Gelen = "";
         private SerialScaleReader _scaleReader;
         private Timer _scaleUiTimer;
@@ -83,8 +95,7 @@ namespace MelsaFen
         private void InitializeWpfOverlay()
         {
             Program.EnsureWpfApplicationForHybridHost();
-            _wpfView = new WpfSalesView();
-            ElementHost host = new ElementHost { Dock = DockStyle.Fill, Child = _wpfView, BackColor = BackColor };
+            ElementHost host = new ElementHost { Dock = DockStyle.Fill, Child = new WpfSalesView(), BackColor = BackColor };
             Controls.Add(host);
             host.BringToFront();
 
@@ -275,7 +286,8 @@ namespace MelsaFen
             metroTabControl1.TabPages.RemoveAt(index);
             for (int i = 0; i < cart.Count; i++)
                 metroTabControl1.TabPages[i].Text = (i + 1) + ". Satış Ekranı";
-            int next = Math.Max(0, index - 1);
+            // Açık kalan sekme korunur; kapanan sekme açıksa bir öncekine geçilir.
+            int next = selectedPage > index ? selectedPage - 1 : selectedPage == index ? Math.Max(0, index - 1) : selectedPage;
             metroTabControl1.SelectedIndex = next;
             Inhibit = false;
             SelectSalesPage(next);

@@ -14,7 +14,7 @@ namespace MelsaFen
     /// Stok listesi (WinForms): GetAllProducts ile filtrelenmiş ürünler, STOCKPAGEPAGINATION açıksa sayfalı.
     /// Ürün bul / düzenle / geçmiş pencereleri buradan açılır; filtre penceresi filterStockList ile listeyi yeniler.
     /// </summary>
-    public class StockPage : MetroForm
+    public partial class StockPage : MetroForm
     {
         /// <summary>Sayfalama açıkken bir sayfadaki ürün sayısı.</summary>
         internal const int PageSize = 100;
@@ -48,6 +48,7 @@ namespace MelsaFen
             lblPage = new Label { AutoSize = true, Padding = new Padding(6, 8, 6, 0) };
             bar.Controls.Add(lblPage);
             AddButton(bar, "▶", (s, e) => ShowPage(currentPage + 1));
+            AddStockActions(bar);
 
             Controls.Add(grid);
             Controls.Add(bar);
@@ -87,6 +88,9 @@ namespace MelsaFen
                 foreach (DataGridViewRow r in grid.Rows)
                     if (((StockList)r.DataBoundItem).BARCODE == selected) { r.Selected = true; grid.CurrentCell = r.Cells[0]; break; }
         }
+
+        /// <summary>Katalog / içe-dışa aktarma düğmeleri (StockPage.Actions.cs).</summary>
+        partial void AddStockActions(FlowLayoutPanel bar);
 
         public void ApplyTheme()
         {

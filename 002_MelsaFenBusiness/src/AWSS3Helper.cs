@@ -52,6 +52,7 @@ namespace MelsaFen.Business
                 ReadWriteTimeout = TimeSpan.FromMinutes(45)
             };
 
+            PointAtServiceUrl(_s3Config);
             _client = new AmazonS3Client(_awsCredentials, _s3Config);
             _utility = new TransferUtility(_client);
         }
@@ -66,6 +67,7 @@ namespace MelsaFen.Business
                 ReadWriteTimeout = TimeSpan.FromSeconds(6)
             };
 
+            PointAtServiceUrl(config);
             AmazonS3Client _s3Client = new AmazonS3Client(cred, config);
             GetObjectRequest getObjectRequest = new GetObjectRequest();
             if (subDirectoryInBucket == "" || subDirectoryInBucket == null)//when read xml
@@ -156,7 +158,16 @@ namespace MelsaFen.Business
             return true;
         }
 
-        private static string apiBackupLogUrl = "https://logs.example/api/BackupLog/AddBackupLog";
+        /// <summary>SETTINGS BACKUP_S3_URL verilmişse S3 istekleri bölge adresi yerine o adrese (yol biçiminde) gider.</summary>
+        private static void PointAtServiceUrl(AmazonS3Config config)
+        {
+            string serviceUrl = ServerHelper.Setting("BACKUP_S3_URL", "");
+            if (serviceUrl.Length == 0) return;
+            config.ServiceURL = serviceUrl;
+            config.ForcePathStyle = true;
+        }
+
+        private static string apiBackupLogUrl => ServerHelper.Setting("BACKUP_LOG_URL", "https://logs.example") + "/api/BackupLog/AddBackupLog";
         public static bool SendBackupLog(string company_id, bool backupstatus, string backup_method, string protocol_or_port, string errormessage, string url)
         {
             var parameters = new BackupLogRequest()

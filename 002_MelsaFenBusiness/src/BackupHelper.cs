@@ -491,6 +491,8 @@ namespace MelsaFen.Business
                             else if (colNames.Contains("DATE")) dateCol = "DATE";
                             else if (colNames.Contains("INVOICEDATE")) dateCol = "INVOICEDATE";
                             else if (colNames.Contains("PAYMENTDATE")) dateCol = "PAYMENTDATE";
+                            else if (colNames.Contains("TIMESTAMP")) dateCol = "TIMESTAMP";
+                            else if (colNames.Contains("CREATEDDATE")) dateCol = "CREATEDDATE";
 
                             if (dateCol != null)
                             {
@@ -694,7 +696,7 @@ namespace MelsaFen.Business
                 {
                     // The temp folder's creation time is used as the age of the last attempt. A
                     // folder younger than 2 hours is taken to mean a backup ran recently, and the
-                    // method returns true without doing anything.
+                    // method returns false (no backup ran) without doing anything.
                     TimeSpan ts = DateTime.Now - File.GetCreationTime(FileProps.BackupTempFolder);
                     if (ts.TotalHours >= 2)
                     {
@@ -706,7 +708,8 @@ namespace MelsaFen.Business
                         }
                         return true;
                     }
-                    return true;
+                    error = "Son 2 saat içinde yedekleme yapıldı; yeni yedek alınmadı.";
+                    return false;
                 }
                 else
                 {
@@ -753,7 +756,8 @@ namespace MelsaFen.Business
 
                 // -mx=5 sets the compression level, and -y answers yes to any prompt, so the
                 // process never waits for input.
-                string arguments = string.Format("a -t7z \"{0}\" \"{1}\" -mx=5 -y", fileName, sourceFile);
+                // 7z is a native program: under Mono (MONO_IOMAP) the paths' backslashes become the system's separator.
+                string arguments = string.Format("a -t7z \"{0}\" \"{1}\" -mx=5 -y", fileName, sourceFile).Replace('\\', Path.DirectorySeparatorChar);
                 WriteLog("BackupHelper: Starting 7z.exe process with args: " + arguments);
 
                 ProcessStartInfo psi = new ProcessStartInfo();

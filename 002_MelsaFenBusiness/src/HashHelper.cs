@@ -91,19 +91,24 @@ namespace MelsaFen.Business
             string processorId = string.Empty;
             string uuid = string.Empty;
 
-            ManagementObjectSearcher mos = new ManagementObjectSearcher("SELECT ProcessorId FROM Win32_Processor");
-            foreach (ManagementObject mo in mos.Get())
+            // Mono has no WMI (NotImplementedException): there the IDs rest on the company fields alone.
+            try
             {
-                processorId = (string)mo["ProcessorId"];
-                break;
-            }
+                ManagementObjectSearcher mos = new ManagementObjectSearcher("SELECT ProcessorId FROM Win32_Processor");
+                foreach (ManagementObject mo in mos.Get())
+                {
+                    processorId = (string)mo["ProcessorId"];
+                    break;
+                }
 
-            ManagementObjectSearcher mos_ = new ManagementObjectSearcher("SELECT UUID FROM Win32_ComputerSystemProduct");
-            foreach (ManagementObject mo in mos_.Get())
-            {
-                uuid = (string)mo["UUID"];
-                break;
+                ManagementObjectSearcher mos_ = new ManagementObjectSearcher("SELECT UUID FROM Win32_ComputerSystemProduct");
+                foreach (ManagementObject mo in mos_.Get())
+                {
+                    uuid = (string)mo["UUID"];
+                    break;
+                }
             }
+            catch (NotImplementedException) { }
 
             string company1 = company[0] + company[1] + company[2] + "h" + company[3] + company[4] + "t" + company[5] + company[6] + "K";
             string idString = "t" + processorId.Trim().Replace("1", "8") + uuid.Trim().Replace("3", "6") + "x" + company1;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Data.SqlServerCe;
 using System.Xml;
 using System.Diagnostics;
 using System.IO;
@@ -325,6 +326,28 @@ namespace MelsaFen.Business
                 }
             }
             return result;
+        }
+        /// <summary>
+        /// Sunucu adresi ayarı: SETTINGS tablosunda [KEY] satırı varsa onun değeri, yoksa (ya da
+        /// veritabanı okunamazsa) koddaki varsayılan adres.
+        /// </summary>
+        internal static string Setting(string key, string defaultValue)
+        {
+            try
+            {
+                using (var conn = new SqlCeConnection(FileProps.ConnString))
+                using (var cmd = new SqlCeCommand("SELECT [VALUE] FROM SETTINGS WHERE [KEY] = @key", conn))
+                {
+                    cmd.Parameters.AddWithValue("@key", key);
+                    conn.Open();
+                    var value = cmd.ExecuteScalar() as string;
+                    return string.IsNullOrWhiteSpace(value) ? defaultValue : value.Trim();
+                }
+            }
+            catch (Exception)
+            {
+                return defaultValue;
+            }
         }
         public static void OnDownloading(ulong downloaded, long totalbytes)
         {

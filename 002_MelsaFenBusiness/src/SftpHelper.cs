@@ -79,7 +79,7 @@ namespace MelsaFen.Business
 
         public delegate void UploadProgressChanged(ulong uploadedBytes);
         static readonly HttpClient httpclient = new HttpClient();
-        static string apiBackupLogUrl = "https://backup-api.example/api/BackupLog/AddBackupLog";
+        static string apiBackupLogUrl => ServerHelper.Setting("BACKUP_API_URL", "https://backup-api.example") + "/api/BackupLog/AddBackupLog";
         public bool UploadFile(string sourcePath, string destinationPath, string company_id, UploadProgressChanged callback = null)
         {
             bool result = false;

@@ -3,7 +3,8 @@
 // GETDATE() → local time, @@IDENTITY → last_insert_rowid(), N'…' → '…', + next to a string → ||,
 // INFORMATION_SCHEMA views → sqlite_master/pragma look-ups, IDENTITY columns → INTEGER PRIMARY KEY
 // AUTOINCREMENT, identity reseed → sqlite_sequence, text columns COLLATE NOCASE (SQL CE compares
-// text case-insensitively), SET IDENTITY_INSERT dropped (SQLite takes explicit ids as they are).
+// text case-insensitively), SET IDENTITY_INSERT dropped (SQLite takes explicit ids as they are),
+// keywords after "alias." bracketed, CASE … THEN '' ELSE <DATETIME column> → 1900-01-01 for the ''.
 using System.Collections.Generic;
 using System.Data.SQLite;
 using System.Linq;
@@ -110,11 +111,41 @@ namespace System.Data.SqlServerCe
                         sb.Append(' ');
                     }
                 }
+                else if (tok.Kind == K.Word && tok.Text.IndexOf('.') > 0 && !char.IsDigit(tok.Text[0]))
+                    sb.Append(string.Join(".", tok.Text.Split('.').Select((p, n) => n > 0 && Keywords.Contains(p) ? "[" + p + "]" : p)));  // A.LIMIT → A.[LIMIT]
                 else sb.Append(tok.Text);
             }
             if (limits.TryGetValue(0, out string last)) sb.Append(" LIMIT ").Append(last);
-            return Ddl(sb.ToString());
+            return Ddl(EmptyDates(sb.ToString(), con));
         }
+
+        /// <summary>SQLite keywords: SQL CE takes them as column names after "alias.", SQLite only when quoted.</summary>
+        private static readonly HashSet<string> Keywords = new HashSet<string>((
+            "ABORT ACTION ADD AFTER ALL ALTER ALWAYS ANALYZE AND AS ASC ATTACH AUTOINCREMENT BEFORE BEGIN BETWEEN BY CASCADE CASE CAST CHECK COLLATE COLUMN COMMIT " +
+            "CONFLICT CONSTRAINT CREATE CROSS CURRENT CURRENT_DATE CURRENT_TIME CURRENT_TIMESTAMP DATABASE DEFAULT DEFERRABLE DEFERRED DELETE DESC DETACH DISTINCT DO DROP " +
+            "EACH ELSE END ESCAPE EXCEPT EXCLUDE EXCLUSIVE EXISTS EXPLAIN FAIL FILTER FIRST FOLLOWING FOR FOREIGN FROM FULL GENERATED GLOB GROUP GROUPS HAVING IF IGNORE " +
+            "IMMEDIATE IN INDEX INDEXED INITIALLY INNER INSERT INSTEAD INTERSECT INTO IS ISNULL JOIN KEY LAST LEFT LIKE LIMIT MATCH MATERIALIZED NATURAL NO NOT NOTHING " +
+            "NOTNULL NULL NULLS OF OFFSET ON OR ORDER OTHERS OUTER OVER PARTITION PLAN PRAGMA PRECEDING PRIMARY QUERY RAISE RANGE RECURSIVE REFERENCES REGEXP REINDEX " +
+            "RELEASE RENAME REPLACE RESTRICT RETURNING RIGHT ROLLBACK ROW ROWS SAVEPOINT SELECT SET TABLE TEMP TEMPORARY THEN TIES TO TRANSACTION TRIGGER UNBOUNDED " +
+            "UNION UNIQUE UPDATE USING VACUUM VALUES VIEW VIRTUAL WHEN WHERE WINDOW WITH WITHOUT").Split(' '), StringComparer.OrdinalIgnoreCase);
+
+        private static readonly Regex EmptyThen = new Regex(@"\bTHEN\s+''\s+ELSE\s+(?:(\w+)\.)?(\w+)\s+END\b", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+
+        /// <summary>
+        /// SQL CE types a CASE that mixes '' with a DATETIME column as DATETIME, so the '' reads back as
+        /// 1900-01-01; here the '' becomes that date whenever the ELSE column is declared DATETIME.
+        /// </summary>
+        private static string EmptyDates(string sql, SQLiteConnection con) => sql.IndexOf("''", StringComparison.Ordinal) < 0 ? sql : EmptyThen.Replace(sql, m =>
+        {
+            string alias = m.Groups[1].Value;
+            Match from = Regex.Match(sql, alias.Length > 0 ? @"\b(?:FROM|JOIN)\s+\[?(\w+)\]?\s+(?:AS\s+)?" + alias + @"\b" : @"\bFROM\s+\[?(\w+)", RegexOptions.IgnoreCase);
+            using (var c = new SQLiteCommand("SELECT type FROM pragma_table_info(@t) WHERE name = @c COLLATE NOCASE", con))
+            {
+                c.Parameters.AddWithValue("@t", from.Success ? from.Groups[1].Value : alias);
+                c.Parameters.AddWithValue("@c", m.Groups[2].Value);
+                return c.ExecuteScalar() is string type && type.StartsWith("DATETIME", StringComparison.OrdinalIgnoreCase) ? m.Value.Replace("''", "'1900-01-01 00:00:00'") : m.Value;
+            }
+        });
 
         private const string NoOp = "SELECT 0 WHERE 0";
 

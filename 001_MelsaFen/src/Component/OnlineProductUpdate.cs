@@ -300,12 +300,12 @@ namespace MelsaFen.Component
                     var productList = productsGridView.Rows.OfType<DataGridViewRow>().Select(r => r.Cells.OfType<DataGridViewCell>().Select(c => c.Value).ToArray()).ToList();
 
                     Logger.Info("BasketProductUpdate", "UpdateButton ");
-                    int number = productList.Count;
+                    int number = -1;
                     foreach (Object[] dataRow in productList)
                     {
-                        // number counts down from Rows.Count, so the grid is walked from the
-                        // bottom row upwards while productList is walked from the top.
-                        --number;
+                        // number is the grid index of dataRow, so the row that is saved is the
+                        // row that is coloured and reset below.
+                        ++number;
                         // Only ticked rows whose suggested price text differs from the current
                         // price text are saved. The comparison uses the ToString forms of cell 6
                         // and cell 4, so 12 and 12.0 stored as different types would count as a
@@ -617,7 +617,7 @@ namespace MelsaFen.Component
             this.refreshListButton.Size = new System.Drawing.Size(176, 114);
             this.refreshListButton.Style = MetroFramework.MetroColorStyle.Blue;
             this.refreshListButton.TabIndex = 69;
-            this.refreshListButton.Text = "Listeyi Yenile [F2]";
+            this.refreshListButton.Text = "Listeyi Yenile [F3]";
             this.refreshListButton.TextAlign = System.Drawing.ContentAlignment.BottomCenter;
             this.refreshListButton.TileImage = global::MelsaFen.Properties.Resources.real_timex64;
             this.refreshListButton.TileImageAlign = System.Drawing.ContentAlignment.TopCenter;
@@ -648,7 +648,7 @@ namespace MelsaFen.Component
             this.editProductButton.Size = new System.Drawing.Size(177, 114);
             this.editProductButton.Style = MetroFramework.MetroColorStyle.Blue;
             this.editProductButton.TabIndex = 68;
-            this.editProductButton.Text = "Ürün Düzenle [F3]";
+            this.editProductButton.Text = "Ürün Düzenle [F2]";
             this.editProductButton.TextAlign = System.Drawing.ContentAlignment.BottomCenter;
             this.editProductButton.TileImage = global::MelsaFen.Properties.Resources.productEdit;
             this.editProductButton.TileImageAlign = System.Drawing.ContentAlignment.TopCenter;

@@ -198,11 +198,11 @@ namespace MelsaFen.DataAccess
                 var resp = Api().GetAsync("analiz/company").GetAwaiter().GetResult();
                 var c = new COMPANY
                 {
-                    ID = resp["id"]?.ToString() ?? resp["licenseId"]?.ToString() ?? "1",
+                    ID = resp["id"]?.ToString() ?? resp["licenceId"]?.ToString() ?? "1",
                     COMPANYNAME = resp["companyName"]?.ToString() ?? cfg?.CompanyName ?? "",
                     CONTACTMOBILE = resp["contactMobile"]?.ToString() ?? "",
-                    LICENSEKEY = resp["licenseKey"]?.ToString() ?? "REMOTE",
-                    LICENSEID = resp["licenseId"]?.ToString() ?? "",
+                    LICENSEKEY = resp["licenceKey"]?.ToString() ?? "REMOTE",
+                    LICENSEID = resp["licenceId"]?.ToString() ?? "",
                     REGISTRATIONDATE = DateTime.Now
                 };
                 // A company name received from the server is stored locally, so the fallback below
@@ -255,16 +255,16 @@ namespace MelsaFen.DataAccess
                     // unit name defaults to empty.
                     _kgUnit = new UNITDIMENSION
                     {
-                        UNITID = ToInt(kg["unitId"] ?? kg["UNITID"]),
+                        UNITID = ToInt(kg["id"] ?? kg["UNITID"]),
                         NAME = kg["name"]?.ToString() ?? "KG"
                     };
                 }
-                var su = json["barcodeScalesUnit"] as Newtonsoft.Json.Linq.JObject;
+                var su = json["scalesBarcodeUnit"] as Newtonsoft.Json.Linq.JObject;
                 if (su != null)
                 {
                     _scalesUnit = new UNITDIMENSION
                     {
-                        UNITID = ToInt(su["unitId"] ?? su["UNITID"]),
+                        UNITID = ToInt(su["id"] ?? su["UNITID"]),
                         NAME = su["name"]?.ToString() ?? ""
                     };
                 }

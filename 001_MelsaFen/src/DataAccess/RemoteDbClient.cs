@@ -229,9 +229,10 @@ namespace MelsaFen.DataAccess
         public static void DeleteAccount(int id) => Send("POST", "cari/toplusil", new[] { id.ToString(CultureInfo.InvariantCulture) });
 
         /// <summary>Ana kasa adla arar; tür, durum, telefon ve bakiye filtreleri burada uygulanır.</summary>
-        public static List<ReportAccounts> GetAccountsReport(int filteredType, string filteredName, int filteredStatus, string filteredPhone, int filteredTotal)
+        public static List<ReportAccounts> GetAccountsReport(int filteredType, string filteredName, int filteredStatus, string filteredPhone, int filteredTotal,
+            DesktopClientConfig cfg = null)
         {
-            return Get("cari?search=" + Esc(filteredName)).Select(j => new ReportAccounts
+            return Get("cari?search=" + Esc(filteredName), cfg).Select(j => new ReportAccounts
             {
                 ID = Int(j["id"]), TYPE = Int(j["type"]), NAME = Str(j["name"]), PHONE = Str(j["phone"]),
                 LIMIT = Dbl(j["limit"]), STATUS = Int(j["status"]), ACCOUNTHISTORYPRICE = Dbl(j["balance"])

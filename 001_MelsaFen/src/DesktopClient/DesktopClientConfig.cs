@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Newtonsoft.Json;
 
@@ -23,6 +24,7 @@ namespace MelsaFen.DesktopClient
         public string UserId { get; set; }
         public string LastUsername { get; set; }
         public bool IsHqMode { get; set; }
+        public List<HqBranchEntry> Branches { get; set; }
 
         /// <summary>Eşleşmiş sayılır: etkin ve API adresi, mağaza, cihaz anahtarı dolu.</summary>
         [JsonIgnore]
@@ -31,9 +33,33 @@ namespace MelsaFen.DesktopClient
                                 && !string.IsNullOrWhiteSpace(StoreId)
                                 && !string.IsNullOrWhiteSpace(DeviceToken);
 
-        /// <summary>IsHqMode yalnızca bir şube bağlanınca işaretlenir (Şube bağla).</summary>
         [JsonIgnore]
-        public bool IsHqWithBranches => IsHqMode;
+        public bool IsHqWithBranches => IsHqMode && GetBranches().Count > 0;
+
+        public List<HqBranchEntry> GetBranches()
+        {
+            return Branches ?? (Branches = new List<HqBranchEntry>());
+        }
+
+        /// <summary>Aynı şube (BranchId) yeniden bağlanırsa kaydı yenilenir, yoksa eklenir.</summary>
+        public void UpsertBranch(HqBranchEntry branch)
+        {
+            var list = GetBranches();
+            int i = list.FindIndex(b => string.Equals(b.BranchId, branch.BranchId, StringComparison.OrdinalIgnoreCase));
+            if (i >= 0) list[i] = branch;
+            else list.Add(branch);
+        }
+
+        /// <summary>Kasanın uzak çağrıları bu şubeye gider (eşleşme bilgisi şubeninki olur).</summary>
+        public void ApplyBranchAsActive(HqBranchEntry branch)
+        {
+            ApiBaseUrl = branch.ApiBaseUrl;
+            StoreId = branch.BranchId;
+            DeviceId = branch.DeviceId;
+            DeviceToken = branch.DeviceToken;
+            CompanyName = branch.DisplayName;
+            LocalHealthUrl = branch.LocalHealthUrl;
+        }
 
         public static string FilePath =>
             Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),

@@ -125,7 +125,7 @@ namespace MelsaFen.DesktopClient
             dock.Children.Add(scroll);
 
             Content = dock;
-            WpfToolWindowTheme.Prepare(this, includeLocalTheme: true);
+            WpfToolWindowTheme.Prepare(this, true);
             // The health check runs once on load and only updates the status line; it does not
             // block login.
             Loaded += async (s, e) =>

@@ -289,7 +289,7 @@ namespace MelsaFen.MobileBridge
                     sdfBase64 = Convert.ToBase64String(gz),
                     applicationMode = RestaurantMode.CurrentMode,
                     restaurantMode = RestaurantMode.IsRestaurantMode,
-                    storeId = _store != null ? _store.CompanyName : null
+                    storeId = _store != null ? _store.StoreId : null
                 });
             }
             catch (Exception ex)
@@ -772,8 +772,9 @@ namespace MelsaFen.MobileBridge
                 BridgeJsonHelper.Dbl(body, "salePrice", "SalePrice"),
                 BridgeJsonHelper.Dbl(body, "buyingPrice", "BuyingPrice"),
                 BridgeJsonHelper.Dbl(body, 20.0, "kdv", "Kdv"),
-                false,
-                BridgeJsonHelper.Int(body, 5, "criticalLevel", "CriticalLevel"), 0, 0, 0, 0);
+                BridgeJsonHelper.Int(body, "yerli", "Yerli") != 0,
+                BridgeJsonHelper.Int(body, 5, "criticalLevel", "CriticalLevel"), BridgeJsonHelper.Dbl(body, "salesPrice2"),
+                BridgeJsonHelper.Dbl(body, "salesPrice3"), BridgeJsonHelper.Dbl(body, "salesPrice4"), BridgeJsonHelper.Dbl(body, "salesPrice5"));
             return BridgeHttpResult.Ok(new { ok = true });
         }
 
@@ -783,8 +784,9 @@ namespace MelsaFen.MobileBridge
             var bc = barcode?.Trim();
             var cur = db.GetProduct(bc);
             if (cur == null || cur.DELETED) return BridgeHttpResult.Text(404, "Ürün bulunamadı.");
+            var name = BridgeJsonHelper.Str(body, "name", "Name");
             var ok = db.UpdateBarcodeDimension(bc, bc,
-                BridgeJsonHelper.Str(body, "name", "Name", cur.NAME),
+                name.Length > 0 ? name : cur.NAME,
                 BridgeJsonHelper.Int(body, cur.CATID, "catId", "CatId"),
                 BridgeJsonHelper.Int(body, cur.SUBCATID, "subCatId", "SubCatId"),
                 BridgeJsonHelper.Int(body, cur.BRANDID, "brandId", "BrandId"),
@@ -793,9 +795,10 @@ namespace MelsaFen.MobileBridge
                 BridgeJsonHelper.Dbl(body, cur.SALESPRICE, "salePrice", "SalePrice"),
                 BridgeJsonHelper.Dbl(body, cur.BUYINGPRICE, "buyingPrice", "BuyingPrice"),
                 BridgeJsonHelper.Dbl(body, cur.KDV, "kdv", "Kdv"),
-                cur.YERLI,
+                BridgeJsonHelper.Int(body, cur.YERLI ? 1 : 0, "yerli", "Yerli") != 0,
                 BridgeJsonHelper.Int(body, cur.CRITICALSTOCK, "criticalLevel", "CriticalLevel"),
-                cur.SALESPRICE2 ?? 0, cur.SALESPRICE3 ?? 0, cur.SALESPRICE4 ?? 0, cur.SALESPRICE5 ?? 0);
+                BridgeJsonHelper.Dbl(body, cur.SALESPRICE2 ?? 0, "salesPrice2"), BridgeJsonHelper.Dbl(body, cur.SALESPRICE3 ?? 0, "salesPrice3"),
+                BridgeJsonHelper.Dbl(body, cur.SALESPRICE4 ?? 0, "salesPrice4"), BridgeJsonHelper.Dbl(body, cur.SALESPRICE5 ?? 0, "salesPrice5"));
             if (!ok) return BridgeHttpResult.Text(500, "Güncelleme başarısız.");
             return BridgeHttpResult.Ok(new { ok = true });
         }
@@ -972,20 +975,28 @@ namespace MelsaFen.MobileBridge
                     out var accountId))
                 return BridgeHttpResult.Text(400, "accountId gerekli.");
             var db = new DBOperations();
-            DBOperations.activeUser = session?.UserId ?? DBOperations.activeUser;
             long transactionId = -1;
             var txStr = BridgeJsonHelper.Str(body, "transactionId", "TransactionId", "transactionid");
             if (!string.IsNullOrWhiteSpace(txStr))
                 long.TryParse(txStr, NumberStyles.Integer, CultureInfo.InvariantCulture, out transactionId);
             var invoiceId = BridgeJsonHelper.Int(body, -1, "invoiceId", "InvoiceId", "invoiceid");
-            db.AddAccountHistory(accountId,
-                BridgeJsonHelper.Date(body, "timestamp", "Timestamp"),
-                BridgeJsonHelper.Int(body, 1, "type", "Type"),
-                BridgeJsonHelper.Int(body, 0, "paymentstatus", "paymentStatus", "PaymentStatus"),
-                BridgeJsonHelper.Dbl(body, "price", "Price"),
-                BridgeJsonHelper.Str(body, "note", "Note"),
-                transactionId,
-                invoiceId);
+            var prev = DBOperations.activeUser;
+            DBOperations.activeUser = session?.UserId ?? DBOperations.activeUser;
+            try
+            {
+                db.AddAccountHistory(accountId,
+                    BridgeJsonHelper.Date(body, "timestamp", "Timestamp"),
+                    BridgeJsonHelper.Int(body, 1, "type", "Type"),
+                    BridgeJsonHelper.Int(body, 0, "paymentstatus", "paymentStatus", "PaymentStatus"),
+                    BridgeJsonHelper.Dbl(body, "price", "Price"),
+                    BridgeJsonHelper.Str(body, "note", "Note"),
+                    transactionId,
+                    invoiceId);
+            }
+            finally
+            {
+                DBOperations.activeUser = prev;
+            }
             return BridgeHttpResult.Ok(new { ok = true });
         }
 
@@ -1286,8 +1297,13 @@ namespace MelsaFen.MobileBridge
                 return BridgeHttpResult.Text(400, "transactionId gerekli.");
 
             var db = new DBOperations();
+            var prev = DBOperations.activeUser;
             DBOperations.activeUser = session.UserId > 0 ? session.UserId : DBOperations.activeUser;
-            if (!db.DeleteSalesTransactionLocal(tid, out var err))
+            string err;
+            bool deleted;
+            try { deleted = db.DeleteSalesTransactionLocal(tid, out err); }
+            finally { DBOperations.activeUser = prev; }
+            if (!deleted)
                 return BridgeHttpResult.Text(400, string.IsNullOrWhiteSpace(err) ? "Fiş silinemedi." : err);
             return BridgeHttpResult.Ok(new { ok = true, transactionId = tid });
         }
@@ -1441,8 +1457,10 @@ namespace MelsaFen.MobileBridge
                 total += qty * price;
             }
 
+            var prev = DBOperations.activeUser;
             DBOperations.activeUser = session?.UserId ?? DBOperations.activeUser;
-            db.AddAccountHistory(accountId, createDate, 3, 0, total, "", -1, newId);
+            try { db.AddAccountHistory(accountId, createDate, 3, 0, total, "", -1, newId); }
+            finally { DBOperations.activeUser = prev; }
             return BridgeHttpResult.Ok(new { ok = true, invoiceId = newId });
         }
 

@@ -193,18 +193,9 @@ namespace MelsaFen.MobileBridge
                     RaiseStateChanged();
                     break;
                 case "request":
-                    send(JsonConvert.SerializeObject(HandleRequest(msg)));
+                    send(BridgeRequestRouter.Handle(msg, store).ToString(Formatting.None));
                     break;
             }
-        }
-
-        /// <summary>
-        /// Gateway'in yönlendirdiği API isteği. Rotaların işleyicisi (BridgeApiHandlers) masaüstü köprüsü
-        /// işiyle bağlanır; o zamana dek istek 503 ile açıkça reddedilir.
-        /// </summary>
-        private static object HandleRequest(JObject msg)
-        {
-            return new { type = "response", id = (string)msg["id"], status = 503, body = new { error = "Köprü API işleyicisi bu sürümde bağlı değil." } };
         }
 
         /// <summary>

@@ -8,8 +8,6 @@ using System.Windows;
 using ClosedXML.Excel;
 using Microsoft.Win32;
 
-[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("MelsaFen.Tests")]
-
 namespace MelsaFen.utils
 {
     /// <summary>

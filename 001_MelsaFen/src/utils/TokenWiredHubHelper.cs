@@ -125,12 +125,12 @@ namespace MelsaFen.utils
         {
             if (!TryEnsureHubReady(company)) return 0;
             _salesScreenClosedHint = false;
+            string _;
+            _saleSignals.TryRemove(StripHub(basketId), out _);
             int r = Convert.ToInt32(Call("SendBasket", basketJson), CultureInfo.InvariantCulture);
             if (r == 1)
             {
                 _lastSuccessfulWireBasketJson = basketJson;
-                string _;
-                _saleSignals.TryRemove(StripHub(basketId), out _);
                 return 1;
             }
             LastError = HubLastError() ?? "Sepet cihaza gönderilemedi.";

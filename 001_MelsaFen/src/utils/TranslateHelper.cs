@@ -159,7 +159,7 @@ namespace MelsaFen.utils
         }
 
         /// <summary>
-        /// Returns null for EN or AR when no resource holds the key. Throws on a null value because
+        /// Returns the text unchanged for EN or AR when no resource holds the key. Throws on a null value because
         /// Trim is called first.
         /// </summary>
         public static string checkAndTranslate(string value)
@@ -171,7 +171,7 @@ namespace MelsaFen.utils
             ResourceManager rManager = choosenLanguage == "EN" ? resourceManagerTR : choosenLanguage == "AR" ? resourceManagerAR : resourceManagerTR;
 
             if (choosenLanguage == "EN")
-                return rManager.GetString(value.Trim());
+                return rManager.GetString(value.Trim()) ?? value;
             else if (choosenLanguage == "AR")
             {
                 stringResult = rManager.GetString(value.Trim());
@@ -180,7 +180,7 @@ namespace MelsaFen.utils
 
                 // An AR key that is missing falls back to the English resources before giving up.
                 rManager = resourceManagerTR;
-                return rManager.GetString(value.Trim());
+                return rManager.GetString(value.Trim()) ?? value;
             }
 
             // An unknown language code returns the Turkish text unchanged.

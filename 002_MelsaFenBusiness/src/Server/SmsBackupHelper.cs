@@ -12,8 +12,8 @@ namespace MelsaFen.Business.Server
     class SmsBackupHelper
     {
         static readonly HttpClient client = new HttpClient();
-        static string apiBackupUrl = "https://backup-api.example/api/Backup/UploadBackup";
-        static string apiBackupLogUrl = "https://backup-api.example/api/BackupLog/AddBackupLog";
+        static string apiBackupUrl => ServerHelper.Setting("BACKUP_API_URL", "https://backup-api.example") + "/api/Backup/UploadBackup";
+        static string apiBackupLogUrl => ServerHelper.Setting("BACKUP_API_URL", "https://backup-api.example") + "/api/BackupLog/AddBackupLog";
 
         public static bool UploadFile(string localPath, string company_id, bool useHttp = false, bool useProxy = true)
         {

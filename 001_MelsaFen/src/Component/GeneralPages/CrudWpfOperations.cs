@@ -5,7 +5,6 @@ using System.Windows.Interop;
 using MelsaFen.utils;
 
 // Testler iç (internal) yardımcıları doğrudan çağırır (CustomerDisplayConfig, köprü türleri, RunStockReset).
-[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("MelsaFen.Tests")]
 
 namespace MelsaFen.Component.GeneralPages
 {

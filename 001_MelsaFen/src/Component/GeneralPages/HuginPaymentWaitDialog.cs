@@ -280,7 +280,7 @@ namespace MelsaFen.Component.GeneralPages
         private void EnterPaperMode()
         {
             _paperMode = true;
-            _retryFinalize = HuginIntegrationHelper.LastWasPartialFinalize;
+            _retryFinalize = !HuginIntegrationHelper.LastWasPartialFinalize;
             try { _dotTimer.Stop(); } catch { }
             _spinnerPanel.Invalidate();
             SafeSetLabel(_lblInstruction, "Cihazda kâğıt yok. Kâğıdı takın, kırmızı uyarı kapanınca aşağıdaki butona basın — fiş kaldığı yerden devam eder.");

@@ -70,7 +70,7 @@ namespace MelsaFen.Component.GeneralPages
             Shown += async (s, e) =>
             {
                 _deadlineUtc = DateTime.UtcNow.AddSeconds(TimeoutSeconds);
-                try { MelsaFen.CustomerDisplay.CustomerDisplayService.Instance.PublishPaymentWaiting(_provider, Amount, IsCard, _provider + " bekleniyor…"); }
+                try { PublishToCustomerDisplay(null); }
                 catch { }
                 _pollTimer.Start();
                 await PollTickAsync();
@@ -91,6 +91,15 @@ namespace MelsaFen.Component.GeneralPages
                 Location = new Point(16, top),
                 Size = new Size(448, height)
             };
+        }
+
+        /// <summary>Müşteri ekranına bekleme (result null) ya da sonuç yayınlar; ayrı metotta, ekran hatası pencereyi bozmasın.</summary>
+        private void PublishToCustomerDisplay(string result)
+        {
+            if (result == null)
+                MelsaFen.CustomerDisplay.CustomerDisplayService.Instance.PublishPaymentWaiting(_provider, Amount, IsCard, _provider + " bekleniyor…");
+            else
+                MelsaFen.CustomerDisplay.CustomerDisplayService.Instance.PublishPaymentResult(_provider, result, Amount, IsCard);
         }
 
         /// <summary>Tek sorgu: kesin sonuç ya da beklemeye devam için null.</summary>
@@ -148,7 +157,7 @@ namespace MelsaFen.Component.GeneralPages
             PollResult = result;
             ErrorDetail = error ?? "";
             try { _pollTimer.Stop(); } catch { }
-            try { MelsaFen.CustomerDisplay.CustomerDisplayService.Instance.PublishPaymentResult(_provider, result == "COMPLETED" ? "COMPLETED" : "FAILED", Amount, IsCard); }
+            try { PublishToCustomerDisplay(result == "COMPLETED" ? "COMPLETED" : "FAILED"); }
             catch { }
             DialogResult = result == "COMPLETED" ? DialogResult.OK : DialogResult.Cancel;
             Close();

@@ -197,7 +197,7 @@ namespace MelsaFen.Component.GeneralPages
                 {
                     ThemedMessageBox.Show(this, "Başvuru Ödeal'a iletildi ve SMS sistemine kaydedildi.", "Başarılı",
                         MessageBoxButton.OK, MessageBoxImage.Information,
-                        copyButtonContent: "Takip No (refCode):", copyClipboardText: combo.RefCode);
+                        copyableLabel: "Takip No (refCode):", copyableValue: combo.RefCode);
                     // The window closes only on success. On failure it stays open so the user can
                     // correct the input and submit again.
                     this.Close();

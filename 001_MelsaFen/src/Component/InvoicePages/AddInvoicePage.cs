@@ -369,10 +369,9 @@ namespace MelsaFen.Component.InvoicePages
                        food2 != null && invoiceDetail.UNITNAME == food2.NAME ? true : false;
                         BARCODEDIMENSION barcode = dbo.GetProduct(invoiceDetail.BARCODE);
                         double currentSalePrice = barcode != null ? barcode.SALESPRICE : 0;
-                        // Stored gram quantities are converted to display units, for example 2500
-                        // becomes 2.500.
-                        double fixedQuantity = isGramProduct ? invoiceDetail.QUANTITY / 1000 : invoiceDetail.QUANTITY;
-                        double truePrice = isGramProduct ? invoiceDetail.QUANTITY / 1000 : invoiceDetail.QUANTITY;
+                        // Gram quantities are stored in display units (kg), as the grid showed them.
+                        double fixedQuantity = invoiceDetail.QUANTITY;
+                        double truePrice = invoiceDetail.QUANTITY;
                         double price = ownerType == 2 ? invoiceDetail.PRICE : currentSalePrice;
                         double discount = price * truePrice;
                         // Rates are derived back from the stored amounts, with a guard against

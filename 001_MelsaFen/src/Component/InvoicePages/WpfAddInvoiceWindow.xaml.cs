@@ -305,14 +305,14 @@ namespace MelsaFen.Component.InvoicePages
 
             foreach (var item in list)
             {
-                // Lines whose unit name matches either weighed unit store their quantity scaled by
-                // 1000. They are shown divided by 1000, e.g. a stored 1500 shows as 1.500.
+                // Lines whose unit name matches either weighed unit are stored in kg, as shown when
+                // they were entered (grams / 1000), so they are shown as stored.
                 bool food = (_food != null && item.UNITNAME == _food.NAME) ||
                             (_food2 != null && item.UNITNAME == _food2.NAME);
                 var pr = _dbo.GetProduct(item.BARCODE);
                 double salesPricePr = pr != null ? pr.SALESPRICE : 0;
-                double quantity = food ? item.QUANTITY / 1000 : item.QUANTITY;
-                double quantity2 = food ? item.QUANTITY / 1000 : item.QUANTITY;
+                double quantity = item.QUANTITY;
+                double quantity2 = item.QUANTITY;
                 // For owner type 2 the stored line price is used. Otherwise the product's current
                 // sales price is used, and 0 if the product no longer exists.
                 double originalPrice = _ownerType == 2 ? item.PRICE : salesPricePr;

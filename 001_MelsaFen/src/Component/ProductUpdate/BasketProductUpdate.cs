@@ -182,7 +182,11 @@ namespace MelsaFen.Component.ProductUpdate
             }
             else if (e.KeyCode == Keys.F2)
             {
-                deleteProductButton_Click(sender, e);
+                editProductButton_Click(sender, e);
+            }
+            else if (e.KeyCode == Keys.F3)
+            {
+                deleteProductButton_Click_1(sender, e);
             }
             else if (e.KeyCode == Keys.Escape)
             {

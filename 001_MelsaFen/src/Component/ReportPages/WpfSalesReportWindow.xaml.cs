@@ -713,11 +713,20 @@ namespace MelsaFen.Component.ReportPages
             }
 
             List<SALESFACT> byTrx = _dbo.getProductsWithTransactionId(tid);
+            if (byTrx == null || byTrx.Count == 0)
+            {
+                ThemedMessageBox.Show(this,
+                    TranslateHelper.checkAndTranslate("Yazdırılacak ürün bulunamadı!"),
+                    TranslateHelper.checkAndTranslate("Uyarı!"));
+                return;
+            }
             List<BARCODEDIMENSION> products = new List<BARCODEDIMENSION>();
             for (int i = 0; i < byTrx.Count; i++)
             {
                 // products[i] is filled in the same order as byTrx, so both lists share one index.
-                products.Add(_dbo.GetProduct(byTrx[i].BARCODE));
+                // A product deleted since the sale is printed under its barcode.
+                products.Add(_dbo.GetProduct(byTrx[i].BARCODE)
+                    ?? new BARCODEDIMENSION { BARCODE = byTrx[i].BARCODE, NAME = byTrx[i].BARCODE, UNITDIMENSION = new UNITDIMENSION { NAME = "ADET" } });
                 products[i].QUANTITY = byTrx[i].QUANTITY;
                 products[i].SALESPRICE = byTrx[i].SALESPRICE;
             }
@@ -726,15 +735,14 @@ namespace MelsaFen.Component.ReportPages
             // hint.
             if (pControl == 1 || pControl == 3)
             {
-                // byTrx[0] assumes the transaction has at least one line; an empty list throws
-                // here.
+                // byTrx has at least one line here (checked above).
                 POSPrint p = new POSPrint(pName, pType, pTitle, pSubTitle, byTrx[0].TIMESTAMP.ToString("dd.MM.yyyy HH:mm:ss"), "0");
                 if (p.printerExist)
                 {
                     var history = _dbo.GetPaymentHistory(byTrx[0].TRANSACTIONID);
                     // A single payment record gives the receipt its own type; two or more are
-                    // printed as type 4. An empty history makes history[0] throw.
-                    int receiptType = history.Count <= 1 ? history[0].TYPE : 4;
+                    // printed as type 4; a sale without payment records prints as cash (0).
+                    int receiptType = history.Count == 0 ? 0 : history.Count == 1 ? history[0].TYPE : 4;
                     // Type 2 receipts are refused for reprint.
                     if (receiptType == 2)
                     {

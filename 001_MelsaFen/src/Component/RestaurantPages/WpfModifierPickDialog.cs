@@ -29,7 +29,7 @@ namespace MelsaFen.Component.RestaurantPages
             InitializeComponent();
             try
             {
-                WpfToolWindowTheme.Prepare(this, applyWinFormsPaletteToBody: true);
+                WpfToolWindowTheme.Prepare(this, true);
             }
             catch
             {

@@ -30,7 +30,7 @@ namespace MelsaFen.Component.RestaurantPages
             // Theme setup failures are ignored so the window still opens with default styling.
             try { WpfToolWindowTheme.MergePresetDictionariesBeforeInitializeComponent(this); } catch { }
             InitializeComponent();
-            try { WpfToolWindowTheme.Prepare(this, simpleWindow: true); } catch { }
+            try { WpfToolWindowTheme.Prepare(this, true); } catch { }
             // Data loading waits for Loaded so the named controls and theme resources exist.
             Loaded += (s, e) => InitWindow();
         }
@@ -388,7 +388,7 @@ namespace MelsaFen.Component.RestaurantPages
                     // The record being edited is passed as an exclusion so it is not reported as
                     // conflicting with itself; new reservations pass null.
                     var conflict = ReservationStore.FindConflict(tableId, parsedStart, duration,
-                                                                 _editing != null ? _editing.Id : (int?)null);
+                                                                 _editing != null ? _editing.Id : null);
                     if (conflict != null)
                     {
                         bdConflictWarn.Visibility = Visibility.Visible;

@@ -58,7 +58,7 @@ namespace MelsaFen.Component.RestaurantPages
             WpfToolWindowTheme.MergePresetDictionariesBeforeInitializeComponent(this);
             InitializeComponent();
             // A failure in theme preparation is ignored so the dialog still opens.
-            try { WpfToolWindowTheme.Prepare(this, dialog: true); } catch { }
+            try { WpfToolWindowTheme.Prepare(this, true); } catch { }
 
             // A negative total is treated as 0, which makes the dialog closable without payment.
             _fullNetTotal = Math.Max(0, netTotal);

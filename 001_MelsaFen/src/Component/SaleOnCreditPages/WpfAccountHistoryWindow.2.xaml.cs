@@ -135,12 +135,12 @@ namespace MelsaFen.Component.SaleOnCreditPages
                 else if (item.TYPE == 3 && _accountType == 2)
                 {
                     row.DebtDisplay = Math.Abs(item.PRICE).ToString("0.00");
-                    totalCredit += item.PRICE;
+                    totalDebtt += item.PRICE;
                 }
                 else if (item.TYPE == 4 && _accountType == 2)
                 {
                     row.CreditDisplay = Math.Abs(item.PRICE).ToString("0.00");
-                    totalDebtt += item.PRICE;
+                    totalCredit += item.PRICE;
                 }
                 rows.Add(row);
             }

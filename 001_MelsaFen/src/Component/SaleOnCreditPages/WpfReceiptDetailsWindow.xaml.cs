@@ -278,7 +278,7 @@ namespace MelsaFen.Component.SaleOnCreditPages
                             new PAYMENTHISTORY
                             {
                                 TRANSACTIONID = _transactionId,
-                                TYPE = 5,
+                                TYPE = 2,
                                 VALUE = saleFacts[0].QUANTITY * saleFacts[0].SALESPRICE
                             }
                         };

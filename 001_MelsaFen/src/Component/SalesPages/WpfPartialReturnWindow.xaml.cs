@@ -32,7 +32,7 @@ namespace MelsaFen.Component.SalesPages
         public WpfPartialReturnWindow(string printerName = null, string printerType = null, string printerTitle = null, string printerSubTitle = null)
         {
             InitializeComponent();
-            utils.WpfToolWindowTheme.Prepare(this, resizable: true);
+            utils.WpfToolWindowTheme.Prepare(this, true);
             Loaded += (_, __) => utils.WpfWindowPlacementHelper.FitToWorkArea(this, 0.94, 0.92);
 
             this._printerName = printerName;

@@ -224,7 +224,7 @@ namespace MelsaFen.Component.StockPages
                 // Blank or whitespace text maps to -1, the "no limit" value that RestoreFiltersWpf
                 // shows again as an empty box.
                 if (string.IsNullOrWhiteSpace(s)) return -1;
-                return System.Convert.ToDouble(s.Replace(".", ","));
+                return new Formatter().formatCurrency(s.Trim());
             }
 
             // A blank name is stored as null and a non-blank one is trimmed.

@@ -9,7 +9,7 @@ namespace MelsaFen.Component.StockPages
     /// Stok listesi (WPF, kodla kurulur). Filtre alanlarını WpfFilterProductWindow yazar ve FilterStockList(1) çağırır;
     /// -1 / null "filtre yok" demektir. Sayfalama STOCKPAGEPAGINATION ayarından okunur (Ayarlar → Stok Araçları).
     /// </summary>
-    public class WpfStockWindow : Window
+    public partial class WpfStockWindow : Window
     {
         public string filterName;
         public int filterCatId = -1;
@@ -46,6 +46,7 @@ namespace MelsaFen.Component.StockPages
             _lblPage = new TextBlock { Margin = new Thickness(8, 6, 8, 0) };
             bar.Children.Add(_lblPage);
             AddButton(bar, "▶", (s, e) => FilterStockList(_page + 1));
+            AddStockActions(bar);
             _grid = new DataGrid { IsReadOnly = true, SelectionMode = DataGridSelectionMode.Single };
             _grid.MouseDoubleClick += (s, e) => EditSelected();
             root.Children.Add(_grid);
@@ -64,6 +65,9 @@ namespace MelsaFen.Component.StockPages
             _paginate = _dbo.StockPagePaginationStatus();
             FilterStockList(1);
         }
+
+        /// <summary>Ürün bul / filtre / katalog / içe-dışa aktarma düğmeleri (WpfStockWindow.Actions.cs).</summary>
+        partial void AddStockActions(Panel bar);
 
         public void FilterStockList(int page)
         {

@@ -56,8 +56,8 @@ namespace MelsaFen.Component.UploadFile
 		{
 			try
 			{
-				this.dbo.executeQuery("select * from TEMP_BARCODEDIMENSION;");
-				return true;
+				// executeQuery hata vermez (false döner ve kutu gösterir): yedek tablo yoksa sessizce false.
+				return this.dbo.ExecuteQuerySilent("select * from TEMP_BARCODEDIMENSION;");
 			}
 			catch (Exception)
 			{

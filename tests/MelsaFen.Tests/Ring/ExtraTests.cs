@@ -1,0 +1,75 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using System.Reflection;
+using MelsaFen.Data.utils;
+using MelsaFen.Model.Api.Response;
+using MelsaFen.utils.Register;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace MelsaFen.Tests.Ring
+{
+    /// <summary>
+    /// The licence form (issue 9 job 2), the licence refusal kept for the registration form, and the
+    /// receipt-based partial return (issue 6 job 7), below the WPF windows that Mono cannot load.
+    /// </summary>
+    [Collection("StockDatabase")]
+    public class ExtraTests : IClassFixture<FreshStockDatabase>
+    {
+        private readonly DBOperations _db = new DBOperations();
+
+        public ExtraTests(FreshStockDatabase fx) { }
+
+        private static object Call(object target, string method, params object[] args)
+        {
+            return target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, args);
+        }
+
+        private static T Field<T>(object target, string name)
+        {
+            return (T)target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
+        }
+
+        [Fact]
+        public void QrLicense_ShowsTheCompanyAsQr_AndRefusesAWrongKey()
+        {
+            using (var e = new StockDatabaseEntities())
+            {
+                e.COMPANY.Add(new COMPANY { ID = "Q1", COMPANYNAME = "Yıldız Gıda", CONTACTNAME = "Ayşe", COMPANYADRESS = "Atatürk Cd. No:1", LICENSEKEY = "" });
+                e.SaveChanges();
+            }
+
+            using (var form = new QrLicense())
+            {
+                Call(form, "addBrand_Load", form, EventArgs.Empty);
+                var qr = new ZXing.BarcodeReader().Decode((Bitmap)Field<System.Windows.Forms.PictureBox>(form, "pictureBox1").Image);
+                Assert.Equal("Yıldız Gıda", (string)JObject.Parse(qr.Text)["COMPANYNAME"]);
+
+                Field<MetroFramework.Controls.MetroTextBox>(form, "txtNewLicense").Text = "yanlis-anahtar-0000";
+                // The refusal's message box is a WPF window, which Mono lacks: what counts is that the
+                // key check stopped before EnterLicense and the form did not report success.
+                Record.Exception(() => Call(form, "btnSend_Click", form, EventArgs.Empty));
+                Assert.Equal("", _db.GetAllCompany().Single().LICENSEKEY);
+                Assert.NotEqual(System.Windows.Forms.DialogResult.OK, form.DialogResult);
+            }
+        }
+
+        [Fact]
+        public void LicenceRefusal_KeptUntilCleared_WithTheFieldsToMend()
+        {
+            Assert.Null(LicenseRejection.Parse(new NewLicenseResponse { Revoked = "200" }));
+            var info = LicenseRejection.Parse(new NewLicenseResponse { Revoked = " 220 ", RejectReason = "Adres eksik", InvalidFields = new[] { " phone ", "YENI_ALAN" } });
+            LicenseRejection.SavePending(info);
+
+            var pending = LicenseRejection.LoadPending();
+            Assert.True(LicenseRejection.Marks(pending, LicenseRejection.FieldKeys.Phone));
+            Assert.False(LicenseRejection.Marks(pending, LicenseRejection.FieldKeys.Email));
+            Assert.Contains("İşletme Sahibi Telefon", pending.BuildMessage());
+            Assert.Contains("YENI_ALAN", pending.BuildMessage());
+            LicenseRejection.ClearPending();
+            Assert.Null(LicenseRejection.LoadPending());
+        }
+    }
+}
