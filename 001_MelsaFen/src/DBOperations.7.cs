@@ -280,7 +280,8 @@ namespace MelsaFen
                     tid = r.TRANSACTIONID;
                     break;
                 }
-                if (tid > 0L)
+                // A return is written under its receipt's id on purpose (the return windows read it back from there).
+                if (tid > 0L && !salesfact.Any(x => x != null && x.QUANTITY < 0))
                 {
                     bool exists;
                     using (StockDatabaseEntities cur = new StockDatabaseEntities())

@@ -71,5 +71,33 @@ namespace MelsaFen.Tests.Ring
             LicenseRejection.ClearPending();
             Assert.Null(LicenseRejection.LoadPending());
         }
+
+        [Fact]
+        public void PartialReturn_OnTheReceipt_LeavesTheRestReturnable()
+        {
+            _db.AddCategory("IKAT");
+            int cat = _db.GetCategoryID("IKAT");
+            _db.AddSubCat("IALT", cat);
+            _db.AddBrand("IMARKA");
+            _db.AddUnit("IBIRIM");
+            _db.AddBarcodeDimension("869100900001", "iade urun", cat, _db.GetSubCategoryID("IALT"), _db.GetBrandID("IMARKA"), _db.GetUnitID("IBIRIM"), 10, 12.5, 8, 10, false, 0, 0, 0, 0, 0);
+
+            long tid = _db.NewTransactionId();
+            _db.AddSalesfactList(
+                new List<SALESFACT> { new SALESFACT { TRANSACTIONID = tid, BARCODE = "869100900001", TIMESTAMP = DateTime.Now, QUANTITY = 3, SALESPRICE = 12.5, BUYINGPRICE = 8, KDV = 10 } },
+                new List<PAYMENTHISTORY> { new PAYMENTHISTORY { TRANSACTIONID = tid, TYPE = 0, VALUE = 37.5 } });
+
+            // As WpfPartialReturnWindow.btnIadeOnayla_Click writes a return of 1 of the 3 sold.
+            var sold = _db.GetReturnedTransactionItems(tid).Single(x => x.QUANTITY > 0);
+            _db.AddSalesfactList(
+                new List<SALESFACT> { new SALESFACT { TRANSACTIONID = tid, BARCODE = sold.BARCODE, TIMESTAMP = DateTime.Now, QUANTITY = -1, SALESPRICE = sold.SALESPRICE, BUYINGPRICE = sold.BUYINGPRICE, KDV = sold.KDV } },
+                new List<PAYMENTHISTORY> { new PAYMENTHISTORY { TRANSACTIONID = tid, TYPE = (byte)TransactionType.RETURN, VALUE = -12.5 } });
+
+            Assert.Equal(8, _db.GetProduct("869100900001").QUANTITY);
+            // LoadItemsForTransaction reads the receipt back: sold minus returned is what is left.
+            var lines = _db.GetReturnedTransactionItems(tid);
+            Assert.Equal(2, lines.Where(x => x.QUANTITY > 0).Sum(x => x.QUANTITY) + lines.Where(x => x.QUANTITY < 0).Sum(x => x.QUANTITY));
+            Assert.Equal(-12.5, _db.GetPaymentHistory(tid).Single(p => p.TYPE == (byte)TransactionType.RETURN).VALUE);
+        }
     }
 }

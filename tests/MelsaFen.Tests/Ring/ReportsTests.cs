@@ -60,8 +60,8 @@ namespace MelsaFen.Tests.Ring
             Sale(yesterday, L("0869100000011", 2, 10, 6), P(0, 20));                  // nakit
             Sale(today, L("0869100000012", 1, 30, 20), P(1, 30));                      // kart
             Sale(today, L("0869100000011", 1, 10, 6), P(5, 10));                       // paket servis nakit
-            // Sold and returned: the return lines are written as ReturnProduct does (same id, refund type 2);
-            // AddSalesfactList gives them a receipt number of their own.
+            // Sold and returned: the return lines are written as ReturnProduct does (same id, refund type 2)
+            // and stay on that receipt.
             long ret = Sale(today, L("0869100000011", 1, 10, 6), P(0, 10));
             _db.AddSalesfactList(new List<SALESFACT> { new SALESFACT { TRANSACTIONID = ret, BARCODE = "0869100000011", TIMESTAMP = today.AddMinutes(5), QUANTITY = -1, SALESPRICE = 10, BUYINGPRICE = 6, KDV = 10 } },
                 new List<PAYMENTHISTORY> { P(2, -10) }.Select(p => { p.TRANSACTIONID = ret; return p; }).ToList());
@@ -77,7 +77,7 @@ namespace MelsaFen.Tests.Ring
             Assert.Equal(30, t.TotalCredit, 2);
             Assert.Equal(22, t.TotalProfit, 2);
             Assert.Equal(4, t.TotalQuantity, 2);
-            Assert.Equal(5, t.TransactionCount);
+            Assert.Equal(4, t.TransactionCount);
             Assert.Equal(new double[] { 1, 10, 10 }, new[] { t.PaketReceiptCount, t.TotalPaketServisPrice, t.TotalPaketCash });
             Assert.Equal(new double[] { 1, 30, 10 }, new[] { t.CariReceiptCount, t.TotalCariPrice, t.TotalCariProfit });
             Assert.Contains(rows, r => r.Price < 0 && r.IsNegativeAmount);
