@@ -240,23 +240,16 @@ namespace MelsaFen
             }, TaskScheduler.FromCurrentSynchronizationContext());
         }
 
-        /// <summary>Veritabanı dosyasının bir kopyasını kullanıcının seçtiği yere kaydeder.</summary>
+        /// <summary>Veritabanı dosyasının bu saatin yerel yedek yuvasına (%TEMP%\GardatixBackup\saat) kopyasını alır.</summary>
         private void ComputerBackup()
         {
-            using (var dialog = new SaveFileDialog
-            {
-                Filter = "Veritabanı (*.sdf)|*.sdf",
-                FileName = "StockDatabase_" + DateTime.Now.ToString("yyyyMMdd_HHmm") + ".sdf"
-            })
-            {
-                if (dialog.ShowDialog(this) != DialogResult.OK)
-                    return;
-                bool ok = new BackupHelper().CopyFile(FileProps.DatabasePath, dialog.FileName);
-                ThemedMessageBox.ShowFromWinForms(this,
-                    TranslateHelper.checkAndTranslate(ok ? "Yedek alınmıştır." : "Dosya kopyalanamadı."),
-                    ok ? "Bilgi" : "Hata", System.Windows.MessageBoxButton.OK,
-                    ok ? System.Windows.MessageBoxImage.Information : System.Windows.MessageBoxImage.Error);
-            }
+            string slot = Path.GetTempPath() + @"GardatixBackup\" + (DateTime.Now.Hour % 24);
+            new BackupHelper().LocalBackup();
+            bool ok = File.Exists(slot) && File.GetLastWriteTime(slot) >= DateTime.Now.AddMinutes(-1);
+            ThemedMessageBox.ShowFromWinForms(this,
+                TranslateHelper.checkAndTranslate(ok ? "Yedek alınmıştır." : "Dosya kopyalanamadı.") + (ok ? "\n" + slot : ""),
+                ok ? "Bilgi" : "Hata", System.Windows.MessageBoxButton.OK,
+                ok ? System.Windows.MessageBoxImage.Information : System.Windows.MessageBoxImage.Error);
         }
 
         /// <summary>

@@ -51,6 +51,10 @@ namespace MelsaFen
             if (!PassStartGates())
                 return;
 
+            // Yardımcı uygulamalar (tbackup, Garnerix) ayarda açıksa arka planda kurulur ve firmaya kaydedilir.
+            if (new DBOperations().GarnerixControl(Props.AppProps.DBGarnerixName))
+                System.Threading.Tasks.Task.Run(() => { new GarneRixInstallation().GarneRixInstallationStart(); new NewGarneRixInstallation().NewGarneRixInstallationStart(); });
+
             Application.Run(new LoginPage());
 
             new Update().ClosingCheck();

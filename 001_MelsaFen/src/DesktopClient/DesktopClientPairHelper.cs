@@ -39,8 +39,8 @@ namespace MelsaFen.DesktopClient
                 throw new InvalidOperationException(
                     "Port açık ama ana kasa köprüsü hazır değil. Ana PC’de Uzaktan Erişim → Bağlı olsun.");
 
-            string storeId = health["storeId"]?.ToString();
-            if (string.IsNullOrWhiteSpace(storeId) && health["storesOnline"] is JArray online && online.Count > 0)
+            string storeId = health["firstStoreId"]?.ToString();
+            if (string.IsNullOrWhiteSpace(storeId) && health["stores"] is JArray online && online.Count > 0)
                 storeId = online[0]?.ToString();
 
             string healthCompany = health["companyName"]?.ToString() ?? health["CompanyName"]?.ToString();

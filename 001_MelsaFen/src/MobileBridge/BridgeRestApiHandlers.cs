@@ -165,9 +165,9 @@ namespace MelsaFen.MobileBridge
 
         private static BridgeHttpResult HandleCheckout(RestOrder order, JObject body)
         {
-            var payments = new List<WpfRestaurantPaymentDialog.PaymentEntry>();
+            var payments = new List<PaymentEntry>();
             foreach (var p in (body["payments"] as JArray ?? new JArray()).OfType<JObject>())
-                payments.Add(new WpfRestaurantPaymentDialog.PaymentEntry
+                payments.Add(new PaymentEntry
                 {
                     Type = BridgeJsonHelper.Int(p, "type"),
                     Amount = BridgeJsonHelper.Dbl(p, "amount")

@@ -13,8 +13,10 @@ namespace MelsaFen.utils
     {
         static readonly HttpClient client = new HttpClient();
 
-        static string apiGetActiveSurveysForLocationUrl = "https://survey-api.example/api/DynamicSurvey/GetActiveSurveysForLocation";
-        static string apiSaveAnswersForSurveyUrl = "https://survey-api.example/api/DynamicSurvey/SaveAnswersForSurvey";
+        // SURVEY_BASEURL ayarı anket sunucusunu değiştirir (boşsa varsayılan sunucu).
+        static string apiBaseUrl => new DBOperations().GetSetting("SURVEY_BASEURL") is string b && b.Trim().Length > 0 ? b.Trim().TrimEnd('/') : "https://survey-api.example";
+        static string apiGetActiveSurveysForLocationUrl => apiBaseUrl + "/api/DynamicSurvey/GetActiveSurveysForLocation";
+        static string apiSaveAnswersForSurveyUrl => apiBaseUrl + "/api/DynamicSurvey/SaveAnswersForSurvey";
 
 
         /// <summary>

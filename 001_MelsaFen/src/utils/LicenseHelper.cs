@@ -867,31 +867,43 @@ namespace MelsaFen.utils
             ContractResolver = new Newtonsoft.Json.Serialization.CamelCasePropertyNamesContractResolver()
         };
 
+        /// <summary>
+        /// Sunucu adresi ayarı: SETTINGS tablosunda [key] doluysa adresin kökü (şema, sunucu, port) onunla
+        /// değişir; yoksa (ya da veritabanı okunamazsa) koddaki adres.
+        /// </summary>
+        internal static string ServerUrl(string key, string url)
+        {
+            string baseUrl;
+            try { baseUrl = (new DBOperations().GetSetting(key) ?? "").Trim().TrimEnd('/'); }
+            catch (Exception) { baseUrl = ""; }
+            return baseUrl.Length == 0 ? url : baseUrl + new Uri(url).PathAndQuery;
+        }
+
         #region Api Urls
 
-        private static string apiRefreshLicenseUrl = "https://sms.license-host.example/api/license/refreshLicense";
+        private static string apiRefreshLicenseUrl => ServerUrl("LICENSE_SERVER_BASEURL", "https://sms.license-host.example/api/license/refreshLicense");
 
         
-        private static string apiVerifyLicenseUrl = "https://sms.license-host.example/api/license/checkVerify";
+        private static string apiVerifyLicenseUrl => ServerUrl("LICENSE_SERVER_BASEURL", "https://sms.license-host.example/api/license/checkVerify");
 
         
-        private static string apiNewLicenseUrl = "https://sms.license-host.example/api/license/newLicense";
+        private static string apiNewLicenseUrl => ServerUrl("LICENSE_SERVER_BASEURL", "https://sms.license-host.example/api/license/newLicense");
         
-        private static string apiLicenseControlUrl = "https://sms.license-host.example/api/license/LicenseControl";
+        private static string apiLicenseControlUrl => ServerUrl("LICENSE_SERVER_BASEURL", "https://sms.license-host.example/api/license/LicenseControl");
 
-        private static string apiGarnerixNewLicenseUrl = "https://sms.license-host.example/api/Garnerix/GarnerixNewLicence";
+        private static string apiGarnerixNewLicenseUrl => ServerUrl("LICENSE_SERVER_BASEURL", "https://sms.license-host.example/api/Garnerix/GarnerixNewLicence");
         
-        private static string apiFenriRaforgotpasswordUrl = "https://sms.license-host.example/api/authentication/forgotpassword";
+        private static string apiFenriRaforgotpasswordUrl => ServerUrl("LICENSE_SERVER_BASEURL", "https://sms.license-host.example/api/authentication/forgotpassword");
         
-        private static string apiCheckCodeforgotpasswordUrl = "https://sms.license-host.example/api/authentication/forgotpasswordcheck";
+        private static string apiCheckCodeforgotpasswordUrl => ServerUrl("LICENSE_SERVER_BASEURL", "https://sms.license-host.example/api/authentication/forgotpasswordcheck");
 
-        private static string apiSendCompanyOwnerUrl = "https://sms.license-host.example/api/InventoryRegistration/ClientPhoneControl";
+        private static string apiSendCompanyOwnerUrl => ServerUrl("LICENSE_SERVER_BASEURL", "https://sms.license-host.example/api/InventoryRegistration/ClientPhoneControl");
 
-        private static string apiCheckCompanyOwnerUrl = "https://sms.license-host.example/api/InventoryRegistration/ClientPhoneControlCheck";
+        private static string apiCheckCompanyOwnerUrl => ServerUrl("LICENSE_SERVER_BASEURL", "https://sms.license-host.example/api/InventoryRegistration/ClientPhoneControlCheck");
 
-        private static string apiSendInstallerUrl = "https://sms.license-host.example/api/InventoryRegistration/InstallerPhoneControl";
+        private static string apiSendInstallerUrl => ServerUrl("LICENSE_SERVER_BASEURL", "https://sms.license-host.example/api/InventoryRegistration/InstallerPhoneControl");
 
-        private static string apiCheckInstallerUrl = "https://sms.license-host.example/api/InventoryRegistration/InstallerPhoneControlCheck";
+        private static string apiCheckInstallerUrl => ServerUrl("LICENSE_SERVER_BASEURL", "https://sms.license-host.example/api/InventoryRegistration/InstallerPhoneControlCheck");
         #endregion
     }
 }

@@ -11,7 +11,8 @@ namespace MelsaFen.utils
 {
     internal class PrCustomerPoolHelper
     {
-        private static string apiPrCustomerPoolControlUrl = @"https://sms-service.example/api/PrCustomerPool/PrCustomerPool";
+        // PRCUSTOMERPOOL_BASEURL ayarı sunucuyu değiştirir (boşsa varsayılan sunucu).
+        private static string apiPrCustomerPoolControlUrl => (new DBOperations().GetSetting("PRCUSTOMERPOOL_BASEURL") is string b && b.Trim().Length > 0 ? b.Trim().TrimEnd('/') : @"https://sms-service.example") + "/api/PrCustomerPool/PrCustomerPool";
 
         internal static PrCustomerPoolResponse SendPrCustomerPool(PrCustomerPoolRequest request)
         {

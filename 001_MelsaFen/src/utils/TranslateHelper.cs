@@ -159,13 +159,13 @@ namespace MelsaFen.utils
         }
 
         /// <summary>
-        /// Returns the text unchanged for EN or AR when no resource holds the key. Throws on a null value because
-        /// Trim is called first.
+        /// Returns the text unchanged for TR, and for EN or AR when no resource holds the key. Throws on a null
+        /// value in EN or AR because Trim is called first.
         /// </summary>
         public static string checkAndTranslate(string value)
         {
             if (choosenLanguage == "TR" || choosenLanguage == "")
-                return value.Trim();
+                return value;
 
             string stringResult;
             ResourceManager rManager = choosenLanguage == "EN" ? resourceManagerTR : choosenLanguage == "AR" ? resourceManagerAR : resourceManagerTR;

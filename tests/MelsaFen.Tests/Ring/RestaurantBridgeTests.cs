@@ -168,7 +168,6 @@ namespace MelsaFen.Tests.Ring
         /// <summary>
         /// Table order: cover and service on the bill; a kitchen ticket to a printer that is not installed fails and
         /// leaves the items pending; a cancelled line leaves the total.
-        /// (RestaurantCheckoutHelper takes WpfRestaurantPaymentDialog.PaymentEntry, a type nested in a WPF window: not loadable under Mono.)
         /// </summary>
         [Fact]
         public void Job2_3_TableOrder_ChargesKitchenTicketAndCancel()

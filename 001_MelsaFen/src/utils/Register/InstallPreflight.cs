@@ -39,7 +39,7 @@ namespace MelsaFen.utils.Register
             public double? ClockSkewSeconds { get; internal set; }
         }
 
-        private const string ProbeUrl = "https://sms.pos-vendor.example/";
+        private static string ProbeUrl => LicenseHelper.ServerUrl("PREFLIGHT_PROBE_BASEURL", "https://sms.pos-vendor.example/");
         private const int TimeoutMs = 6000;
         private const double ClockSkewWarnSeconds = 120;
         private const double ClockSkewBlockSeconds = 600;

@@ -28,8 +28,8 @@ namespace MelsaFen.utils.Register
         public const int MaxWrongAttempts = 3;
 
         /// <summary>Endpoint used to probe whether the SMS verification service exists.</summary>
-        private const string ProbeUrl =
-            "https://sms.otp-service.example/api/InventoryRegistration/ClientPhoneControl";
+        private static string ProbeUrl => LicenseHelper.ServerUrl("OTP_SERVICE_BASEURL",
+            "https://sms.otp-service.example/api/InventoryRegistration/ClientPhoneControl");
 
         private static bool? _serviceAvailable;
 

@@ -26,7 +26,7 @@ namespace MelsaFen.utils.Register
         /// <summary>
         /// Endpoint names are appended directly to this base, which must keep its trailing slash.
         /// </summary>
-        private const string BaseUrl = "https://sms.registration-panel.example/api/InventoryRegistration/";
+        private static string BaseUrl => LicenseHelper.ServerUrl("REGISTRATION_PANEL_BASEURL", "https://sms.registration-panel.example/api/InventoryRegistration/");
         /// <summary>
         /// Used both as the HttpClient timeout and as the cancellation token timeout, so a call
         /// never waits longer than 8 seconds.

@@ -150,6 +150,7 @@ namespace MelsaFen.utils.Restaurant
                         dim = new MelsaFen.Data.utils.BARCODEDIMENSION
                         {
                             BARCODE = combo.Barcode,
+                            PRODUCTCODE = "0",
                             NAME = combo.Name,
                             SALESPRICE = combo.Price,
                             BUYINGPRICE = 0,

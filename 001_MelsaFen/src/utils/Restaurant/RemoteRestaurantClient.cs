@@ -166,10 +166,10 @@ namespace MelsaFen.utils.Restaurant
 
         /// <summary>paidItemIds boşsa adisyonun tamamı, doluysa yalnız seçilen kalemler ödenir (ana kasada).</summary>
         public static RestaurantCheckoutHelper.CheckoutResult Checkout(string orderId,
-            IList<WpfRestaurantPaymentDialog.PaymentEntry> payments, IList<string> paidItemIds)
+            IList<PaymentEntry> payments, IList<string> paidItemIds)
         {
             var list = new JArray();
-            foreach (var p in payments ?? new List<WpfRestaurantPaymentDialog.PaymentEntry>())
+            foreach (var p in payments ?? new List<PaymentEntry>())
                 list.Add(new JObject { ["type"] = p.Type, ["amount"] = p.Amount });
             var body = new { payments = list, itemIds = paidItemIds ?? new List<string>() };
             return Send("POST", Order(orderId) + "/checkout", body).ToObject<RestaurantCheckoutHelper.CheckoutResult>();

@@ -50,7 +50,8 @@ namespace MelsaFen.utils.Restaurant
             {
                 var raw = RestaurantSettingsStore.Load(Key);
                 if (string.IsNullOrWhiteSpace(raw)) return new List<RestCampaign>();
-                return JsonConvert.DeserializeObject<List<RestCampaign>>(raw) ?? new List<RestCampaign>();
+                // Replace: kayıtlı gün listesi varsayılan Pzt–Cuma listesinin üstüne eklenmesin.
+                return JsonConvert.DeserializeObject<List<RestCampaign>>(raw, new JsonSerializerSettings { ObjectCreationHandling = ObjectCreationHandling.Replace }) ?? new List<RestCampaign>();
             }
             catch { return new List<RestCampaign>(); }
         }

@@ -9,7 +9,7 @@ using MelsaFen.DataAccess;
 namespace MelsaFen.utils.Restaurant {
     public static class RestaurantCheckoutHelper {
 
-        public static CheckoutResult CompleteOrder(RestOrder order, IList<RestOrderItem> items, IList<MelsaFen.Component.RestaurantPages.WpfRestaurantPaymentDialog.PaymentEntry> payments) {
+        public static CheckoutResult CompleteOrder(RestOrder order, IList<RestOrderItem> items, IList<PaymentEntry> payments) {
             if (DataServiceFactory.UseRemote) {
                 if (order == null) throw new ArgumentNullException("order");
                 return RemoteRestaurantClient.Checkout(order.Id, payments, null);
@@ -26,7 +26,7 @@ namespace MelsaFen.utils.Restaurant {
             return core;
         }
 
-        public static CheckoutResult CompletePartialItems(RestOrder order, IList<RestOrderItem> allItems, IList<string> paidItemIds, IList<MelsaFen.Component.RestaurantPages.WpfRestaurantPaymentDialog.PaymentEntry> payments) {
+        public static CheckoutResult CompletePartialItems(RestOrder order, IList<RestOrderItem> allItems, IList<string> paidItemIds, IList<PaymentEntry> payments) {
             if (DataServiceFactory.UseRemote) {
                 if (order == null) throw new ArgumentNullException("order");
                 return RemoteRestaurantClient.Checkout(order.Id, payments, paidItemIds);
@@ -95,7 +95,7 @@ namespace MelsaFen.utils.Restaurant {
             return core;
         }
 
-        private static CheckoutResult WriteSaleAndPayments(RestOrder order, IList<RestOrderItem> billableSource, IList<MelsaFen.Component.RestaurantPages.WpfRestaurantPaymentDialog.PaymentEntry> payments, bool applyOrderDiscount) {
+        private static CheckoutResult WriteSaleAndPayments(RestOrder order, IList<RestOrderItem> billableSource, IList<PaymentEntry> payments, bool applyOrderDiscount) {
             var billable = (billableSource ?? new List<RestOrderItem>())
                 .Where(i => i != null && !i.Cancelled && !i.IsGratis)
                 .ToList();
@@ -235,7 +235,7 @@ namespace MelsaFen.utils.Restaurant {
         /// On failure this retries once with a plain status in place of the payment summary, and
         /// throws only if both attempts fail. The sale is already written by then.
         /// </summary>
-        private static void CloseOrderSafe(RestOrder order, double totalPaid, IList<MelsaFen.Component.RestaurantPages.WpfRestaurantPaymentDialog.PaymentEntry> payments, double discountToApply) {
+        private static void CloseOrderSafe(RestOrder order, double totalPaid, IList<PaymentEntry> payments, double discountToApply) {
             string payJson = SummarizePayments(payments, order, discountToApply, totalPaid);
             try {
                 RestaurantDataHelper.CloseOrder(order.Id, totalPaid, payJson);
@@ -256,7 +256,7 @@ namespace MelsaFen.utils.Restaurant {
             }
         }
 
-        private static string SummarizePayments(IList<MelsaFen.Component.RestaurantPages.WpfRestaurantPaymentDialog.PaymentEntry> payments, RestOrder order, double discount, double totalPaid) {
+        private static string SummarizePayments(IList<PaymentEntry> payments, RestOrder order, double discount, double totalPaid) {
             var parts = new List<string>();
             foreach (var p in payments) {
                 parts.Add(string.Format(CultureInfo.InvariantCulture, "{{\"type\":\"{0}\",\"amount\":{1:0.##}}}",

@@ -1,0 +1,231 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using MelsaFen.Business;
+using MelsaFen.Data.utils;
+using MelsaFen.DataAccess;
+using MelsaFen.DesktopClient;
+using MelsaFen.MobileBridge;
+using MireVik;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace MelsaFen.Tests.Ring
+{
+    /// <summary>
+    /// Main till: the gateway's TCP server on a free loopback port with the in-process bridge attached (approves
+    /// pairing, answers requests through BridgeRequestRouter). Extra PC: paired over the LAN, logged in as admin and as cashier.
+    /// </summary>
+    public sealed class ExtraTillFixture : IDisposable
+    {
+        public readonly FreshStockDatabase Db = new FreshStockDatabase();
+        public readonly string Gateway, Store = "EK" + Guid.NewGuid().ToString("N").Substring(0, 8);
+        public readonly DesktopClientConfig Admin, Cashier;
+        private readonly TcpGatewayServer _server;
+        private readonly EmbeddedGatewayBridgeSession _session;
+
+        public ExtraTillFixture()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            _server = new TcpGatewayServer(port);
+            _server.Start();
+            Gateway = "http://127.0.0.1:" + port;
+            _session = Attach(Store);
+            var db = new DBOperations();
+            db.AddUsers("ekadmin", HashHelper.passToHash("1234"), "Admin");
+            db.AddUsers("ekkasa", HashHelper.passToHash("1234"), "Kasiyer");
+            Admin = Pair(Store, "ekadmin");
+            Cashier = Pair(Store, "ekkasa");
+        }
+
+        internal EmbeddedGatewayBridgeSession Attach(string store)
+        {
+            // Same secret as MireVikTests sets, so the gateway's check agrees whichever class starts first.
+            Environment.SetEnvironmentVariable("TRENDPOS_BRIDGE_SECRET", "mirevik-test-secret");
+            var ctx = BridgeStoreContext.Load("", false);
+            long unix = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            string iso = DateTimeOffset.FromUnixTimeSeconds(unix).UtcDateTime.ToString("yyyy-MM-dd'T'HH:mm:ss'Z'");
+            EmbeddedGatewayBridgeSession session = null;
+            session = EmbeddedGatewayBridge.Connect(store, "PC1", iso, unix,
+                BridgeCrypto.ComputeRegisterSignatureV10(GatewayCrypto.DefaultRegisterSecret, store, "PC1", iso), msg =>
+                {
+                    var m = JObject.Parse(msg);
+                    if ((string)m["type"] == "pair_request")
+                        session.SendAsync(new JObject { ["type"] = "pair_response", ["requestId"] = m["requestId"], ["approved"] = true }.ToString());
+                    else if ((string)m["type"] == "request")
+                        session.SendAsync(BridgeRequestRouter.Handle(m, ctx).ToString());
+                }, "EK Market");
+            return session;
+        }
+
+        /// <summary>LAN pairing as DesktopClientPairHelper does it, then the user's login (null: device only).</summary>
+        public DesktopClientConfig Pair(string store, string user)
+        {
+            DesktopClientConfig cfg;
+            if (store == Store) // the program's own LAN pairing: the store comes from the gateway's /health
+                cfg = DesktopClientPairHelper.PairLanAsync("127.0.0.1", new Uri(Gateway).Port, null).Result;
+            else
+            {
+                var deviceId = Guid.NewGuid().ToString("N");
+                var body = new DesktopClientApi(null).PairLanAsync(Gateway + "/api/v1/", deviceId, "Ek PC", store).Result;
+                cfg = new DesktopClientConfig
+                {
+                    Enabled = true, ApiBaseUrl = Gateway + "/api/v1/", StoreId = (string)body["storeId"], DeviceId = deviceId,
+                    DeviceToken = (string)body["deviceToken"], RemoteSdfUncPath = "remote-api"
+                };
+            }
+            if (user != null)
+                cfg.UserBearerToken = (string)new DesktopClientApi(cfg).LoginAsync(user, "1234").Result["token"];
+            return cfg;
+        }
+
+        public void Dispose()
+        {
+            _session.Dispose();
+            _server.Stop();
+            Db.Dispose();
+        }
+    }
+
+    [Collection("StockDatabase")]
+    public class BridgeExtraTillTests : IClassFixture<ExtraTillFixture>
+    {
+        private readonly ExtraTillFixture _f;
+        private readonly DBOperations _db = new DBOperations();
+
+        public BridgeExtraTillTests(ExtraTillFixture f) { _f = f; }
+
+        private string Product(string barcode, double qty, double price)
+        {
+            _db.AddCategory("EK" + barcode);
+            int cat = _db.GetCategoryID("EK" + barcode);
+            _db.AddSubCat("EKA" + barcode, cat);
+            _db.AddBrand("EKM" + barcode);
+            _db.AddUnit("EKU" + barcode);
+            _db.AddBarcodeDimension(barcode, "URUN " + barcode, cat, _db.GetSubCategoryID("EKA" + barcode),
+                _db.GetBrandID("EKM" + barcode), _db.GetUnitID("EKU" + barcode), qty, price, 4, 10, false, 5, 0, 0, 0, 0);
+            return barcode;
+        }
+
+        private static Exception Fails(Action a) => Assert.ThrowsAny<Exception>(() =>
+        {
+            try { a(); } catch (AggregateException ex) { throw ex.InnerException; }
+        });
+
+        [Fact]
+        public void Job1_QrPairedDevice_ListedThenRevokedFromTheProgram()
+        {
+            var http = new CloudPairingHttpClient();
+            var token = Guid.NewGuid().ToString("N");
+            http.RegisterPairTokenAsync(_f.Gateway, _f.Store, token, "EK Market", DateTime.UtcNow.AddMinutes(5), "").Wait();
+            var phone = new DesktopClientConfig { Enabled = true, ApiBaseUrl = _f.Gateway, StoreId = _f.Store, DeviceId = "ektel" };
+            phone.DeviceToken = (string)new DesktopClientApi(null).PairCompleteAsync(_f.Gateway, _f.Store, token, "ektel", "Telefon").Result["deviceToken"];
+            Assert.NotNull(new DesktopClientApi(phone).GetAsync("app-mode").Result);
+
+            var list = http.ListDevicesAsync(_f.Gateway, _f.Store, "").Result;
+            Assert.True(list.Success, list.Error);
+            Assert.Equal("Telefon", list.Devices.Single(d => d.DeviceId == "ektel").DeviceModel);
+            Assert.True(http.RevokeDeviceAsync(_f.Gateway, _f.Store, "ektel", "").Result);
+
+            Assert.DoesNotContain(http.ListDevicesAsync(_f.Gateway, _f.Store, "").Result.Devices, d => d.DeviceId == "ektel");
+            Assert.Contains("401", Fails(() => new DesktopClientApi(phone).GetAsync("app-mode").Wait()).Message);
+        }
+
+        /// <summary>The extra PC's sale: id from the main till, lines and payments committed there at its prices, stock down.</summary>
+        [Fact]
+        public void Job3_7_SaleThroughRemoteDataService_CommittedOnMainTill()
+        {
+            var bc = Product("8691000000010", 10, 12.5);
+            DesktopClientRuntime.Activate(_f.Admin);
+            long tid;
+            try
+            {
+                Assert.True(DataServiceFactory.UseRemote);
+                var remote = Assert.IsType<RemoteApiDataService>(DataServiceFactory.Current);
+                Assert.Equal(12.5, _db.GetProduct(bc).SALESPRICE); // DBOperations → HTTP → main till
+                tid = remote.NewTransactionId();
+                remote.CommitSale(
+                    new List<SALESFACT> { new SALESFACT { TRANSACTIONID = tid, BARCODE = bc, QUANTITY = 2, SALESPRICE = 12.5, BUYINGPRICE = 4, KDV = 10, TIMESTAMP = DateTime.Now } },
+                    new List<PAYMENTHISTORY> { new PAYMENTHISTORY { TRANSACTIONID = tid, TYPE = 0, VALUE = 25 } });
+            }
+            finally
+            {
+                DesktopClientRuntime.Clear();
+            }
+            using (var e = new StockDatabaseEntities())
+            {
+                Assert.Equal(8, e.BARCODEDIMENSION.Single(b => b.BARCODE == bc).QUANTITY);
+                Assert.Equal(12.5, e.SALESFACT.Single(s => s.TRANSACTIONID == tid).SALESPRICE);
+                Assert.Equal(25, e.PAYMENTHISTORY.Single(p => p.TRANSACTIONID == tid).VALUE);
+            }
+        }
+
+        /// <summary>Remote mode with the main till's bridge gone: the gateway's message reaches the extra PC.</summary>
+        [Fact]
+        public void Job7_MainTillOffline_GivesGatewayMessage()
+        {
+            var store = "EK" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var session = _f.Attach(store);
+            var cfg = _f.Pair(store, null);
+            session.Dispose();
+            DesktopClientRuntime.Activate(cfg);
+            try
+            {
+                Assert.Contains("Mağaza bilgisayarına ulaşılamıyor", Fails(() => DataServiceFactory.Current.NewTransactionId()).Message);
+            }
+            finally
+            {
+                DesktopClientRuntime.Clear();
+            }
+        }
+
+        private static void Has(JObject list, string key, string value) =>
+            Assert.True(list["items"].Any(j => (string)j[key] == value), list.ToString());
+
+        [Fact]
+        public void Job4_AccountsCatalogUsersReportsSettings_FromClient_CashierRefused()
+        {
+            var admin = new DesktopClientApi(_f.Admin);
+            var cashier = new DesktopClientApi(_f.Cashier);
+            admin.PostUserAsync("cari", new { type = 1, name = "EK MUSTERI", phone = "5551112233" }).Wait();
+            var acc = admin.GetAsync("cari?search=EK MUSTERI").Result["items"].Single();
+            admin.PostUserAsync("cari/hareket", new { AccountId = (int)acc["id"], Type = 1, Price = 40.0, Note = "ek" }).Wait();
+            Assert.Equal(40, (double)admin.GetAsync("cari/hareket/" + acc["id"]).Result["items"].Single()["price"]);
+
+            var bc = Product("8691000000027", 1, 1);
+            admin.PostUserAsync("birimler", new { name = "EK KOLI" }).Wait();
+            Has(admin.GetAsync("markalar").Result, "name", "EKM" + bc); // markalar: only brands with products
+            Has(admin.GetAsync("birimler").Result, "name", "EK KOLI");
+            Has(admin.GetAsync("users").Result, "username", "ekkasa");
+            Assert.NotNull(admin.GetAsync("satislar?baslangic=2000-01-01&bitis=2100-01-01").Result["items"]);
+            Assert.NotNull(admin.GetAsync("invoices").Result["items"]);
+
+            admin.PutUserAsync("ayarlar/PRINTTITLE", new { value = "EK BASLIK" }).Wait();
+            Assert.Equal("EK BASLIK", (string)cashier.GetAsync("ayarlar/pos").Result["settings"]["PRINTTITLE"]);
+
+            Assert.Contains("403", Fails(() => cashier.PostUserAsync("users", new { username = "ekx", password = "1" }).Wait()).Message);
+            Assert.Contains("403", Fails(() => cashier.PostUserAsync("markalar/delete/1", null).Wait()).Message);
+        }
+
+        /// <summary>Online yazarkasa: the main till queues a fiscal job for an online extra PC, which claims and completes it.</summary>
+        [Fact]
+        public void Job5_FiscalJob_QueuedClaimedCompleted()
+        {
+            var pc = new DesktopClientApi(_f.Admin);
+            var dev = _f.Admin.DeviceId;
+            Assert.Equal("Online", (string)pc.PostUserAsync("ek-kasa/session", new { deviceName = "Ek PC" }).Result["offlineState"]);
+            long jobId = EkKasaFiscalStore.EnqueueJob(dev, 1, "Sale", 77, 25, false, "{\"total\":25}").Value;
+
+            var job = pc.PostUserAsync("ek-kasa/jobs/claim", new { }).Result["job"];
+            Assert.Equal(jobId, (long)(job["ID"] ?? job["Id"] ?? job["id"]));
+            Assert.Equal(JTokenType.Null, pc.PostUserAsync("ek-kasa/jobs/claim", new { }).Result["job"].Type);
+            Assert.True((bool)pc.PostUserAsync("ek-kasa/jobs/complete", new { jobId, success = true, resultJson = "{\"z\":1}" }).Result["ok"]);
+            Assert.False((bool)pc.PostUserAsync("ek-kasa/jobs/complete", new { jobId, success = true }).Result["ok"]);
+        }
+    }
+}
