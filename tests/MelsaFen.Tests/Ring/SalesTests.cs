@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -172,6 +174,48 @@ namespace MelsaFen.Tests.Ring
             var history = _db.GetAccountHistory(acc, -1);
             Assert.Equal(new[] { 30.0, -10.0 }, history.OrderByDescending(h => h.PRICE).Select(h => (double)h.PRICE));
             Assert.All(history, h => Assert.Equal(tid, h.TRANSACTIONID));
+        }
+
+        /// <summary>
+        /// The receipt of a two-line sale with a discount, printed by Cart.submitSales through POSPrint
+        /// to the CUPS queue "PDF" (cups-pdf, set up by .ci/run) and read back with pdftotext.
+        /// </summary>
+        [Fact]
+        public void Job6_ReceiptOfTwoLinesAndDiscount_PrintedToThePdfQueue()
+        {
+            Assert.True(System.Drawing.Printing.PrinterSettings.InstalledPrinters.Cast<string>().Contains("PDF"),
+                "CUPS queue 'PDF' missing: .ci/run installs cups, cups-pdf, poppler-utils and adds it");
+            string outDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "PDF");
+            DateTime start = DateTime.UtcNow.AddSeconds(-1);
+            string title = "FIS" + Guid.NewGuid().ToString("N").Substring(0, 8).ToUpperInvariant();
+
+            var page = new SalesPage();
+            Cart cart = Field<List<Cart>>(page, "cart")[0];
+            Cart filled = Basket(0, Tuple.Create(Product("869100610001", 10, 5), 2.0), Tuple.Create(Product("869100610002", 10, 20), 1.0));
+            cart.cartList.AddRange(filled.cartList);
+            cart.totalPrice = filled.totalPrice;
+            Call(page, "makeDiscount", "-İ", 5.0);
+            long tid = _db.NewTransactionId();
+            cart.submitSales(tid, (int)Constants.PAYMENT_TYPE.CASH, 1, "PDF", "POS-80", title, "SUBE", 0,
+                new List<PAYMENTHISTORY> { new PAYMENTHISTORY { TRANSACTIONID = tid, TYPE = 0, VALUE = 25 } });
+
+            string text = null;
+            for (int i = 0; i < 100 && text == null; i++, System.Threading.Thread.Sleep(100))
+                foreach (string f in Directory.Exists(outDir) ? Directory.GetFiles(outDir, "*.pdf").Where(f => File.GetLastWriteTimeUtc(f) >= start) : new string[0])
+                {
+                    var p = Process.Start(new ProcessStartInfo("pdftotext", "\"" + f + "\" -") { UseShellExecute = false, RedirectStandardOutput = true });
+                    string t = p.StandardOutput.ReadToEnd();
+                    p.WaitForExit();
+                    if (t.Contains(title)) text = t;
+                }
+            Assert.NotNull(text);
+            Assert.Contains("Ödeme Şekli: Nakit", text);
+            Assert.Contains("URUN 869100610001", text);
+            Assert.Contains("2 adet x 5,00 = 10,00", text);
+            Assert.Contains("1 adet x 20,00 = 20,00", text);
+            Assert.Contains("x -1,00 = -5,00", text);
+            Assert.Contains("İŞLEM TUTARI : 25,00 TL", text);
+            Assert.Contains("***MALİ DEĞERİ YOKTUR***", text);
         }
 
         [Fact]
