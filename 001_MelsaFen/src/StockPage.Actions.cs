@@ -19,15 +19,7 @@ namespace MelsaFen
             AddButton(bar, "Sil (Del)", (s, e) => DeleteSelected());
 
             var catalog = new ContextMenuStrip();
-            AddDialog(catalog, "Kategori Ekleme", () => new AddCategory());
-            AddDialog(catalog, "Kategori Düzenleme", () => new EditCategory());
-            AddDialog(catalog, "Alt Kategori Ekleme", () => new AddSubCat());
-            AddDialog(catalog, "Alt Kategori Düzenleme", () => new EditSubCat());
-            AddDialog(catalog, "Alt Kategori Silme", () => new DeleteSubCat());
-            AddDialog(catalog, "Marka Ekleme", () => new AddBrand());
-            AddDialog(catalog, "Marka Düzenleme", () => new EditBrand());
-            AddDialog(catalog, "Birim Düzenleme", () => new EditUnit());
-            AddDialog(catalog, "Birim Silme", () => new DeleteUnit());
+            foreach (var d in CatalogDialogs) AddDialog(catalog, d.Text, d.Create);
             AddButton(bar, "Katalog ▾", (s, e) => catalog.Show((Control)s, 0, ((Control)s).Height));
 
             AddButton(bar, "Excel'den Al", (s, e) => { ExcelImportHelper.ImportFromExcel(this); ReloadCurrentStockView(); });
@@ -42,6 +34,15 @@ namespace MelsaFen
                 e.Handled = true;
             };
         }
+
+        /// <summary>Katalog menüsünün pencereleri (WpfStockWindow da bunları açar).</summary>
+        internal static readonly (string Text, Func<Form> Create)[] CatalogDialogs =
+        {
+            ("Kategori Ekleme", () => new AddCategory()), ("Kategori Düzenleme", () => new EditCategory()),
+            ("Alt Kategori Ekleme", () => new AddSubCat()), ("Alt Kategori Düzenleme", () => new EditSubCat()),
+            ("Alt Kategori Silme", () => new DeleteSubCat()), ("Marka Ekleme", () => new AddBrand()),
+            ("Marka Düzenleme", () => new EditBrand()), ("Birim Düzenleme", () => new EditUnit()), ("Birim Silme", () => new DeleteUnit())
+        };
 
         private void AddDialog(ContextMenuStrip menu, string text, Func<Form> create)
         {

@@ -1,66 +1,24 @@
-// Stand-in support for the backup/update servers: an HTTP listener on 127.0.0.1 that can be stopped
-// and started again on the same port (a server that is "down" refuses connections).
+// Stand-in support for the backup/update servers: the loopback listener (stopped and started again on
+// its port for a server that is "down") answering with raw bytes and keeping files under Root.
 using System;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
-using System.Threading.Tasks;
+using PaymentTerminals.StandIns;
 
 namespace BackupServers.StandIns
 {
-    public abstract class LoopbackServer : IDisposable
+    public abstract class LoopbackServer : LoopbackListener
     {
-        private HttpListener _listener;
-
-        /// <summary>http://127.0.0.1:port — the value the program's SETTINGS key is pointed at.</summary>
-        public string BaseUrl { get; }
-
         /// <summary>Files the server keeps (bucket objects, uploaded backups).</summary>
         public string Root { get; }
 
-        protected LoopbackServer(string root, int port)
+        protected LoopbackServer(string root, int port) : base(port)
         {
-            if (port == 0)
-            {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-            }
-            BaseUrl = "http://127.0.0.1:" + port;
             Root = root;
             Directory.CreateDirectory(root);
-            Start();
         }
 
-        public void Start()
-        {
-            if (_listener != null) return;
-            _listener = new HttpListener();
-            _listener.Prefixes.Add(BaseUrl + "/");
-            _listener.Start();
-            var listener = _listener;
-            Task.Run(async () =>
-            {
-                while (listener.IsListening)
-                {
-                    HttpListenerContext ctx;
-                    try { ctx = await listener.GetContextAsync().ConfigureAwait(false); }
-                    catch { return; }
-                    var _ = Task.Run(() => Serve(ctx));
-                }
-            });
-        }
-
-        /// <summary>Stops listening: the server is down until Start.</summary>
-        public void Stop()
-        {
-            if (_listener == null) return;
-            try { _listener.Close(); } catch { }
-            _listener = null;
-        }
-
-        private void Serve(HttpListenerContext ctx)
+        protected override void Serve(HttpListenerContext ctx)
         {
             try
             {
@@ -100,7 +58,5 @@ namespace BackupServers.StandIns
             if (relative.Length == 0 || relative.Contains("..")) return null;
             return Path.Combine(Root, relative.Replace('/', Path.DirectorySeparatorChar));
         }
-
-        public void Dispose() => Stop();
     }
 }

@@ -23,40 +23,67 @@ namespace PaymentTerminals.StandIns
         public string Header(string name) { return Headers[name] ?? ""; }
     }
 
-    public abstract class LoopbackHttpPeer : IDisposable
+    /// <summary>An HTTP listener on 127.0.0.1 (free port unless one is given) that can be stopped and
+    /// started again on the same port (a server that is "down" refuses connections).</summary>
+    public abstract class LoopbackListener : IDisposable
     {
-        private readonly HttpListener _listener = new HttpListener();
+        private HttpListener _listener;
 
         /// <summary>http://127.0.0.1:port — the value the program's base-URL setting is pointed at.</summary>
         public string BaseUrl { get; }
 
+        protected LoopbackListener(int port = 0)
+        {
+            if (port == 0)
+            {
+                var probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+            }
+            BaseUrl = "http://127.0.0.1:" + port;
+            Start();
+        }
+
+        public void Start()
+        {
+            if (_listener != null) return;
+            _listener = new HttpListener();
+            _listener.Prefixes.Add(BaseUrl + "/");
+            _listener.Start();
+            var listener = _listener;
+            Task.Run(async () =>
+            {
+                while (listener.IsListening)
+                {
+                    HttpListenerContext ctx;
+                    try { ctx = await listener.GetContextAsync().ConfigureAwait(false); }
+                    catch { return; }
+                    var _ = Task.Run(() => Serve(ctx));
+                }
+            });
+        }
+
+        /// <summary>Stops listening: the server is down until Start.</summary>
+        public void Stop()
+        {
+            if (_listener == null) return;
+            try { _listener.Close(); } catch { }
+            _listener = null;
+        }
+
+        /// <summary>Answers one request.</summary>
+        protected abstract void Serve(HttpListenerContext ctx);
+
+        public void Dispose() => Stop();
+    }
+
+    public abstract class LoopbackHttpPeer : LoopbackListener
+    {
         /// <summary>"METHOD /path" of every request, in order.</summary>
         public List<string> Log { get; } = new List<string>();
 
-        protected LoopbackHttpPeer()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            BaseUrl = "http://127.0.0.1:" + port;
-            _listener.Prefixes.Add(BaseUrl + "/");
-            _listener.Start();
-            Task.Run(AcceptLoop);
-        }
-
-        private async Task AcceptLoop()
-        {
-            while (_listener.IsListening)
-            {
-                HttpListenerContext ctx;
-                try { ctx = await _listener.GetContextAsync().ConfigureAwait(false); }
-                catch { return; }
-                var _ = Task.Run(() => Serve(ctx));
-            }
-        }
-
-        private void Serve(HttpListenerContext ctx)
+        protected override void Serve(HttpListenerContext ctx)
         {
             var r = new PeerRequest { Method = ctx.Request.HttpMethod, Path = ctx.Request.Url.AbsolutePath, Headers = (WebHeaderCollection)ctx.Request.Headers };
             r.Query = HttpUtility.ParseQueryString(ctx.Request.Url.Query);
@@ -86,10 +113,5 @@ namespace PaymentTerminals.StandIns
         protected abstract Tuple<int, JToken> Answer(PeerRequest r);
 
         protected static Tuple<int, JToken> Reply(int status, JToken body) { return Tuple.Create(status, body); }
-
-        public void Dispose()
-        {
-            try { _listener.Stop(); _listener.Close(); } catch { }
-        }
     }
 }

@@ -8,45 +8,22 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
-using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
+using PaymentTerminals.StandIns;
 
 namespace ReportServers.StandIns
 {
-    public sealed class RestaurantSourcesStandIn : IDisposable
+    public sealed class RestaurantSourcesStandIn : LoopbackListener
     {
         private static readonly byte[] Png = Convert.FromBase64String(
             "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg==");
-        private readonly HttpListener _listener = new HttpListener();
-
-        public string BaseUrl { get; }
         /// <summary>Dish names that have a photo.</summary>
         public readonly HashSet<string> Photos = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         /// <summary>Currency code → (TL per quoted unit, unit).</summary>
         public readonly Dictionary<string, Tuple<double, int>> Rates = new Dictionary<string, Tuple<double, int>>();
 
-        public RestaurantSourcesStandIn()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            BaseUrl = "http://127.0.0.1:" + port;
-            _listener.Prefixes.Add(BaseUrl + "/");
-            _listener.Start();
-            Task.Run(async () =>
-            {
-                while (_listener.IsListening)
-                {
-                    try { Serve(await _listener.GetContextAsync().ConfigureAwait(false)); }
-                    catch { return; }
-                }
-            });
-        }
-
-        private void Serve(HttpListenerContext ctx)
+        protected override void Serve(HttpListenerContext ctx)
         {
             string path = ctx.Request.Url.AbsolutePath;
             int status = 200;
@@ -67,11 +44,6 @@ namespace ReportServers.StandIns
             ctx.Response.ContentLength64 = body.Length;
             ctx.Response.OutputStream.Write(body, 0, body.Length);
             ctx.Response.Close();
-        }
-
-        public void Dispose()
-        {
-            try { _listener.Stop(); _listener.Close(); } catch { }
         }
     }
 }

@@ -43,7 +43,7 @@ namespace MelsaFen.Tests.Ring
             Cashier = Pair(Store, "ekkasa");
         }
 
-        internal EmbeddedGatewayBridgeSession Attach(string store)
+        internal static EmbeddedGatewayBridgeSession Attach(string store, string market = "EK Market")
         {
             // Same secret as MireVikTests sets, so the gateway's check agrees whichever class starts first.
             Environment.SetEnvironmentVariable("TRENDPOS_BRIDGE_SECRET", "mirevik-test-secret");
@@ -59,7 +59,7 @@ namespace MelsaFen.Tests.Ring
                         session.SendAsync(new JObject { ["type"] = "pair_response", ["requestId"] = m["requestId"], ["approved"] = true }.ToString());
                     else if ((string)m["type"] == "request")
                         session.SendAsync(BridgeRequestRouter.Handle(m, ctx).ToString());
-                }, "EK Market");
+                }, market);
             return session;
         }
 
@@ -102,13 +102,8 @@ namespace MelsaFen.Tests.Ring
 
         private string Product(string barcode, double qty, double price)
         {
-            _db.AddCategory("EK" + barcode);
-            int cat = _db.GetCategoryID("EK" + barcode);
-            _db.AddSubCat("EKA" + barcode, cat);
-            _db.AddBrand("EKM" + barcode);
-            _db.AddUnit("EKU" + barcode);
-            _db.AddBarcodeDimension(barcode, "URUN " + barcode, cat, _db.GetSubCategoryID("EKA" + barcode),
-                _db.GetBrandID("EKM" + barcode), _db.GetUnitID("EKU" + barcode), qty, price, 4, 10, false, 5, 0, 0, 0, 0);
+            var c = _db.Catalog("EK" + barcode);
+            _db.AddBarcodeDimension(barcode, "URUN " + barcode, c[0], c[1], c[2], c[3], qty, price, 4, 10, false, 5, 0, 0, 0, 0);
             return barcode;
         }
 
@@ -170,7 +165,7 @@ namespace MelsaFen.Tests.Ring
         public void Job7_MainTillOffline_GivesGatewayMessage()
         {
             var store = "EK" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            var session = _f.Attach(store);
+            var session = ExtraTillFixture.Attach(store);
             var cfg = _f.Pair(store, null);
             session.Dispose();
             DesktopClientRuntime.Activate(cfg);
@@ -199,7 +194,7 @@ namespace MelsaFen.Tests.Ring
 
             var bc = Product("8691000000027", 1, 1);
             admin.PostUserAsync("birimler", new { name = "EK KOLI" }).Wait();
-            Has(admin.GetAsync("markalar").Result, "name", "EKM" + bc); // markalar: only brands with products
+            Has(admin.GetAsync("markalar").Result, "name", "MARKAEK" + bc); // markalar: only brands with products
             Has(admin.GetAsync("birimler").Result, "name", "EK KOLI");
             Has(admin.GetAsync("users").Result, "username", "ekkasa");
             Assert.NotNull(admin.GetAsync("satislar?baslangic=2000-01-01&bitis=2100-01-01").Result["items"]);

@@ -34,6 +34,29 @@ namespace MelsaFen.Tests.Ring
         }
     }
 
+    /// <summary>Catalog rows and users the ring tests share.</summary>
+    public static class TestData
+    {
+        /// <summary>Category, subcategory (default: ALT+tag), brand and unit as the catalog dialogs add them; returns their ids.</summary>
+        public static int[] Catalog(this DBOperations db, string tag, string sub = null)
+        {
+            sub = sub ?? "ALT" + tag;
+            db.AddCategory("KAT" + tag);
+            int cat = db.GetCategoryID("KAT" + tag);
+            db.AddSubCat(sub, cat);
+            db.AddBrand("MARKA" + tag);
+            db.AddUnit("BIRIM" + tag);
+            return new[] { cat, db.GetSubCategoryID(sub), db.GetBrandID("MARKA" + tag), db.GetUnitID("BIRIM" + tag) };
+        }
+
+        /// <summary>A user with password 1234; returns its id.</summary>
+        public static int User(this DBOperations db, string name, string status = "Kasiyer")
+        {
+            db.AddUsers(name, HashHelper.passToHash("1234"), status);
+            return db.Login(name, HashHelper.passToHash("1234")).Single().ID;
+        }
+    }
+
     [Collection("StockDatabase")]
     public class DatabaseTests : IClassFixture<FreshStockDatabase>
     {
@@ -45,16 +68,7 @@ namespace MelsaFen.Tests.Ring
             _fx = fx;
         }
 
-        /// <summary>Category, subcategory, brand and unit as the catalog dialogs add them; returns their ids.</summary>
-        private int[] Catalog(string tag)
-        {
-            _db.AddCategory("KAT" + tag);
-            int cat = _db.GetCategoryID("KAT" + tag);
-            _db.AddSubCat("ALT" + tag, cat);
-            _db.AddBrand("MARKA" + tag);
-            _db.AddUnit("BIRIM" + tag);
-            return new[] { cat, _db.GetSubCategoryID("ALT" + tag), _db.GetBrandID("MARKA" + tag), _db.GetUnitID("BIRIM" + tag) };
-        }
+        private int[] Catalog(string tag) => _db.Catalog(tag);
 
         private string Product(string barcode, int[] c, double qty, double sales, double buying)
         {
@@ -62,11 +76,7 @@ namespace MelsaFen.Tests.Ring
             return barcode;
         }
 
-        private int User(string name)
-        {
-            _db.AddUsers(name, HashHelper.passToHash("1234"), "Kasiyer");
-            return _db.Login(name, HashHelper.passToHash("1234")).Single().ID;
-        }
+        private int User(string name) => _db.User(name);
 
         [Fact]
         public void Job1_FirstStartCreatesTheFile_SecondStartKeepsTheData()

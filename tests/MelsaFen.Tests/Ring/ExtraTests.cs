@@ -20,8 +20,6 @@ namespace MelsaFen.Tests.Ring
     {
         private readonly DBOperations _db = new DBOperations();
 
-        public ExtraTests(FreshStockDatabase fx) { }
-
         private static object Call(object target, string method, params object[] args)
         {
             return target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, args);
@@ -75,12 +73,8 @@ namespace MelsaFen.Tests.Ring
         [Fact]
         public void PartialReturn_OnTheReceipt_LeavesTheRestReturnable()
         {
-            _db.AddCategory("IKAT");
-            int cat = _db.GetCategoryID("IKAT");
-            _db.AddSubCat("IALT", cat);
-            _db.AddBrand("IMARKA");
-            _db.AddUnit("IBIRIM");
-            _db.AddBarcodeDimension("869100900001", "iade urun", cat, _db.GetSubCategoryID("IALT"), _db.GetBrandID("IMARKA"), _db.GetUnitID("IBIRIM"), 10, 12.5, 8, 10, false, 0, 0, 0, 0, 0);
+            var c = _db.Catalog("I");
+            _db.AddBarcodeDimension("869100900001", "iade urun", c[0], c[1], c[2], c[3], 10, 12.5, 8, 10, false, 0, 0, 0, 0, 0);
 
             long tid = _db.NewTransactionId();
             _db.AddSalesfactList(

@@ -21,15 +21,7 @@ namespace MelsaFen.Tests.Ring
             Assert.True(fx.Created);
         }
 
-        private int[] Catalog(string tag)
-        {
-            _db.AddCategory("KAT" + tag);
-            int cat = _db.GetCategoryID("KAT" + tag);
-            _db.AddSubCat("ALT" + tag, cat);
-            _db.AddBrand("MARKA" + tag);
-            _db.AddUnit("BIRIM" + tag);
-            return new[] { cat, _db.GetSubCategoryID("ALT" + tag), _db.GetBrandID("MARKA" + tag), _db.GetUnitID("BIRIM" + tag) };
-        }
+        private int[] Catalog(string tag) => _db.Catalog(tag);
 
         private int Account(int type, string name)
         {

@@ -45,16 +45,10 @@ namespace MelsaFen.Tests.Ring
         [Fact]
         public void Job1_ReportOverTwoDays_TotalsAddUp_DeliveryAndCariSplit_TopProductQuestion()
         {
-            _db.AddCategory("KATR");
-            int cat = _db.GetCategoryID("KATR");
-            _db.AddSubCat("ALTR", cat);
-            _db.AddBrand("MARKAR");
-            _db.AddUnit("BIRIMR");
-            int[] c = { cat, _db.GetSubCategoryID("ALTR"), _db.GetBrandID("MARKAR"), _db.GetUnitID("BIRIMR") };
+            int[] c = _db.Catalog("R");
             _db.AddBarcodeDimension("0869100000011", "elma", c[0], c[1], c[2], c[3], 50, 10, 6, 10, false, 5, 0, 0, 0, 0);
             _db.AddBarcodeDimension("0869100000012", "peynir", c[0], c[1], c[2], c[3], 50, 30, 20, 10, false, 5, 0, 0, 0, 0);
-            _db.AddUsers("raporcu", HashHelper.passToHash("1234"), "Kasiyer");
-            DBOperations.activeUser = _db.Login("raporcu", HashHelper.passToHash("1234")).Single().ID;
+            DBOperations.activeUser = _db.User("raporcu");
 
             DateTime today = DateTime.Now.Date.AddHours(10), yesterday = today.AddDays(-1);
             Sale(yesterday, L("0869100000011", 2, 10, 6), P(0, 20));                  // nakit

@@ -59,13 +59,8 @@ namespace MelsaFen.Tests.Ring
 
         private string Product(string barcode, double qty, double price)
         {
-            _db.AddCategory("RB" + barcode);
-            int cat = _db.GetCategoryID("RB" + barcode);
-            _db.AddSubCat("RBA" + barcode, cat);
-            _db.AddBrand("RBM" + barcode);
-            _db.AddUnit("RBU" + barcode);
-            _db.AddBarcodeDimension(barcode, "URUN " + barcode, cat, _db.GetSubCategoryID("RBA" + barcode),
-                _db.GetBrandID("RBM" + barcode), _db.GetUnitID("RBU" + barcode), qty, price, 4, 10, false, 5, 11, 0, 0, 0);
+            var c = _db.Catalog("RB" + barcode);
+            _db.AddBarcodeDimension(barcode, "URUN " + barcode, c[0], c[1], c[2], c[3], qty, price, 4, 10, false, 5, 11, 0, 0, 0);
             return barcode;
         }
 
@@ -200,21 +195,8 @@ namespace MelsaFen.Tests.Ring
         {
             var bc = Product("8690000000042", 6, 21);
             Login("rbgw", "Admin");
-            // Same secret as MireVikTests sets, so the gateway's check agrees whichever class starts first.
-            Environment.SetEnvironmentVariable("TRENDPOS_BRIDGE_SECRET", "mirevik-test-secret");
             var store = "RB" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            long unix = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-            string iso = DateTimeOffset.FromUnixTimeSeconds(unix).UtcDateTime.ToString("yyyy-MM-dd'T'HH:mm:ss'Z'");
-            EmbeddedGatewayBridgeSession session = null;
-            session = EmbeddedGatewayBridge.Connect(store, "PC1", iso, unix,
-                BridgeCrypto.ComputeRegisterSignatureV10(GatewayCrypto.DefaultRegisterSecret, store, "PC1", iso), msg =>
-                {
-                    var m = JObject.Parse(msg);
-                    if ((string)m["type"] == "pair_request")
-                        session.SendAsync(new JObject { ["type"] = "pair_response", ["requestId"] = m["requestId"], ["approved"] = true }.ToString());
-                    else if ((string)m["type"] == "request")
-                        session.SendAsync(BridgeRequestRouter.Handle(m, _store).ToString());
-                }, "RB Market");
+            var session = ExtraTillFixture.Attach(store, "RB Market");
             try
             {
                 Func<string, string, object, string, GatewayHttpResponse> http = (method, path, body, bearer) =>

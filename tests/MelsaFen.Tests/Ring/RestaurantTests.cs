@@ -23,14 +23,9 @@ namespace MelsaFen.Tests.Ring
         /// <summary>A product in its own category; returns the category id.</summary>
         private int Product(string barcode, double price)
         {
-            _db.AddCategory("RT" + barcode);
-            int cat = _db.GetCategoryID("RT" + barcode);
-            _db.AddSubCat("RTA" + barcode, cat);
-            _db.AddBrand("RTM" + barcode);
-            _db.AddUnit("RTU" + barcode);
-            _db.AddBarcodeDimension(barcode, "URUN " + barcode, cat, _db.GetSubCategoryID("RTA" + barcode),
-                _db.GetBrandID("RTM" + barcode), _db.GetUnitID("RTU" + barcode), 100, price, 0, 10, false, 5, price, 0, 0, 0);
-            return cat;
+            var c = _db.Catalog("RT" + barcode);
+            _db.AddBarcodeDimension(barcode, "URUN " + barcode, c[0], c[1], c[2], c[3], 100, price, 0, 10, false, 5, price, 0, 0, 0);
+            return c[0];
         }
 
         private static RestOrderItem Item(string bc, string name, double qty, double price) =>
@@ -109,7 +104,7 @@ namespace MelsaFen.Tests.Ring
             {
                 Name = "RT MENU", Price = 45,
                 Components = { new ComboComponent { Barcode = "RTK2", Name = "KOFTE", ListPrice = 30 } }
-            }, cat, _db.GetSubCategoryID("RTARTK2"), _db.GetUnitID("RTURTK2"), _db.GetBrandID("RTMRTK2"));
+            }, cat, _db.GetSubCategoryID("ALTRTRTK2"), _db.GetUnitID("BIRIMRTRTK2"), _db.GetBrandID("MARKARTRTK2"));
             Assert.True(ComboMenuStore.IsComboBarcode(combo.Barcode));
             using (var e = new StockDatabaseEntities())
                 Assert.Equal(45, e.BARCODEDIMENSION.Single(p => p.BARCODE == combo.Barcode).SALESPRICE);

@@ -14,8 +14,6 @@ namespace MelsaFen.Tests.Ring
     [Collection("StockDatabase")]
     public class SettingsTests : IClassFixture<FreshStockDatabase>
     {
-        public SettingsTests(FreshStockDatabase fx) { }
-
         [Fact]
         public void Tabs_SaveThroughTheirStoreCalls_ReopenShowsThem_OutOfRangeValuesRefused()
         {
@@ -46,13 +44,8 @@ namespace MelsaFen.Tests.Ring
         public void StockTools_ResetQuantitiesWritesHistory_PurgeRefusedWithoutAdminSession()
         {
             var db = new DBOperations();
-            db.AddCategory("KATS8");
-            int cat = db.GetCategoryID("KATS8");
-            db.AddSubCat("ALTS8", cat);
-            db.AddBrand("MARKAS8");
-            db.AddUnit("BIRIMS8");
-            db.AddBarcodeDimension("869000800001", "urun s8", cat, db.GetSubCategoryID("ALTS8"), db.GetBrandID("MARKAS8"),
-                db.GetUnitID("BIRIMS8"), 7, 12, 8, 10, false, 5, 0, 0, 0, 0);
+            var c = db.Catalog("S8");
+            db.AddBarcodeDimension("869000800001", "urun s8", c[0], c[1], c[2], c[3], 7, 12, 8, 10, false, 5, 0, 0, 0, 0);
 
             Assert.True(CrudWpfOperations.RunStockReset(db, 0));
             Assert.Equal(0, db.GetProduct("869000800001").QUANTITY);

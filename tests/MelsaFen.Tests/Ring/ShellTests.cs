@@ -13,8 +13,6 @@ namespace MelsaFen.Tests.Ring
     [Collection("StockDatabase")]
     public class ShellTests : IClassFixture<FreshStockDatabase>
     {
-        public ShellTests(FreshStockDatabase fx) { }
-
         [Fact]
         public void StartUp_PreparesTheDatabase_ThenGatesGoRegisterLicenseLogin()
         {

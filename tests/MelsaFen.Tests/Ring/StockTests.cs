@@ -20,18 +20,8 @@ namespace MelsaFen.Tests.Ring
     {
         private readonly DBOperations _db = new DBOperations();
 
-        public StockTests(FreshStockDatabase fx) { }
-
         /// <summary>Category (with its default subcategory, as AddCategory does), brand and unit; returns their ids.</summary>
-        private int[] Catalog(string tag)
-        {
-            _db.AddCategory("KAT" + tag);
-            int cat = _db.GetCategoryID("KAT" + tag);
-            _db.AddSubCat("KAT" + tag + " -Alt Kategorisi", cat);
-            _db.AddBrand("MARKA" + tag);
-            _db.AddUnit("BIRIM" + tag);
-            return new[] { cat, _db.GetSubCategoryID("KAT" + tag + " -Alt Kategorisi"), _db.GetBrandID("MARKA" + tag), _db.GetUnitID("BIRIM" + tag) };
-        }
+        private int[] Catalog(string tag) => _db.Catalog(tag, "KAT" + tag + " -Alt Kategorisi");
 
         private void Product(string barcode, string name, int[] c, double qty, double sales, double buying)
         {

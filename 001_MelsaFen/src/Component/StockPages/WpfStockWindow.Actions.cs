@@ -20,15 +20,7 @@ namespace MelsaFen.Component.StockPages
             AddButton(bar, "Sil (Del)", (s, e) => DeleteSelected());
 
             var catalog = new ContextMenu();
-            AddDialog(catalog, "Kategori Ekleme", () => new AddCategory());
-            AddDialog(catalog, "Kategori Düzenleme", () => new EditCategory());
-            AddDialog(catalog, "Alt Kategori Ekleme", () => new AddSubCat());
-            AddDialog(catalog, "Alt Kategori Düzenleme", () => new EditSubCat());
-            AddDialog(catalog, "Alt Kategori Silme", () => new DeleteSubCat());
-            AddDialog(catalog, "Marka Ekleme", () => new AddBrand());
-            AddDialog(catalog, "Marka Düzenleme", () => new EditBrand());
-            AddDialog(catalog, "Birim Düzenleme", () => new EditUnit());
-            AddDialog(catalog, "Birim Silme", () => new DeleteUnit());
+            foreach (var d in StockPage.CatalogDialogs) AddDialog(catalog, d.Text, d.Create);
             AddButton(bar, "Katalog ▾", (s, e) => { catalog.PlacementTarget = (UIElement)s; catalog.IsOpen = true; });
 
             AddButton(bar, "Excel'den Al", (s, e) => { ExcelImportHelper.ImportFromExcel(this); FilterStockList(_page); });
