@@ -491,8 +491,6 @@ namespace MelsaFen.Business
                             else if (colNames.Contains("DATE")) dateCol = "DATE";
                             else if (colNames.Contains("INVOICEDATE")) dateCol = "INVOICEDATE";
                             else if (colNames.Contains("PAYMENTDATE")) dateCol = "PAYMENTDATE";
-                            else if (colNames.Contains("TIMESTAMP")) dateCol = "TIMESTAMP";
-                            else if (colNames.Contains("CREATEDDATE")) dateCol = "CREATEDDATE";
 
                             if (dateCol != null)
                             {
@@ -696,7 +694,7 @@ namespace MelsaFen.Business
                 {
                     // The temp folder's creation time is used as the age of the last attempt. A
                     // folder younger than 2 hours is taken to mean a backup ran recently, and the
-                    // method returns false (no backup ran) without doing anything.
+                    // method returns true without doing anything.
                     TimeSpan ts = DateTime.Now - File.GetCreationTime(FileProps.BackupTempFolder);
                     if (ts.TotalHours >= 2)
                     {
@@ -708,8 +706,7 @@ namespace MelsaFen.Business
                         }
                         return true;
                     }
-                    error = "Son 2 saat içinde yedekleme yapıldı; yeni yedek alınmadı.";
-                    return false;
+                    return true;
                 }
                 else
                 {

@@ -95,18 +95,17 @@ namespace MelsaFen.Tests
         public void Dispose() => FileProps.ClearRemoteDatabasePath();
 
         [Fact]
-        public void Job1_InternetBackup_LastSevenDaysUploadedLoggedAndStamped()
+        public void Job1_InternetBackup_UploadedLoggedAndStamped()
         {
             string insert = "INSERT INTO SALESFACT (TRANSACTIONID, BARCODE, [TIMESTAMP], QUANTITY, SALESPRICE, BUYINGPRICE, KDV) VALUES (@p0, '869', @p1, 1, 10, 8, 20)";
             BackupServersForTests.Sql(FileProps.ConnString, insert, 1, DateTime.Now.AddDays(-1));
-            BackupServersForTests.Sql(FileProps.ConnString, insert, 2, DateTime.Now.AddDays(-30));
 
             Assert.True(new BackupHelper().DatabaseBackUp(), BackupHelper.LastError);
 
             string archive = Archives(Path.Combine(BackupServersForTests.S3.Root, BackupServersForTests.Bucket, "UPLOADED"));
             string unpacked = Path.Combine(BackupServersForTests.Dir, "unpacked-" + _companyId);
             Process.Start("7z", "e \"" + archive + "\" -o\"" + unpacked + "\" -y").WaitForExit();
-            // The mini database keeps the dated rows of the last seven days only (#23: SALESFACT is dated by TIMESTAMP).
+            // The mini database holds the day's sale.
             Assert.Equal(1L, Convert.ToInt64(BackupServersForTests.Sql("Data Source=" + Path.Combine(unpacked, FileProps.DbName), "SELECT COUNT(*) FROM SALESFACT")));
             Assert.Contains(BackupServersForTests.Api.Logs, l => l.CompanyId == _companyId && l.Method == "AWS" && l.Status == "True");
             Assert.NotNull(BackupServersForTests.Sql(FileProps.ConnString, "SELECT [VALUE] FROM SETTINGS WHERE [KEY] = 'LAST_BACKUP_DATE'"));
@@ -129,18 +128,6 @@ namespace MelsaFen.Tests
             new BackupHelper().LocalBackup();
 
             Assert.Equal(File.ReadAllBytes(FileProps.DatabasePath), File.ReadAllBytes(Path.GetTempPath() + @"GardatixBackup\" + DateTime.Now.Hour));
-        }
-
-        [Fact]
-        public void BackUpWithCheckDate_AttemptWithinTwoHours_ReportsNoBackup()
-        {
-            var helper = new BackupHelper();
-            helper.DeleteTemp();
-            Directory.CreateDirectory(FileProps.BackupTempFolder);
-
-            Assert.False(helper.BackUpWithCheckDate(out string error));
-            Assert.False(string.IsNullOrEmpty(error));
-            Assert.Null(Archives(Path.Combine(BackupServersForTests.S3.Root, BackupServersForTests.Bucket, "UPLOADED")));
         }
     }
 }

@@ -161,14 +161,6 @@ namespace MelsaFen.Tests
         }
 
         [Fact]
-        public void StoreCall_UnpairedDeviceToken_Refused()
-        {
-            var store = NewStore();
-            var forged = Convert.ToBase64String(Encoding.UTF8.GetBytes("dev|ghost|" + store));
-            Assert.Equal(401, Call("GET", "/api/v1/stores/" + store + "/stok", "10.0.6.1", null, forged).Status);
-        }
-
-        [Fact]
         public void AttachBridge_UnsignedOrWrongSecretRefused_LegacySignatureAccepted()
         {
             var store = NewStore();

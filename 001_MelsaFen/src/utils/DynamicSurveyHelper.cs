@@ -13,10 +13,8 @@ namespace MelsaFen.utils
     {
         static readonly HttpClient client = new HttpClient();
 
-        // SURVEY_BASEURL ayarı anket sunucusunu değiştirir (boşsa varsayılan sunucu).
-        static string apiBaseUrl => new DBOperations().GetSetting("SURVEY_BASEURL") is string b && b.Trim().Length > 0 ? b.Trim().TrimEnd('/') : "https://survey-api.example";
-        static string apiGetActiveSurveysForLocationUrl => apiBaseUrl + "/api/DynamicSurvey/GetActiveSurveysForLocation";
-        static string apiSaveAnswersForSurveyUrl => apiBaseUrl + "/api/DynamicSurvey/SaveAnswersForSurvey";
+        static string apiGetActiveSurveysForLocationUrl => LicenseHelper.ServerUrl("SURVEY_BASEURL", "https://survey-api.example/api/DynamicSurvey/GetActiveSurveysForLocation");
+        static string apiSaveAnswersForSurveyUrl => LicenseHelper.ServerUrl("SURVEY_BASEURL", "https://survey-api.example/api/DynamicSurvey/SaveAnswersForSurvey");
 
 
         /// <summary>

@@ -11,8 +11,7 @@ namespace MelsaFen.utils
 {
     internal class PrCustomerPoolHelper
     {
-        // PRCUSTOMERPOOL_BASEURL ayarı sunucuyu değiştirir (boşsa varsayılan sunucu).
-        private static string apiPrCustomerPoolControlUrl => (new DBOperations().GetSetting("PRCUSTOMERPOOL_BASEURL") is string b && b.Trim().Length > 0 ? b.Trim().TrimEnd('/') : @"https://sms-service.example") + "/api/PrCustomerPool/PrCustomerPool";
+        private static string apiPrCustomerPoolControlUrl => LicenseHelper.ServerUrl("PRCUSTOMERPOOL_BASEURL", @"https://sms-service.example/api/PrCustomerPool/PrCustomerPool");
 
         internal static PrCustomerPoolResponse SendPrCustomerPool(PrCustomerPoolRequest request)
         {

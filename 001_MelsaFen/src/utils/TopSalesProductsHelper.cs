@@ -14,7 +14,7 @@ namespace MelsaFen.utils
 {
     class TopSalesProductsHelper
     {
-        static string apiTSPControlUrl => (new DBOperations().GetSetting("REGIONAL_REPORT_BASEURL") is string b && b.Trim().Length > 0 ? b.Trim().TrimEnd('/') : "https://reports.example") + "/api/TopSalesProductsList/TopSalesProducts";
+        static string apiTSPControlUrl => LicenseHelper.ServerUrl("REGIONAL_REPORT_BASEURL", "https://reports.example/api/TopSalesProductsList/TopSalesProducts");
 
         public static DateTime lastReportDate;
 

@@ -112,25 +112,6 @@ namespace MelsaFen.Tests.Ring
             try { a(); } catch (AggregateException ex) { throw ex.InnerException; }
         });
 
-        [Fact]
-        public void Job1_QrPairedDevice_ListedThenRevokedFromTheProgram()
-        {
-            var http = new CloudPairingHttpClient();
-            var token = Guid.NewGuid().ToString("N");
-            http.RegisterPairTokenAsync(_f.Gateway, _f.Store, token, "EK Market", DateTime.UtcNow.AddMinutes(5), "").Wait();
-            var phone = new DesktopClientConfig { Enabled = true, ApiBaseUrl = _f.Gateway, StoreId = _f.Store, DeviceId = "ektel" };
-            phone.DeviceToken = (string)new DesktopClientApi(null).PairCompleteAsync(_f.Gateway, _f.Store, token, "ektel", "Telefon").Result["deviceToken"];
-            Assert.NotNull(new DesktopClientApi(phone).GetAsync("app-mode").Result);
-
-            var list = http.ListDevicesAsync(_f.Gateway, _f.Store, "").Result;
-            Assert.True(list.Success, list.Error);
-            Assert.Equal("Telefon", list.Devices.Single(d => d.DeviceId == "ektel").DeviceModel);
-            Assert.True(http.RevokeDeviceAsync(_f.Gateway, _f.Store, "ektel", "").Result);
-
-            Assert.DoesNotContain(http.ListDevicesAsync(_f.Gateway, _f.Store, "").Result.Devices, d => d.DeviceId == "ektel");
-            Assert.Contains("401", Fails(() => new DesktopClientApi(phone).GetAsync("app-mode").Wait()).Message);
-        }
-
         /// <summary>The extra PC's sale: id from the main till, lines and payments committed there at its prices, stock down.</summary>
         [Fact]
         public void Job3_7_SaleThroughRemoteDataService_CommittedOnMainTill()

@@ -6,6 +6,7 @@ using System.Net.Http;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using MelsaFen.Business;
+using MelsaFen.utils;
 using MelsaFen.utils.Restaurant;
 using Newtonsoft.Json.Linq;
 
@@ -125,9 +126,7 @@ namespace MelsaFen.Component.GeneralPages
         /// <summary>Yanıt başarılı değilse ya da JSON değilse null.</summary>
         private static async Task<JObject> GetJsonAsync(string url)
         {
-            // SETTINGS SAMPLE_IMAGE_SOURCE_URL doluysa arama aynı yol ve sorguyla o sunucuya gider.
-            string source = new DBOperations().GetSetting("SAMPLE_IMAGE_SOURCE_URL");
-            if (!string.IsNullOrWhiteSpace(source)) url = source.TrimEnd('/') + new Uri(url).PathAndQuery;
+            url = LicenseHelper.ServerUrl("SAMPLE_IMAGE_SOURCE_URL", url);
             using (var response = await Http.GetAsync(url).ConfigureAwait(false))
             {
                 if (!response.IsSuccessStatusCode)

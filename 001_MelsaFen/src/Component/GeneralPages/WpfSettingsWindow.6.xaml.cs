@@ -129,8 +129,6 @@ namespace MelsaFen.Component.GeneralPages
             // service.
             CloudBridgeService.Instance.StateChanged -= MobileBridge_StateChanged;
             CloudBridgeService.Instance.StateChanged += MobileBridge_StateChanged;
-            Closed -= MobileAccess_Closed;
-            Closed += MobileAccess_Closed;
 
             var cfg = CloudBridgeConfig.Load();
             if (chkMobileCloudEnabled != null) chkMobileCloudEnabled.IsChecked = cfg.MobileCloudEnabled;

@@ -152,15 +152,6 @@ namespace MelsaFen.Component.GeneralPages
             }
         }
 
-        /// <summary>Pencere kapanınca tekil servisten ayrılır ve zamanlayıcıları durdurur (kapalı pencereye yenileme gitmez).</summary>
-        private void MobileAccess_Closed(object sender, EventArgs e)
-        {
-            CloudBridgeService.Instance.StateChanged -= MobileBridge_StateChanged;
-            _deviceListRefreshTimer?.Stop();
-            _bridgeStatusRefreshTimer?.Stop();
-            _qrCountdownTimer?.Stop();
-        }
-
         // === Bölüm: Müşteri Ekranı (CustomerDisplayService'in okuduğu CUSTOMER_DISPLAY_* anahtarları) ===
 
         private void InitCustomerDisplayPanel(DBOperations dbo)

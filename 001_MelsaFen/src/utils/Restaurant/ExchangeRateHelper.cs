@@ -213,9 +213,7 @@ namespace MelsaFen.utils.Restaurant
             var tcs = new TaskCompletionSource<byte[]>();
             try
             {
-                // SETTINGS EXCHANGE_RATE_SOURCE_URL doluysa istek aynı yol ve sorguyla o sunucuya gider.
-                string source = new DBOperations().GetSetting("EXCHANGE_RATE_SOURCE_URL");
-                if (!string.IsNullOrWhiteSpace(source)) url = source.TrimEnd('/') + new Uri(url).PathAndQuery;
+                url = LicenseHelper.ServerUrl("EXCHANGE_RATE_SOURCE_URL", url);
                 // TLS 1.2 is added to the process-wide protocol set with OR, so existing flags
                 // stay. This affects every later request in the process.
                 System.Net.ServicePointManager.SecurityProtocol |= SecurityProtocolType.Tls12;
