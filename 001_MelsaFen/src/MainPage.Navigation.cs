@@ -31,7 +31,7 @@ namespace MelsaFen
             View.CreditMenuClicked += (s, e) => MainPageNavigator.OpenWpfWindow(this, () => new WpfCariWindow());
             View.InvoicesMenuClicked += (s, e) => MainPageNavigator.OpenWpfWindow(this, () => new WpfInvoiceWindow());
             View.PricesMenuClicked += (s, e) => MainPageNavigator.OpenWpfWindow(this, () => new WpfBasketProductUpdateWindow());
-            View.OnlinePricesMenuClicked += (s, e) => MainPageNavigator.OpenWpfWindow(this, () => new WpfUpdatePriceWindow());
+            View.OnlinePricesMenuClicked += (s, e) => MainPageNavigator.OpenWpfWindow(this, OnlinePricesWindow);
             View.SwitchUserRequested += (s, e) => SwitchUser();
             View.TopProductsMenuClicked += (s, e) => RunHandler("TopProducts", ShowTopProducts);
             View.MenuItemClicked += OpenMenuKey;
@@ -51,6 +51,7 @@ namespace MelsaFen
             OnMenu("editUnitToolStripMenuItem", () => new EditUnit().ShowDialog(this));
             OnMenu("deleteUnitToolStripMenuItem", () => new DeleteUnit().ShowDialog(this));
             OnMenu("stockToolStripMenuItem", () => MainPageNavigator.OpenWpfWindow(this, () => new WpfStockWindow()));
+            OnMenu("priceUpdateToolStripMenuItem", () => MainPageNavigator.OpenWpfWindow(this, () => new WpfUpdatePriceWindow()));
             OnMenu("reportsToolStripMenuItem", () => MainPageNavigator.OpenWpfWindow(this, () => new WpfSalesReportWindow()));
             OnMenu("invoicesToolStripMenuItem", () => MainPageNavigator.OpenWpfWindow(this, () => new WpfInvoiceWindow()));
             OnMenu("AddUserToolStripMenuItem", () => ShowUserWindow(false));
@@ -60,6 +61,7 @@ namespace MelsaFen
             OnMenu("companyToolStripMenuItem", () => new EditCompany().ShowDialog(this));
             OnMenu("internetBackupToolStripMenuItem", InternetBackup);
             OnMenu("computerBackupToolStripMenuItem", ComputerBackup);
+            OnMenu("transferMarketToolStripMenuItem", () => new Component.TransferMarket.TransferMarket().ShowDialog(this));
             OnMenu("settingsToolStripMenuItem", () => WpfSettingsWindow.ShowDialogStandalone(null));
             OnMenu("aboutToolStripMenuItem", () => WpfAboutUsWindow.ShowDialogFromWinForms(this));
 
@@ -118,6 +120,18 @@ namespace MelsaFen
                 result.Response.DATA.Select(r => r.NAME + " (" + r.BARCODE + "): haftalık " + r.WEEKLYAVG + " / siz " + r.MYWEEKLYAVG + " · aylık " + r.MONTHLYAVG + " / siz " + r.MYMONTHLYAVG + " · fiyat " + r.SALESPRICEAVG + " / siz " + r.MYSALESPRICEAVG));
             ThemedMessageBox.ShowFromWinForms(this, text, TranslateHelper.checkAndTranslate("Bölgesel Raporlar [F5]"), System.Windows.MessageBoxButton.OK,
                 result.MessageKind == RegionalReportUserMessageKind.Error ? System.Windows.MessageBoxImage.Error : System.Windows.MessageBoxImage.Information);
+        }
+
+        /// <summary>Online Zam [F8]: OnlineProductUpdate gömülü kipte, bir modül penceresinin içinde; form kapanınca pencere de kapanır.</summary>
+        private static System.Windows.Window OnlinePricesWindow()
+        {
+            var form = new OnlineProductUpdate(true) { TopLevel = false, WindowState = FormWindowState.Normal };
+            var window = new System.Windows.Window { Title = TranslateHelper.checkAndTranslate(form.Text), Content = new System.Windows.Forms.Integration.WindowsFormsHost { Child = form } };
+            WpfToolWindowTheme.Prepare(window, true);
+            System.Windows.Forms.Integration.ElementHost.EnableModelessKeyboardInterop(window);
+            form.FormClosed += (s, e) => window.Close();
+            form.Show();
+            return window;
         }
 
         /// <summary>Modül formu ana ekranın sahipliğinde açılır; kapanınca ana ekrana dönülür.</summary>

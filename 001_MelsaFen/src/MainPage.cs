@@ -32,7 +32,7 @@ namespace MelsaFen
         /// <summary>WpfMainView'i barındıran ElementHost. Alanlar WPF türünde tutulmaz: MainPage.user gibi
         /// statik üyeler WPF'siz ortamda da (testler) kullanılabilsin.</summary>
         private readonly Control _host;
-        private readonly MenuStrip menuStrip1 = new MenuStrip { Visible = false };
+        private readonly MenuStrip menuStrip1 = BuildMenuStrip();
 
         private WpfMainView View => (WpfMainView)((ElementHost)_host).Child;
 
@@ -45,7 +45,6 @@ namespace MelsaFen
             FormBorderStyle = FormBorderStyle.None;
             ShowInTaskbar = true;
 
-            BuildMenuStrip();
             Controls.Add(menuStrip1);
 
             var view = new WpfMainView();
@@ -141,8 +140,9 @@ namespace MelsaFen
         }
 
         /// <summary>Gizli menü: öğe adları kenar menüsünün anahtarları, metinleri çevrilir.</summary>
-        private void BuildMenuStrip()
+        internal static MenuStrip BuildMenuStrip()
         {
+            var menuStrip1 = new MenuStrip { Visible = false };
             menuStrip1.Items.Add(MenuGroup("Katalog",
                 MenuItem("categoryOperationsStripMenuItem", "Kategori İşlemleri",
                     MenuItem("addCategoryToolStripMenuItem", "Kategori Ekleme"),
@@ -161,6 +161,7 @@ namespace MelsaFen
                     MenuItem("deleteUnitToolStripMenuItem", "Birim Silme"))));
             menuStrip1.Items.Add(MenuGroup("İşletme",
                 MenuItem("stockToolStripMenuItem", "Stok"),
+                MenuItem("priceUpdateToolStripMenuItem", "Fiyat Güncelleme"),
                 MenuItem("reportsToolStripMenuItem", "Raporlar"),
                 MenuItem("invoicesToolStripMenuItem", "Faturalar"),
                 MenuItem("userOperationsToolStripMenuItem", "Kullanıcı İşlemleri",
@@ -173,8 +174,10 @@ namespace MelsaFen
                 MenuItem("backupToolStripMenuItem", "Yedek Al",
                     MenuItem("internetBackupToolStripMenuItem", "İnternete Yedek Al"),
                     MenuItem("computerBackupToolStripMenuItem", "Bilgisayara Yedek Al")),
+                MenuItem("transferMarketToolStripMenuItem", "Devir İşlemleri"),
                 MenuItem("settingsToolStripMenuItem", "Ayarlar"),
                 MenuItem("aboutToolStripMenuItem", "Hakkında")));
+            return menuStrip1;
         }
 
         private static ToolStripMenuItem MenuGroup(string text, params ToolStripMenuItem[] items)

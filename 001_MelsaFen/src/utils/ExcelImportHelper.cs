@@ -15,7 +15,8 @@ using Point = System.Drawing.Point;
 namespace MelsaFen.utils
 {
     /// <summary>
-    /// Holds the Excel stock import. The four name-to-id caches are static and shared, but
+    /// Holds the Excel stock import. The four name-to-id caches (subcategories keyed by category
+    /// and name) are static and shared, but
     /// LoadCaches rebuilds them at the start of every import. They are then reloaded after each
     /// insert, so their ids always come from the database.
     /// </summary>
@@ -449,7 +450,7 @@ namespace MelsaFen.utils
         // ═══════════════════════════════════════════
         // Cache yükleme
         // ═══════════════════════════════════════════
-        private static void LoadCaches(DBOperations dbo)
+        internal static void LoadCaches(DBOperations dbo)
         {
             _categoryCache = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
             _subCategoryCache = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
@@ -465,8 +466,8 @@ namespace MelsaFen.utils
             var subs = dbo.GetAllSubCat(null);
             if (subs != null)
                 foreach (var s in subs)
-                    if (s.NAME != null && !_subCategoryCache.ContainsKey(s.NAME.Trim()))
-                        _subCategoryCache[s.NAME.Trim()] = s.SUBCATID;
+                    if (s.NAME != null && !_subCategoryCache.ContainsKey(SubCatKey(s.CATID, s.NAME)))
+                        _subCategoryCache[SubCatKey(s.CATID, s.NAME)] = s.SUBCATID;
 
             var brands = dbo.GetAllBrands(null, false);
             if (brands != null)
@@ -481,7 +482,13 @@ namespace MelsaFen.utils
                         _unitCache[u.NAME.Trim()] = u.UNITID;
         }
 
-        private static void EnsureDefaultDimensions(DBOperations dbo)
+        /// <summary>Alt kategori önbellek anahtarı: aynı ad farklı kategorilerde ayrı alt kategoridir.</summary>
+        private static string SubCatKey(int catId, string name)
+        {
+            return catId + "|" + name.Trim();
+        }
+
+        internal static void EnsureDefaultDimensions(DBOperations dbo)
         {
             bool changed = false;
 
@@ -499,17 +506,17 @@ namespace MelsaFen.utils
             // The GENEL subcategory is created after the reload, so it can be attached to the
             // GENEL category's real id, or to 1 if that category is still missing.
             int catId = _categoryCache.ContainsKey("GENEL") ? _categoryCache["GENEL"] : 1;
-            if (!_subCategoryCache.ContainsKey("GENEL"))
+            if (!_subCategoryCache.ContainsKey(SubCatKey(catId, "GENEL")))
             {
                 try { dbo.AddSubCat("GENEL", catId); LoadCaches(dbo); } catch { }
             }
         }
 
-        private static void PreCreateDimensions(DBOperations dbo, IXLWorksheet ws, int lastRow,
+        internal static void PreCreateDimensions(DBOperations dbo, IXLWorksheet ws, int lastRow,
             BackgroundWorker bg, ref bool cancelled)
         {
             HashSet<string> cats = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-            HashSet<string> subs = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+            HashSet<Tuple<string, string>> subs = new HashSet<Tuple<string, string>>();
             HashSet<string> brands = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             HashSet<string> units = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
@@ -523,7 +530,7 @@ namespace MelsaFen.utils
                 string brand = GetCellString(ws, row, 9).Trim().ToUpper();
                 string unit = GetCellString(ws, row, 10).Trim().ToUpper();
                 if (!string.IsNullOrEmpty(cat)) cats.Add(cat);
-                if (!string.IsNullOrEmpty(sub)) subs.Add(sub);
+                if (!string.IsNullOrEmpty(sub)) subs.Add(Tuple.Create(string.IsNullOrEmpty(cat) ? "GENEL" : cat, sub));
                 if (!string.IsNullOrEmpty(brand)) brands.Add(brand);
                 if (!string.IsNullOrEmpty(unit)) units.Add(unit);
             }
@@ -547,20 +554,19 @@ namespace MelsaFen.utils
                 if (!_unitCache.ContainsKey(n))
                     try { dbo.AddUnit(n); changed = true; } catch { }
             }
-            // Categories are reloaded before subcategories are added, so defCat below is the real
-            // id of a category created in this pass.
+            // Categories are reloaded before subcategories are added, so a category created in this
+            // pass has its real id below.
             if (changed) LoadCaches(dbo);
 
             changed = false;
-            // New subcategories hang under GENEL. If GENEL is missing they go under the first
-            // cached category, and with an empty cache under id 1.
-            int defCat = _categoryCache.ContainsKey("GENEL") ? _categoryCache["GENEL"]
-                : (_categoryCache.Count > 0 ? _categoryCache.Values.First() : 1);
-            foreach (string n in subs)
+            // Each new subcategory goes under its row's category (GENEL when the row has none);
+            // a category that could not be created is left to the row's own lookup.
+            foreach (var n in subs)
             {
                 if (bg.CancellationPending) { cancelled = true; return; }
-                if (!_subCategoryCache.ContainsKey(n))
-                    try { dbo.AddSubCat(n, defCat); changed = true; } catch { }
+                int catId;
+                if (_categoryCache.TryGetValue(n.Item1, out catId) && !_subCategoryCache.ContainsKey(SubCatKey(catId, n.Item2)))
+                    try { dbo.AddSubCat(n.Item2, catId); changed = true; } catch { }
             }
             if (changed) LoadCaches(dbo);
         }
@@ -581,12 +587,13 @@ namespace MelsaFen.utils
             return _categoryCache.Count > 0 ? _categoryCache.Values.First() : 1;
         }
 
-        private static int GetOrCreateSubCategoryCached(DBOperations dbo, string name, int catId)
+        internal static int GetOrCreateSubCategoryCached(DBOperations dbo, string name, int catId)
         {
-            string key = name.Trim().ToUpper();
+            // A non-positive category id is replaced by 1 before the lookup and the insert.
+            catId = catId > 0 ? catId : 1;
+            string key = SubCatKey(catId, name.Trim().ToUpper());
             if (_subCategoryCache.ContainsKey(key)) return _subCategoryCache[key];
-            // A non-positive category id is replaced by 1 before the subcategory insert.
-            try { dbo.AddSubCat(key, catId > 0 ? catId : 1); LoadCaches(dbo); if (_subCategoryCache.ContainsKey(key)) return _subCategoryCache[key]; }
+            try { dbo.AddSubCat(name.Trim().ToUpper(), catId); LoadCaches(dbo); if (_subCategoryCache.ContainsKey(key)) return _subCategoryCache[key]; }
             catch { }
             return _subCategoryCache.Count > 0 ? _subCategoryCache.Values.First() : 1;
         }

@@ -71,5 +71,19 @@ namespace MelsaFen.Tests.Ring
             Assert.Contains(problems, p => p.Contains("5 ile başlamalı"));
             Assert.Contains(problems, p => p.Contains("Sigara Tapdk"));
         }
+
+        /// <summary>Issue 21: the hidden menu MainPage hands to the sidebar offers Fiyat Güncelleme (İşletme) and
+        /// Devir İşlemleri (Sistem), under keys ClickMenuItem finds, with texts the resources translate.</summary>
+        [Fact]
+        public void MainMenu_PriceUpdateAndTransferItems_InTheirGroups()
+        {
+            var menu = MainPage.BuildMenuStrip();
+            foreach (var item in new[] { ("İşletme", "priceUpdateToolStripMenuItem", "Fiyat Güncelleme"), ("Sistem", "transferMarketToolStripMenuItem", "Devir İşlemleri") })
+            {
+                var group = menu.Items.OfType<System.Windows.Forms.ToolStripMenuItem>().Single(g => g.Text == item.Item1);
+                Assert.Equal(item.Item3, Assert.Single(group.DropDownItems.Find(item.Item2, false)).Text);
+                Assert.NotNull(en_local.ResourceManager.GetString(item.Item3));
+            }
+        }
     }
 }

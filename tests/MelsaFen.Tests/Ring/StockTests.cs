@@ -9,6 +9,7 @@ using MelsaFen.Component.GeneralPages;
 using MelsaFen.Data.utils;
 using MelsaFen.Model.Api.Response;
 using MelsaFen.utils;
+using ClosedXML.Excel;
 using Newtonsoft.Json;
 using Xunit;
 
@@ -85,6 +86,42 @@ namespace MelsaFen.Tests.Ring
             Assert.Empty(_db.BrandCheckDeleted("MARKA3"));
             _db.EditBrandName("MARKA3", "MARKA3");
             Assert.Single(_db.BrandCheckDeleted("MARKA3"));
+
+            // A brand added with the Add Brand form, still without products, is offered by Edit Brand and by the brand bulk delete (GetAllBrands).
+            using (var add = new AddBrand())
+            {
+                add.Show();
+                add.Controls.Find("brandNameTxt", true).Single().Text = "taze3";
+                ((System.Windows.Forms.Button)add.Controls.Find("btnAdd", true).Single()).PerformClick();
+            }
+            using (var edit = new EditBrand())
+            {
+                edit.Show();
+                Assert.Contains("TAZE3", ((System.Windows.Forms.ComboBox)edit.Controls.Find("brandCombobox", true).Single()).Items.Cast<string>());
+            }
+            Assert.Contains(_db.GetAllBrands(), b => b.NAME == "TAZE3");
+        }
+
+        [Fact]
+        public void Job8_ExcelImport_EachSubcategoryUnderItsRowsCategory()
+        {
+            using (var wb = new XLWorkbook())
+            {
+                var ws = wb.AddWorksheet("Stok");
+                ws.Cell(2, 7).Value = "TEMIZLIK8"; ws.Cell(2, 8).Value = "DETERJAN8";
+                ws.Cell(3, 7).Value = "GIDA8"; ws.Cell(3, 8).Value = "DETERJAN8";
+                // The import worker's steps: caches, GENEL defaults, the sheet's dimensions, then each row's ids.
+                bool cancelled = false;
+                ExcelImportHelper.LoadCaches(_db);
+                ExcelImportHelper.EnsureDefaultDimensions(_db);
+                ExcelImportHelper.PreCreateDimensions(_db, ws, 3, new System.ComponentModel.BackgroundWorker(), ref cancelled);
+                foreach (string cat in new[] { "TEMIZLIK8", "GIDA8" })
+                {
+                    int catId = _db.GetCategoryID(cat);
+                    int subId = ExcelImportHelper.GetOrCreateSubCategoryCached(_db, "DETERJAN8", catId);
+                    Assert.Contains(_db.GetAllSubCategories(catId), x => x.SUBCATID == subId && x.NAME == "DETERJAN8");
+                }
+            }
         }
 
         [Fact]

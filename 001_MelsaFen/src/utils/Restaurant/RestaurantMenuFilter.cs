@@ -171,6 +171,7 @@ namespace MelsaFen.utils.Restaurant
                         .ToList();
 
                     var visibleBrandIds = new HashSet<int>();
+                    var usedBrandIds = new HashSet<int>();
                     foreach (var r in rows)
                     {
                         bool isRst = !string.IsNullOrEmpty(r.BARCODE) &&
@@ -180,10 +181,13 @@ namespace MelsaFen.utils.Restaurant
                             show = !isRst;
                         else
                             show = isRst || (whitelist != null && whitelist.Count > 0 && whitelist.Contains(r.CATID));
+                        usedBrandIds.Add(r.BRANDID);
                         if (show) visibleBrandIds.Add(r.BRANDID);
                     }
 
-                    return all.Where(b => visibleBrandIds.Contains(b.BRANDID)).ToList();
+                    // In shop mode, as with categories, a brand is hidden only when all its products
+                    // are RST-; a brand with no products stays visible.
+                    return all.Where(b => visibleBrandIds.Contains(b.BRANDID) || (!restaurantMode && !usedBrandIds.Contains(b.BRANDID))).ToList();
                 }
             }
             catch (Exception ex)
