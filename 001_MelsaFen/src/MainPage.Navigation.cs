@@ -189,6 +189,8 @@ namespace MelsaFen
         {
             username = (username ?? "").Trim();
             bool edit = existing != null;
+            if (edit && existing.Length == 0)
+                return TranslateHelper.checkAndTranslate("Kullanıcı seçiniz.");
             if (edit && existing.Equals("admin", StringComparison.OrdinalIgnoreCase))
                 return TranslateHelper.checkAndTranslate("Admin kullanıcısının parolası değiştirilemez.");
             if (username.Length == 0 || (!edit && string.IsNullOrEmpty(pass1)) || string.IsNullOrEmpty(role))
@@ -254,7 +256,7 @@ namespace MelsaFen
 
         /// <summary>
         /// Açılışta: bu sürümün notları gizlenmediyse sürüm notları, duyuru görseli varsa duyuru, ardından
-        /// sunucudaki etkin anketler (arka planda alınır).
+        /// otomatik yedek ve sunucudaki etkin anketler (arka planda).
         /// </summary>
         private void ShowStartupPopups()
         {
@@ -276,6 +278,8 @@ namespace MelsaFen
 
             if (DesktopClient.DesktopClientRuntime.IsEkKasa)
                 return;
+            // Otomatik yedek: son 2 saatte alınmadıysa arka planda internete yedeklenir.
+            Task.Run(() => new BackupHelper().BackUpWithCheckDate());
             string companyId = dbo.GetAllCompany().FirstOrDefault()?.ID;
             if (string.IsNullOrEmpty(companyId))
                 return;

@@ -20,6 +20,7 @@ namespace MelsaFen
         public enum StartGate
         {
             Register,
+            FirstUser,
             License,
             Login
         }
@@ -142,8 +143,8 @@ namespace MelsaFen
         }
 
         /// <summary>
-        /// Firma kaydı yoksa veya kurulumdaki yer tutucu firma duruyorsa kayıt; lisans anahtarı boşsa
-        /// lisans girişi; aksi halde doğrudan giriş ekranı.
+        /// Firma kaydı yoksa veya kurulumdaki yer tutucu firma duruyorsa kayıt; mağaza kullanıcısı yoksa
+        /// ilk kullanıcı; lisans anahtarı boşsa lisans girişi; aksi halde doğrudan giriş ekranı.
         /// </summary>
         public static StartGate NextStartGate(DBOperations dbo)
         {
@@ -153,6 +154,8 @@ namespace MelsaFen
             // Lisans reddi bekleyen kayıt da düzeltilmek üzere kayıt ekranına döner.
             if (company != null && IsPlaceholderCompany(company) || LicenseRejection.LoadPending() != null)
                 return StartGate.Register;
+            if (NeedsFirstUser(dbo))
+                return StartGate.FirstUser;
             if (dbo.LicenseFormVisible())
                 return StartGate.License;
             return StartGate.Login;
@@ -171,7 +174,7 @@ namespace MelsaFen
         }
 
         /// <summary>
-        /// Kayıt (ardından ilk kullanıcı) ve lisans kapılarını sırayla geçirir. Bir form kapanıp kapı
+        /// Kayıt, ilk kullanıcı ve lisans kapılarını sırayla geçirir. Bir form kapanıp kapı
         /// hâlâ açılmadıysa false döner ve uygulama giriş ekranına geçmeden kapanır.
         /// </summary>
         private static bool PassStartGates()
@@ -183,13 +186,14 @@ namespace MelsaFen
                     Application.Run(register);
                 if (NextStartGate(dbo) == StartGate.Register)
                     return false;
-                if (NeedsFirstUser(dbo))
-                {
-                    using (var firstUser = new AddFirstUser())
-                        Application.Run(firstUser);
-                    if (NeedsFirstUser(dbo))
-                        return false;
-                }
+            }
+
+            if (NextStartGate(dbo) == StartGate.FirstUser)
+            {
+                using (var firstUser = new AddFirstUser())
+                    Application.Run(firstUser);
+                if (NextStartGate(dbo) == StartGate.FirstUser)
+                    return false;
             }
 
             if (NextStartGate(dbo) == StartGate.License)

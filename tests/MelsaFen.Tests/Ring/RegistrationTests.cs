@@ -118,6 +118,7 @@ namespace MelsaFen.Tests.Ring
 
             Assert.Null(MainPage.SaveUser(_db, null, "kasa7", "7", "7", "Kasiyer", null));
             Assert.NotNull(MainPage.SaveUser(_db, null, "kasa8", "8", "9", "Kasiyer", null));
+            Assert.NotNull(MainPage.SaveUser(_db, "", "kasa8", "", "", "Kasiyer", null));
             Assert.Null(MainPage.SaveUser(_db, "kasa7", "kasa7", "77", "77", "Kasiyer", "1010101010"));
             var kasa7 = _db.AddUserCheck("kasa7").Single();
             Assert.Equal("1010101010", _db.GetUserDashboardFlags(kasa7.ID));

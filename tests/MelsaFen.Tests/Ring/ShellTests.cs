@@ -1,14 +1,21 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
+using System.Windows.Forms;
 using MelsaFen.Business;
+using MelsaFen.Component.GeneralPages;
 using MelsaFen.Data.utils;
+using MelsaFen.Props;
 using MelsaFen.utils;
 using MelsaFen.utils.Register;
 using Xunit;
 
 namespace MelsaFen.Tests.Ring
 {
-    /// <summary>Start (issue 5) and registration (issue 9): what Program.Main, the login form and the
+    /// <summary>Start (issues 5, 24) and registration (issue 9): what Program.Main, the login form and the
     /// registration form decide, through the methods they call; the forms themselves host WPF and do not run under Mono.</summary>
     [Collection("StockDatabase")]
     public class ShellTests : IClassFixture<FreshStockDatabase>
@@ -30,6 +37,9 @@ namespace MelsaFen.Tests.Ring
             Assert.Equal(Program.StartGate.Register, Program.NextStartGate(db));
 
             db.UpdateCompanyTrial(new COMPANY { ID = "C1", COMPANYNAME = "Yıldız Gıda", CONTACTNAME = "Ayşe", COMPANYADRESS = "Atatürk Cd. No:1 Çankaya/Ankara", LICENSEKEY = "" });
+            // Registered, no store user: every start asks for the first one (AddFirstUser saves it so; its type holds WPF fields).
+            Assert.Equal(Program.StartGate.FirstUser, Program.NextStartGate(db));
+            db.AddUsers("yonetici", HashHelper.passToHash("1"), "Admin");
             Assert.Equal(Program.StartGate.License, Program.NextStartGate(db));
             db.EnterLicense("ABCD1234ABCD1234");
             Assert.Equal(Program.StartGate.Login, Program.NextStartGate(db));
@@ -55,6 +65,7 @@ namespace MelsaFen.Tests.Ring
             Assert.Same(users, MainPage.user);
             Assert.Equal(users[0].ID, DBOperations.activeUser);
             Assert.False(KdvRatesAccess.CanManage);
+            Assert.True(db.DeleteUser("kasa1")); // the start test wants a store with no user, whichever runs first
         }
 
         [Fact]
@@ -70,6 +81,65 @@ namespace MelsaFen.Tests.Ring
             Assert.Equal(3, problems.Count);
             Assert.Contains(problems, p => p.Contains("5 ile başlamalı"));
             Assert.Contains(problems, p => p.Contains("Sigara Tapdk"));
+        }
+
+        [Fact]
+        public void Version_TheReleaseNotesLastOne_ReadByNotesAndUpdateCheck()
+        {
+            var v = typeof(Program).Assembly.GetName().Version;
+            Assert.True(VersionReleaseNotesProvider.GetNotesForVersion(v.Major + "." + v.Minor).IsMajorRelease);
+            BackupServersForTests.PointSettings();
+            string xml = Path.Combine(BackupServersForTests.S3.Root, BackupServersForTests.Bucket, "UPDATER", "check.xml"), held = File.ReadAllText(xml);
+            File.WriteAllText(xml, held.Replace("99.0.0.0", "3.25.0.0"));
+            ServerHelper.InvalidateCheckXmlCache();
+            try { Assert.False(new Update().CheckUpdate()); }
+            finally { File.WriteAllText(xml, held); ServerHelper.InvalidateCheckXmlCache(); }
+        }
+
+        [Fact]
+        public void Sidebar_EnglishAndArabic_EveryTextTranslated()
+        {
+            const BindingFlags any = BindingFlags.NonPublic | BindingFlags.Instance;
+            IEnumerable<string> Texts(ToolStripItemCollection items) => items.OfType<ToolStripMenuItem>().SelectMany(i => Texts(i.DropDownItems).Prepend(i.Text));
+            // MainPage.BuildMenuStrip and MainPage_Load's Translate; BuildSidebarGroups copies these texts (its lambdas share
+            // a class with WPF ones Mono cannot load, as the page itself hosts WPF).
+            string[] Sidebar(string language)
+            {
+                var page = (MainPage)FormatterServices.GetUninitializedObject(typeof(MainPage));
+                GC.SuppressFinalize(page);
+                var strip = new MenuStrip();
+                typeof(MainPage).GetField("menuStrip1", any).SetValue(page, strip);
+                typeof(MainPage).GetMethod("BuildMenuStrip", any).Invoke(page, null);
+                TranslateHelper.choosenLanguage = language;
+                using (var form = new Form { Controls = { strip } })
+                {
+                    TranslateHelper.Translate(form.Controls, form);
+                    return Texts(strip.Items).ToArray();
+                }
+            }
+            try
+            {
+                string[] tr = Sidebar("TR"), en = Sidebar("EN"), ar = Sidebar("AR");
+                Assert.Empty(tr.Where((t, i) => en[i] == t || ar[i] == t || ar[i] == en[i]));
+            }
+            finally { TranslateHelper.choosenLanguage = "TR"; }
+        }
+
+        [Fact]
+        public void Start_BackupUploaded_NotAgainWithinTwoHours()
+        {
+            string db = FileProps.DatabasePath;
+            // A store pointed at the backup stand-ins, as BackupTests sets it up; the call is MainPage.ShowStartupPopups' (WPF).
+            using (new BackupTests())
+            {
+                new BackupHelper().DeleteTemp();
+                int uploads = BackupServersForTests.Api.Logs.Count(l => l.Status == "True");
+                new BackupHelper().BackUpWithCheckDate();
+                Assert.Equal(uploads + 1, BackupServersForTests.Api.Logs.Count(l => l.Status == "True"));
+                new BackupHelper().BackUpWithCheckDate();
+                Assert.Equal(uploads + 1, BackupServersForTests.Api.Logs.Count(l => l.Status == "True"));
+            }
+            FileProps.SetRemoteDatabasePath(db);
         }
     }
 }
