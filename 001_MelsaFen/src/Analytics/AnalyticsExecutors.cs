@@ -117,7 +117,7 @@ namespace MelsaFen.Analytics
                 var line = f.QUANTITY * f.SALESPRICE;
                 revenue += line;
                 cost += f.QUANTITY * f.BUYINGPRICE;
-                qty += f.QUANTITY;
+                if (!IsDiscountLine(f)) qty += f.QUANTITY;
                 // Distinct transaction ids count receipts. Many lines on one receipt count once.
                 tickets.Add(f.TRANSACTIONID);
             }
@@ -331,6 +331,7 @@ namespace MelsaFen.Analytics
             {
                 foreach (var f in facts)
                 {
+                    if (IsDiscountLine(f)) continue;
                     string key;
                     string display;
                     if (useCategory)
@@ -389,7 +390,7 @@ namespace MelsaFen.Analytics
             var map = new Dictionary<string, LineAgg>(StringComparer.OrdinalIgnoreCase);
             foreach (var f in facts)
             {
-                if (string.IsNullOrEmpty(f.BARCODE)) continue;
+                if (string.IsNullOrEmpty(f.BARCODE) || IsDiscountLine(f)) continue;
                 LineAgg agg;
                 if (!map.TryGetValue(f.BARCODE, out agg))
                 {
@@ -475,6 +476,7 @@ namespace MelsaFen.Analytics
             var map = new Dictionary<string, LineAgg>(StringComparer.OrdinalIgnoreCase);
             foreach (var f in facts)
             {
+                if (IsDiscountLine(f)) continue;
                 string cat = "Diğer";
                 // Uncategorised and barcode-less sales are grouped under "Diğer", which can appear
                 // as a category of its own in the ranking.
@@ -547,7 +549,7 @@ namespace MelsaFen.Analytics
             var map = new Dictionary<string, LineAgg>(StringComparer.OrdinalIgnoreCase);
             foreach (var f in facts)
             {
-                if (string.IsNullOrEmpty(f.BARCODE)) continue;
+                if (string.IsNullOrEmpty(f.BARCODE) || IsDiscountLine(f)) continue;
                 LineAgg agg;
                 if (!map.TryGetValue(f.BARCODE, out agg))
                 {
@@ -750,7 +752,7 @@ namespace MelsaFen.Analytics
             var map = new Dictionary<string, LineAgg>(StringComparer.OrdinalIgnoreCase);
             foreach (var f in facts)
             {
-                if (string.IsNullOrEmpty(f.BARCODE)) continue;
+                if (string.IsNullOrEmpty(f.BARCODE) || IsDiscountLine(f)) continue;
                 LineAgg agg;
                 if (!map.TryGetValue(f.BARCODE, out agg))
                 {
@@ -900,7 +902,7 @@ namespace MelsaFen.Analytics
             var map = new Dictionary<string, LineAgg>(StringComparer.OrdinalIgnoreCase);
             foreach (var f in facts)
             {
-                if (string.IsNullOrEmpty(f.BARCODE)) continue;
+                if (string.IsNullOrEmpty(f.BARCODE) || IsDiscountLine(f)) continue;
                 string barCat = "Diğer";
                 // The category is resolved per barcode the same way as in BuildTopCategories, so
                 // drilling into "Diğer" lists the uncategorised products. Lines without a barcode
@@ -1241,6 +1243,14 @@ namespace MelsaFen.Analytics
             foreach (var f in facts) t += f.QUANTITY * (f.SALESPRICE - f.BUYINGPRICE);
             return t;
         }
+
+        /// <summary>
+        /// Discount and misc lines (%İ, -İ, %M) hold an amount in QUANTITY, not a product: they
+        /// count in revenue and profit, but not in item counts or product and category lists,
+        /// as in the sales report.
+        /// </summary>
+        private static bool IsDiscountLine(ReportSalesDimension f) =>
+            f.BARCODE == "%İ" || f.BARCODE == "-İ" || f.BARCODE == "-i" || f.BARCODE == "%M";
 
         private static Dictionary<string, object> Row(string metric, object value)
         {

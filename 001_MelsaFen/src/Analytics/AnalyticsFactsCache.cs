@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using MelsaFen.DataAccess;
 using MelsaFen.utils;
 using MelsaFen.utils.Restaurant;
@@ -34,8 +35,10 @@ namespace MelsaFen.Analytics
             }
             // The load runs outside the lock, so two callers can both miss and both load; the
             // later write wins, and the result is the same data either way.
-            List<ReportSalesDimension> fresh = dbo.GetSalesFact(start, end, -1, -1, -1, "", -1, -1)
-                                               ?? new List<ReportSalesDimension>();
+            // Only a receipt's lines are kept: the account movements GetSalesFact appends carry
+            // receipt 0, which the sales report does not count as a receipt either.
+            List<ReportSalesDimension> fresh = (dbo.GetSalesFact(start, end, -1, -1, -1, "", -1, -1)
+                                               ?? new List<ReportSalesDimension>()).Where(f => f.TRANSACTIONID != 0).ToList();
             lock (Gate)
             {
                 Map[key] = new Entry { Facts = fresh, Utc = DateTime.UtcNow };

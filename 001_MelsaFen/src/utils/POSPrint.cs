@@ -421,18 +421,21 @@ namespace MelsaFen.utils
                 else
                 {
                     string adetText = barcodedimension.QUANTITY.ToString(System.Globalization.CultureInfo.GetCultureInfo("tr-TR"));
-                    // These special barcodes force the count to "1". The whole-number check below
-                    // still overrides it when the quantity is near an integer.
-                    if (barcodedimension.BARCODE == "%İ" || barcodedimension.BARCODE == "-İ" || barcodedimension.BARCODE == "%M")
-                        adetText = "1";
                     // Tam sayıya çok yakın miktar ondalıksız yazılır
                     double qv = barcodedimension.QUANTITY;
                     // Quantities within 0.0001 of an integer print with no decimals. For example,
                     // 2.99995 prints as 3.
                     if (Math.Abs(qv - Math.Round(qv)) < 0.0001)
                         adetText = ((int)Math.Round(qv)).ToString(System.Globalization.CultureInfo.InvariantCulture);
-                    qtyText = adetText + " adet";
                     priceText = "x " + PrintFontSettings.FormatReceiptMoney((double)barcodedimension.SALESPRICE);
+                    // These special barcodes hold their amount in QUANTITY: they print as one item
+                    // priced at the line's total, for example "1 adet x -4,50 = -4,50".
+                    if (barcodedimension.BARCODE == "%İ" || barcodedimension.BARCODE == "-İ" || barcodedimension.BARCODE == "%M")
+                    {
+                        adetText = "1";
+                        priceText = "x " + lineTotal;
+                    }
+                    qtyText = adetText + " adet";
                 }
 
                 // The two-line case already advanced offsetHigh before line1, so only a small step

@@ -81,6 +81,16 @@ namespace MelsaFen.Tests.Ring
             Assert.True(top.Ok, top.Summary);
             Assert.Equal("0869100000012", top.Table[0]["Barkod"]);
             Assert.Equal(60.0, top.Table[0]["Ciro"]);
+
+            // Yesterday, now with a receipt of a product sold under cost and a 5 discount, and a cash collection of 40:
+            // revenue 20 + 15 − 5, 2 receipts, 3 items; the collection is no receipt line, the discount no product.
+            Assert.True(_db.AddAccount(1, "MUSTERI R", "", "", "", "", "", "", "", "", "", 0, 1, out string msg), msg);
+            _db.AddAccountHistory(_db.GetAccounts(-1, "MUSTERI R", -1, null).Single().ID, yesterday, 2, 0, -40, "tahsilat", -1L, -1);
+            Sale(yesterday, L("0869100000012", 1, 15, 20), L("-İ", 5, -1, 0), P(0, 10));
+            MelsaFen.Analytics.AnalyticsFactsCache.Clear();
+            var day = new MelsaFen.Analytics.AnalyticsOrchestrator(_db).Ask("Dün ciro");
+            Assert.Equal(new object[] { 30.0, -2.0, 2, 3.0 }, new[] { 0, 1, 3, 4 }.Select(i => day.Table[i]["Değer"]));
+            Assert.Equal("0869100000012", Assert.Single(new MelsaFen.Analytics.AnalyticsOrchestrator(_db).Ask("Dün zarar eden ürünler").Table)["Barkod"]);
         }
 
         [Fact]

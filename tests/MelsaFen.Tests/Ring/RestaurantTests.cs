@@ -81,7 +81,10 @@ namespace MelsaFen.Tests.Ring
             Assert.True(RestaurantMode.IsMarketMode);
         }
 
-        /// <summary>Setup window and ticket: areas and tables, a modifier group on a dish, a combo, cancel behind the password.</summary>
+        /// <summary>
+        /// Setup window and ticket: areas and tables, a modifier group on a dish, a combo, cancel behind the password;
+        /// the phone's kitchen print and the bill through the PDF queue.
+        /// </summary>
         [Fact]
         public void Job2_AreasTablesModifiersCombo_CancelBehindPassword()
         {
@@ -110,9 +113,23 @@ namespace MelsaFen.Tests.Ring
                 Assert.Equal(45, e.BARCODEDIMENSION.Single(p => p.BARCODE == combo.Barcode).SALESPRICE);
 
             var order = RestaurantDataHelper.OpenNewOrder(area.Id, table.Id, "rt", 2);
-            var kofte = RestaurantDataHelper.AddOrderItem(order.Id, Item("RTK2", "KOFTE", 1, 35));
+            var kofte = RestaurantDataHelper.AddOrderItem(order.Id, new RestOrderItem
+            {
+                Barcode = "RTK2", Name = "KOFTE", Quantity = 1, UnitPrice = 35, ModifierJson = "[{\"g\":1,\"o\":1,\"n\":\"Az pismis\",\"p\":5.0}]"
+            }); // as WpfModifierPickDialog saves the choice
             RestaurantDataHelper.AddOrderItem(order.Id, Item(combo.Barcode, combo.Name, 1, 45));
             ComboMenuStore.Delete(combo.Id);
+
+            // 2 ayran went with the table window's send, 1 more was added: the phone's print (WpfMobileNotifiesWindow.PrintKitchen).
+            var ayran = RestaurantDataHelper.AddOrderItem(order.Id, Item("RTK2", "AYRAN", 2, 10));
+            RestaurantDataHelper.MarkItemSentToKitchen(order.Id, ayran.Id, true);
+            RestaurantDataHelper.UpdateOrderItemQuantity(order.Id, ayran.Id, 3);
+            DateTime start = DateTime.UtcNow.AddSeconds(-1);
+            var pending = RestaurantDataHelper.GetOrderItems(order.Id).Where(i => i != null && i.HasPendingKitchen);
+            KitchenTicketPrinter.Print(area, table, order, KitchenTicketPrinter.PendingSlip(pending), "rt", "PDF");
+            string slip = SalesTests.PrintedPdf(start, "KOT");
+            Assert.Contains("> Az pismis", slip);
+            Assert.Contains("1x AYRAN", slip);
 
             _db.AddUsers("rtadmin", HashHelper.passToHash("9999"), "Admin");
             Assert.True(RestCancelPassword.MatchesCancelGate("9999")); // ayrı şifre yokken yönetici şifresi
@@ -127,7 +144,20 @@ namespace MelsaFen.Tests.Ring
                 RestCancelPassword.Clear();
             }
             RestaurantDataHelper.SetItemCancelled(order.Id, kofte.Id, true, "yanlis");
+            RestaurantDataHelper.SetItemGratis(order.Id, ayran.Id, true);
             Assert.Equal(45, RestaurantDataHelper.GetOrderById(order.Id).GrossTotal);
+            // Mono takes a print page's units as points, not 1/100 in: the bill's right-hand amounts would fall off
+            // its 80 mm page, so the bill (PrintBill's items) is drawn here on a wider page scaled as on Windows.
+            start = DateTime.UtcNow.AddSeconds(-1);
+            var doc = new System.Drawing.Printing.PrintDocument { PrinterSettings = { PrinterName = "PDF" } };
+            doc.PrintPage += (s, e) =>
+            {
+                e.Graphics.ScaleTransform(0.72f, 0.72f);
+                typeof(ReceiptTicketPrinter).GetMethod("DrawTicket", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null,
+                    new object[] { e, null, area, table, RestaurantDataHelper.GetOrderById(order.Id), RestaurantDataHelper.GetOrderItems(order.Id), "rt", false });
+            };
+            doc.Print();
+            Assert.Contains("TOPLAM TL 45,00", SalesTests.PrintedPdf(start, "TOPLAM"));
         }
 
         [Fact]
@@ -190,7 +220,7 @@ namespace MelsaFen.Tests.Ring
 
             var full = RestaurantCheckoutHelper.CompleteOrder(RestaurantDataHelper.GetOrderById(order.Id),
                 RestaurantDataHelper.GetOrderItems(order.Id),
-                new List<PaymentEntry> { new PaymentEntry { Type = 0, Amount = 40 }, new PaymentEntry { Type = 1, Amount = 32 } });
+                new List<PaymentEntry> { new PaymentEntry { Type = 0, Amount = 50 }, new PaymentEntry { Type = 1, Amount = 32 } }); // 10 change
             Assert.True(full.OrderClosed);
             Assert.Null(RestaurantDataHelper.GetOpenOrderForTable(table.Id));
             Assert.Single(full.StockWarnings); // 1000 − 2×150 = 700 ≤ 800

@@ -176,16 +176,32 @@ namespace MelsaFen.Tests.Ring
             Assert.All(history, h => Assert.Equal(tid, h.TRANSACTIONID));
         }
 
-        /// <summary>
-        /// The receipt of a two-line sale with a discount, printed by Cart.submitSales through POSPrint
-        /// to the CUPS queue "PDF" (cups-pdf, set up by .ci/run) and read back with pdftotext.
-        /// </summary>
-        [Fact]
-        public void Job6_ReceiptOfTwoLinesAndDiscount_PrintedToThePdfQueue()
+        /// <summary>Text of the first PDF the CUPS queue "PDF" (cups-pdf, set up by .ci/run) wrote since start that holds every mark.</summary>
+        internal static string PrintedPdf(DateTime start, params string[] marks)
         {
             Assert.True(System.Drawing.Printing.PrinterSettings.InstalledPrinters.Cast<string>().Contains("PDF"),
                 "CUPS queue 'PDF' missing: .ci/run installs cups, cups-pdf, poppler-utils and adds it");
             string outDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "PDF");
+            string text = null;
+            for (int i = 0; i < 100 && text == null; i++, System.Threading.Thread.Sleep(100))
+                foreach (string f in Directory.Exists(outDir) ? Directory.GetFiles(outDir, "*.pdf").Where(f => File.GetLastWriteTimeUtc(f) >= start) : new string[0])
+                {
+                    var p = Process.Start(new ProcessStartInfo("pdftotext", "-raw \"" + f + "\" -") { UseShellExecute = false, RedirectStandardOutput = true });
+                    string t = p.StandardOutput.ReadToEnd();
+                    p.WaitForExit();
+                    if (marks.All(t.Contains)) text = t;
+                }
+            Assert.NotNull(text);
+            return text;
+        }
+
+        /// <summary>
+        /// The receipt of a two-line sale with a 10 % and a 4,50 discount, printed by Cart.submitSales through
+        /// POSPrint to the PDF queue and read back with pdftotext: a discount prints as one item at its total.
+        /// </summary>
+        [Fact]
+        public void Job6_ReceiptOfTwoLinesAndDiscount_PrintedToThePdfQueue()
+        {
             DateTime start = DateTime.UtcNow.AddSeconds(-1);
             string title = "FIS" + Guid.NewGuid().ToString("N").Substring(0, 8).ToUpperInvariant();
 
@@ -194,27 +210,20 @@ namespace MelsaFen.Tests.Ring
             Cart filled = Basket(0, Tuple.Create(Product("869100610001", 10, 5), 2.0), Tuple.Create(Product("869100610002", 10, 20), 1.0));
             cart.cartList.AddRange(filled.cartList);
             cart.totalPrice = filled.totalPrice;
-            Call(page, "makeDiscount", "-İ", 5.0);
+            Call(page, "makeDiscount", "%İ", 10.0);
+            Call(page, "makeDiscount", "-İ", 4.5);
             long tid = _db.NewTransactionId();
             cart.submitSales(tid, (int)Constants.PAYMENT_TYPE.CASH, 1, "PDF", "POS-80", title, "SUBE", 0,
-                new List<PAYMENTHISTORY> { new PAYMENTHISTORY { TRANSACTIONID = tid, TYPE = 0, VALUE = 25 } });
+                new List<PAYMENTHISTORY> { new PAYMENTHISTORY { TRANSACTIONID = tid, TYPE = 0, VALUE = 22.5 } });
 
-            string text = null;
-            for (int i = 0; i < 100 && text == null; i++, System.Threading.Thread.Sleep(100))
-                foreach (string f in Directory.Exists(outDir) ? Directory.GetFiles(outDir, "*.pdf").Where(f => File.GetLastWriteTimeUtc(f) >= start) : new string[0])
-                {
-                    var p = Process.Start(new ProcessStartInfo("pdftotext", "\"" + f + "\" -") { UseShellExecute = false, RedirectStandardOutput = true });
-                    string t = p.StandardOutput.ReadToEnd();
-                    p.WaitForExit();
-                    if (t.Contains(title)) text = t;
-                }
-            Assert.NotNull(text);
+            string text = PrintedPdf(start, title);
             Assert.Contains("Ödeme Şekli: Nakit", text);
             Assert.Contains("URUN 869100610001", text);
             Assert.Contains("2 adet x 5,00 = 10,00", text);
             Assert.Contains("1 adet x 20,00 = 20,00", text);
-            Assert.Contains("x -1,00 = -5,00", text);
-            Assert.Contains("İŞLEM TUTARI : 25,00 TL", text);
+            Assert.Contains("1 adet x -3,00 = -3,00", text);
+            Assert.Contains("1 adet x -4,50 = -4,50", text);
+            Assert.Contains("İŞLEM TUTARI : 22,50 TL", text);
             Assert.Contains("***MALİ DEĞERİ YOKTUR***", text);
         }
 

@@ -265,7 +265,8 @@ namespace MelsaFen.Component.RestaurantPages
             string waiter = n.RequestedByUser ?? "";
             List<int> ok;
             // A print exception returns early without changing the request status.
-            try { ok = KitchenTicketPrinter.Print(area, table, order, items, waiter, def); }
+            // Only what the kitchen has not had yet is sent, as the table window's send does.
+            try { ok = KitchenTicketPrinter.Print(area, table, order, KitchenTicketPrinter.PendingSlip(items), waiter, def); }
             catch (Exception ex)
             {
                 ThemedMessageBox.Show(this, "KOT yazdırılamadı:\n" + ex.Message, "KOT",

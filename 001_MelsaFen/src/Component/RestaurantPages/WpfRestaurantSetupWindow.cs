@@ -19,6 +19,7 @@ namespace MelsaFen.Component.RestaurantPages
     public class WpfRestaurantSetupWindow : Window
     {
         private readonly ListBox _list = new ListBox { Margin = new Thickness(8) };
+        private readonly StackPanel _buttons = new StackPanel { Orientation = Orientation.Horizontal, Margin = new Thickness(8) };
         private Func<List<KeyValuePair<string, string>>> _load;
         private Action _add;
         private Action<string> _edit, _delete;
@@ -31,7 +32,7 @@ namespace MelsaFen.Component.RestaurantPages
             Height = 560;
             WindowStartupLocation = WindowStartupLocation.CenterOwner;
             try { WpfToolWindowTheme.Prepare(this, true); } catch { }
-            var buttons = new StackPanel { Orientation = Orientation.Horizontal, Margin = new Thickness(8) };
+            var buttons = _buttons;
             AddButton(buttons, "Ekle", () => _add?.Invoke());
             AddButton(buttons, "Düzenle", () => { if (SelectedKey != null) _edit?.Invoke(SelectedKey); });
             AddButton(buttons, "Sil", () =>
@@ -159,7 +160,7 @@ namespace MelsaFen.Component.RestaurantPages
             return w;
         }
 
-        /// <summary>Menüde gösterilecek kategoriler (✓) ve kategori rengi; Düzenle seçimi açar/kapatır.</summary>
+        /// <summary>Menüde gösterilecek kategoriler (✓), kategori rengi ve ürün resimleri; Düzenle seçimi açar/kapatır.</summary>
         private static Window MenuCategories()
         {
             var w = new WpfRestaurantSetupWindow("Menü Kategorileri");
@@ -187,6 +188,16 @@ namespace MelsaFen.Component.RestaurantPages
                 if (string.IsNullOrWhiteSpace(color)) return;
                 RestaurantCategoryStyleStore.Set(int.Parse(key, Inv), new RestaurantCategoryStyleStore.CatStyle { Color1 = color.Trim(), Color2 = color.Trim(), Gradient = false });
             };
+            // Seçili kategorinin menü ürünleri listelenir; seçilenin resmi WpfProductImageDialog ile atanır / kırpılır.
+            w.AddButton(w._buttons, "🖼 Ürün resmi", () =>
+            {
+                var key = w.SelectedKey;
+                if (key == null) return;
+                var products = RestaurantMenuFilter.GetMenuProducts(int.Parse(key, Inv), "");
+                var name = w.Pick("Ürün:", products.Select(p => p.NAME), products.Select(p => p.NAME).FirstOrDefault());
+                var product = products.FirstOrDefault(p => p.NAME == name);
+                if (product != null) new WpfProductImageDialog(product.BARCODE, product.NAME) { Owner = w }.ShowDialog();
+            });
             return w;
         }
 

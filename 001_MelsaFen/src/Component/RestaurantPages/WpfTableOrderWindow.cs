@@ -285,11 +285,7 @@ namespace MelsaFen.Component.RestaurantPages
                 ThemedMessageBox.Show(this, "Mutfağa gönderilecek yeni kalem yok.", "Mutfak", MessageBoxButton.OK, MessageBoxImage.Information);
                 return;
             }
-            var slip = pending.Select(i => new RestOrderItem
-            {
-                Id = i.Id, OrderId = i.OrderId, Barcode = i.Barcode, Name = i.Name, Quantity = i.PendingKitchenQty,
-                UnitPrice = i.UnitPrice, Note = i.Note, ModifierJson = i.ModifierJson
-            }).ToList();
+            var slip = KitchenTicketPrinter.PendingSlip(pending);
             string def = DefaultPrinter;
             var printed = KitchenTicketPrinter.Print(_area, _table, _order, slip, UserName, def);
             if (printed.Count == 0 && string.IsNullOrWhiteSpace(def))

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Printing;
 using System.Globalization;
+using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -132,6 +133,16 @@ namespace MelsaFen.utils.Restaurant
                 throw new InvalidOperationException(firstError ?? "Mutfak yazıcısına gönderilemedi.");
 
             return printedKitchenIds;
+        }
+
+        /// <summary>Bekleyen kalemlerin fiş kopyaları: miktar, mutfağa henüz gitmemiş olanı (sonradan eklenen adet).</summary>
+        public static List<RestOrderItem> PendingSlip(IEnumerable<RestOrderItem> pending)
+        {
+            return pending.Select(i => new RestOrderItem
+            {
+                Id = i.Id, OrderId = i.OrderId, Barcode = i.Barcode, Name = i.Name, Quantity = i.PendingKitchenQty,
+                UnitPrice = i.UnitPrice, Note = i.Note, ModifierJson = i.ModifierJson
+            }).ToList();
         }
 
         /// <summary>
@@ -495,10 +506,11 @@ namespace MelsaFen.utils.Restaurant
                 {
                     foreach (JToken t in arr)
                     {
-                        // Both long and short property names are accepted. An option with no name
-                        // is skipped, and a missing group leaves just the option name.
+                        // Both long and short property names are accepted ("n" is what
+                        // WpfModifierPickDialog writes). An option with no name is skipped, and a
+                        // missing group leaves just the option name.
                         string group = (string)t["groupName"] ?? (string)t["group"] ?? "";
-                        string name = (string)t["optionName"] ?? (string)t["name"] ?? "";
+                        string name = (string)t["optionName"] ?? (string)t["name"] ?? (string)t["n"] ?? "";
                         if (!string.IsNullOrWhiteSpace(name))
                         {
                             labels.Add(string.IsNullOrWhiteSpace(group)

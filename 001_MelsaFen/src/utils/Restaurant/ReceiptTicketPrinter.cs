@@ -218,11 +218,11 @@ namespace MelsaFen.utils.Restaurant
                 double subTotal = 0;
                 foreach (var it in items)
                 {
-                    if (it == null) continue;
-                    // The subtotal is built from unit price times quantity as printed, so it can
-                    // differ from any stored order total.
+                    // Cancelled items are neither printed nor counted; free items print their
+                    // price but add nothing to the subtotal, as on the takeaway slip.
+                    if (it == null || it.Cancelled) continue;
                     double lineTotal = it.UnitPrice * it.Quantity;
-                    subTotal += lineTotal;
+                    if (!it.IsGratis) subTotal += lineTotal;
 
                     string lhs = FormatQty(it.Quantity) + "x " + it.Name;
                     string rhs = string.Format(tr, "{0:N2}", lineTotal);
@@ -381,7 +381,7 @@ namespace MelsaFen.utils.Restaurant
                     foreach (var it in arr)
                     {
                         string g = (string)it["groupName"] ?? (string)it["group"] ?? "";
-                        string n = (string)it["optionName"] ?? (string)it["name"] ?? "";
+                        string n = (string)it["optionName"] ?? (string)it["name"] ?? (string)it["n"] ?? "";
                         if (string.IsNullOrWhiteSpace(n)) continue;
                         list.Add(string.IsNullOrWhiteSpace(g) ? n : g + ": " + n);
                     }

@@ -185,20 +185,29 @@ namespace MelsaFen.utils.Restaurant {
 
             var pays = new List<MelsaFen.Data.utils.PAYMENTHISTORY>();
             double totalPaid = 0;
+            // Cash handed over beyond the bill (the sales rows' sum) is change given back: the
+            // cash is booked less the change.
+            double change = payments.Sum(p => p.Amount) - sales.Sum(s => s.QUANTITY * s.SALESPRICE);
             // Type 1 and type 4 are kept as they are, and every other payment type is stored as 0.
             // SummarizePayments uses the same mapping for CARD, FOOD and CASH.
             foreach (var p in payments) {
                 byte type = 0;
                 if (p.Type == 1) type = 1;
                 else if (p.Type == 4) type = 4;
+                double amount = p.Amount;
+                if (type == 0 && change > 0.005) {
+                    double back = Math.Min(change, amount);
+                    amount -= back;
+                    change -= back;
+                }
                 pays.Add(new MelsaFen.Data.utils.PAYMENTHISTORY {
                     TRANSACTIONID = transactionId,
                     TYPE = type,
-                    VALUE = Math.Round(p.Amount, 2, MidpointRounding.AwayFromZero)
+                    VALUE = Math.Round(amount, 2, MidpointRounding.AwayFromZero)
                 });
                 // The total paid adds the unrounded amounts, while each stored row is rounded to 2
                 // decimals, so the two can differ by fractions of a cent.
-                totalPaid += p.Amount;
+                totalPaid += amount;
             }
 
             // Sales and payments are written before the stock deduction and before the order is

@@ -309,10 +309,10 @@ namespace MelsaFen.utils.Restaurant
                 {
                     foreach (var s in arr)
                     {
-                        // Both naming schemes are accepted. For example,
+                        // Both naming schemes are accepted, and the dialog's short "n". For example,
                         // {"groupName":"Boy","optionName":"Büyük"} becomes "Boy: Büyük".
                         var group = (string)s["groupName"] ?? (string)s["group"] ?? "";
-                        var name = (string)s["optionName"] ?? (string)s["name"] ?? "";
+                        var name = (string)s["optionName"] ?? (string)s["name"] ?? (string)s["n"] ?? "";
                         if (!string.IsNullOrWhiteSpace(name))
                             list.Add(string.IsNullOrWhiteSpace(group) ? name : group + ": " + name);
                     }
