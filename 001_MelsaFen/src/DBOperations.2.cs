@@ -244,7 +244,7 @@ namespace MelsaFen
         /// parameter is added. Errors are logged, with the SQL cut to 160 characters and the whole
         /// message to 250, and then shown to the user; they are not rethrown.
         /// </summary>
-        public void executeQueryWithValue(string query, string getWithValue, string setWithValue)
+        public void executeQueryWithValue(string query, string getWithValue, object setWithValue)
         {
             try
             {
@@ -285,9 +285,8 @@ namespace MelsaFen
             executeQuery("DELETE FROM BARCODETEXTHISTORY");
             executeQuery("DELETE FROM BARCODEVALUEHISTORY");
             // When only older account history is removed, entries up to accountTime are deleted.
-            // The date is passed as a string in the current culture's format.
             string dateToCheck = AllDeleteAccount ? "" : "WHERE TIMESTAMP <= @ACCOUNTDATE;";
-            executeQueryWithValue("DELETE FROM ACCOUNTHISTORY " + dateToCheck, AllDeleteAccount ? "" : "@ACCOUNTDATE", AllDeleteAccount ? "" : accountTime.ToString());
+            executeQueryWithValue("DELETE FROM ACCOUNTHISTORY " + dateToCheck, AllDeleteAccount ? "" : "@ACCOUNTDATE", AllDeleteAccount ? "" : (object)accountTime);
             if (AllDeleteAccount)
             {
                 executeQueryWithValue("DELETE FROM ACCOUNTS;", "", "");

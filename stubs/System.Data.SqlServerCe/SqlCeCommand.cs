@@ -89,7 +89,7 @@ namespace System.Data.SqlServerCe
         protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior)
         {
             var cmd = Build();
-            try { return new SqlCeDataReader(cmd, cmd.ExecuteReader(behavior)); }
+            try { return _connection.Track(new SqlCeDataReader(cmd, cmd.ExecuteReader(behavior))); }
             catch (SQLiteException ex) { cmd.Dispose(); throw SqlCeException.From(ex); }
         }
 
@@ -97,7 +97,7 @@ namespace System.Data.SqlServerCe
         public SqlCeResultSet ExecuteResultSet(ResultSetOptions options)
         {
             var cmd = Build();
-            try { return new SqlCeResultSet(cmd, cmd.ExecuteReader(), CommandText, options); }
+            try { return _connection.Track(new SqlCeResultSet(cmd, cmd.ExecuteReader(), CommandText, options)); }
             catch (SQLiteException ex) { cmd.Dispose(); throw SqlCeException.From(ex); }
         }
     }

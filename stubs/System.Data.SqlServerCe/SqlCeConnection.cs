@@ -1,5 +1,6 @@
 // Replaces SqlCeConnection and SqlCeTransaction of SQL Server Compact 4.0 (System.Data.SqlServerCe),
 // which no package registry serves. The .sdf file is an SQLite database opened through System.Data.SQLite.
+using System.Collections.Generic;
 using System.Data.Common;
 using System.Data.SQLite;
 using System.IO;
@@ -72,7 +73,7 @@ namespace System.Data.SqlServerCe
             {
                 DataSource = GetFilePath(ConnectionString),
                 FailIfMissing = true,        // SQL CE opens only an existing file (SqlCeEngine.CreateDatabase makes it)
-                JournalMode = SQLiteJournalModeEnum.Wal, // readers and a writer at once, as SQL CE's row locks allow
+                JournalMode = SQLiteJournalModeEnum.Delete, // the database stays one file, as SQL CE keeps it (a copy of the .sdf holds every commit)
                 DefaultTimeout = GetLockTimeout(ConnectionString),
                 Pooling = false
             };
@@ -81,9 +82,22 @@ namespace System.Data.SqlServerCe
             catch (SQLiteException ex) { Inner.Dispose(); Inner = null; throw SqlCeException.From(ex); }
         }
 
+        private readonly List<SqlCeDataReader> _readers = new List<SqlCeDataReader>();
+
+        /// <summary>Keeps the readers opened on this connection, so that Close ends them too.</summary>
+        internal T Track<T>(T reader) where T : SqlCeDataReader
+        {
+            _readers.RemoveAll(r => r.IsClosed);
+            _readers.Add(reader);
+            return reader;
+        }
+
         public override void Close()
         {
             if (Inner == null) return;
+            // As SQL CE does: a reader left open ends with its connection and keeps no read lock behind.
+            foreach (SqlCeDataReader r in _readers) r.Close();
+            _readers.Clear();
             Inner.Dispose();
             Inner = null;
         }

@@ -4,7 +4,7 @@
 // INFORMATION_SCHEMA views → sqlite_master/pragma look-ups, IDENTITY columns → INTEGER PRIMARY KEY
 // AUTOINCREMENT, identity reseed → sqlite_sequence, text columns COLLATE NOCASE (SQL CE compares
 // text case-insensitively), SET IDENTITY_INSERT dropped (SQLite takes explicit ids as they are),
-// keywords after "alias." bracketed, CASE … THEN '' ELSE <DATETIME column> → 1900-01-01 for the ''.
+// keywords after "alias." bracketed, '' for a DATETIME (CASE … THEN '' ELSE <column>, UPDATE … <column> = '') → 1900-01-01.
 using System.Collections.Generic;
 using System.Data.SQLite;
 using System.Linq;
@@ -130,22 +130,35 @@ namespace System.Data.SqlServerCe
             "UNION UNIQUE UPDATE USING VACUUM VALUES VIEW VIRTUAL WHEN WHERE WINDOW WITH WITHOUT").Split(' '), StringComparer.OrdinalIgnoreCase);
 
         private static readonly Regex EmptyThen = new Regex(@"\bTHEN\s+''\s+ELSE\s+(?:(\w+)\.)?(\w+)\s+END\b", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+        private static readonly Regex UpdateOf = new Regex(@"^\s*UPDATE\s+\[?(\w+)", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+        private static readonly Regex EmptyIs = new Regex(@"\[?(\w+)\]?\s*=\s*''", RegexOptions.Compiled);
 
         /// <summary>
-        /// SQL CE types a CASE that mixes '' with a DATETIME column as DATETIME, so the '' reads back as
-        /// 1900-01-01; here the '' becomes that date whenever the ELSE column is declared DATETIME.
+        /// SQL CE turns '' into the DATETIME 1900-01-01: a CASE that mixes '' with a DATETIME column reads
+        /// back that date, and UPDATE … SET/WHERE &lt;DATETIME column&gt; = '' stores or compares it; here the '' becomes that date.
         /// </summary>
-        private static string EmptyDates(string sql, SQLiteConnection con) => sql.IndexOf("''", StringComparison.Ordinal) < 0 ? sql : EmptyThen.Replace(sql, m =>
+        private static string EmptyDates(string sql, SQLiteConnection con)
         {
-            string alias = m.Groups[1].Value;
-            Match from = Regex.Match(sql, alias.Length > 0 ? @"\b(?:FROM|JOIN)\s+\[?(\w+)\]?\s+(?:AS\s+)?" + alias + @"\b" : @"\bFROM\s+\[?(\w+)", RegexOptions.IgnoreCase);
+            if (sql.IndexOf("''", StringComparison.Ordinal) < 0) return sql;
+            sql = EmptyThen.Replace(sql, m =>
+            {
+                string alias = m.Groups[1].Value;
+                Match from = Regex.Match(sql, alias.Length > 0 ? @"\b(?:FROM|JOIN)\s+\[?(\w+)\]?\s+(?:AS\s+)?" + alias + @"\b" : @"\bFROM\s+\[?(\w+)", RegexOptions.IgnoreCase);
+                return IsDate(con, from.Success ? from.Groups[1].Value : alias, m.Groups[2].Value) ? m.Value.Replace("''", "'1900-01-01 00:00:00'") : m.Value;
+            });
+            Match update = UpdateOf.Match(sql);
+            return !update.Success ? sql : EmptyIs.Replace(sql, m => IsDate(con, update.Groups[1].Value, m.Groups[1].Value) ? m.Value.Replace("''", "'1900-01-01 00:00:00'") : m.Value);
+        }
+
+        private static bool IsDate(SQLiteConnection con, string table, string column)
+        {
             using (var c = new SQLiteCommand("SELECT type FROM pragma_table_info(@t) WHERE name = @c COLLATE NOCASE", con))
             {
-                c.Parameters.AddWithValue("@t", from.Success ? from.Groups[1].Value : alias);
-                c.Parameters.AddWithValue("@c", m.Groups[2].Value);
-                return c.ExecuteScalar() is string type && type.StartsWith("DATETIME", StringComparison.OrdinalIgnoreCase) ? m.Value.Replace("''", "'1900-01-01 00:00:00'") : m.Value;
+                c.Parameters.AddWithValue("@t", table);
+                c.Parameters.AddWithValue("@c", column);
+                return c.ExecuteScalar() is string type && type.StartsWith("DATETIME", StringComparison.OrdinalIgnoreCase);
             }
-        });
+        }
 
         private const string NoOp = "SELECT 0 WHERE 0";
 

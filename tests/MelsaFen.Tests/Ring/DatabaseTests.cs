@@ -225,6 +225,48 @@ namespace MelsaFen.Tests.Ring
         }
 
         [Fact]
+        public void CsvImport_ProductsAsUploadFileBuildsThem_ReadBackWithUnitAdet()
+        {
+            // UploadFile.uploadProduct: every row of the file gets category, subcategory, brand and unit 1.
+            _db.uploadBarcode(new List<BARCODEDIMENSION> { new BARCODEDIMENSION { BARCODE = "869000900001", PRODUCTCODE = "0", NAME = "CSV URUN",
+                CATID = 1, SUBCATID = 1, BRANDID = 1, UNITID = 1, QUANTITY = 3, SALESPRICE = 10, BUYINGPRICE = 8, CRITICALSTOCK = 10 } });
+            Assert.Equal("ADET", _db.GetAllProducts("869000900001").Single().UNITDIMENSION.NAME);
+        }
+
+        [Fact]
+        public void YearEndTransfer_HistoryUpToCutOffDeleted_LaterKept_CompanyReadable()
+        {
+            using (var ef = new StockDatabaseEntities()) { ef.COMPANY.Add(new COMPANY { ID = "FIRMA10", COMPANYNAME = "MARKET 10", REGISTRATIONDATE = DateTime.Now }); ef.SaveChanges(); }
+            Assert.True(_db.AddAccount(1, "DEVIR 10", "", "", "", "", "", "", "", "", "", 0, 1, out string msg), msg);
+            int id = _db.GetAccounts(-1, "DEVIR 10", -1, null).Single().ID;
+            _db.AddAccountHistory(id, new DateTime(2025, 12, 30, 18, 0, 0), 1, 0, 100, "eski", -1, -1);
+            _db.AddAccountHistory(id, new DateTime(2026, 1, 2, 9, 0, 0), 1, 0, 40, "yeni", -1, -1);
+
+            _db.resetDatabase(new DateTime(2025, 12, 31), false, false);
+            Assert.Equal("yeni", _db.GetAccountHistory(id, -1).Single().NOTE);
+            Assert.Equal("FENRIRA", _db.GetAllCompany().Single().COMPANYNAME);
+        }
+
+        [Fact]
+        public void ComputerBackup_RightAfterASale_CopyHoldsTheSale()
+        {
+            Product("869001100001", Catalog("11"), 5, 5, 3);
+            long tid = _db.NewTransactionId();
+            using (var elsewhere = new SqlCeConnection(FileProps.ConnString))
+            {
+                elsewhere.Open();   // the database is open elsewhere in the running program (another screen, the bridge)
+                _db.AddSalesfactList(new List<SALESFACT> { new SALESFACT { TRANSACTIONID = tid, BARCODE = "869001100001", TIMESTAMP = DateTime.Now, QUANTITY = 1, SALESPRICE = 5, BUYINGPRICE = 3, KDV = 10 } },
+                    new List<PAYMENTHISTORY> { new PAYMENTHISTORY { TRANSACTIONID = tid, TYPE = 0, VALUE = 5 } });
+                new BackupHelper().LocalBackup();   // MainPage.ComputerBackup
+            }
+            using (var con = new SqlCeConnection("Data Source=" + Path.GetTempPath() + @"GardatixBackup\" + DateTime.Now.Hour))
+            {
+                con.Open();
+                Assert.Equal(1L, Convert.ToInt64(new SqlCeCommand("SELECT COUNT(*) FROM SALESFACT WHERE TRANSACTIONID = " + tid, con).ExecuteScalar()));
+            }
+        }
+
+        [Fact]
         public void Job8_EfAndRawSqlSeeOneDatabase()
         {
             using (var con = new SqlCeConnection(FileProps.ConnString))

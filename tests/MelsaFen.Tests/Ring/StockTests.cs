@@ -78,7 +78,9 @@ namespace MelsaFen.Tests.Ring
 
             Assert.False(_db.DeleteSubCat("KAT3 -Alt Kategorisi", c[1]));
             _db.AddSubCat("IKINCI3", c[0]);
+            Product("869300000001", "SU", new[] { c[0], _db.GetSubCategoryID("IKINCI3"), c[2], c[3] }, 1, 1, 1);
             Assert.True(_db.DeleteSubCat("IKINCI3", _db.GetSubCategoryID("IKINCI3")));
+            Assert.Equal(new[] { 1, 1 }, new[] { _db.GetProduct("869300000001").CATID, _db.GetProduct("869300000001").SUBCATID });
 
             // Re-adding a soft-deleted brand: AddBrand finds only the deleted row and revives it.
             _db.DeleteBrand("MARKA3", c[2]);
@@ -197,7 +199,8 @@ namespace MelsaFen.Tests.Ring
             Assert.Throws<InvalidOperationException>(() => _db.BulkDeleteBrands(new List<int> { _db.GetBrandID("BOS7") }));
 
             using (var ef = new StockDatabaseEntities()) { ef.SALESFACT.RemoveRange(ef.SALESFACT.Where(x => x.TRANSACTIONID == sale.TRANSACTIONID)); ef.SaveChanges(); }
-            Assert.Equal(1, _db.BulkDeleteBrands(new List<int> { _db.GetBrandID("BOS7") }));
+            Assert.Equal(2, _db.BulkDeleteBrands(new List<int> { _db.GetBrandID("BOS7"), c[2] }));
+            Assert.Equal(1, _db.GetProduct("869700000001").BRANDID);
         }
     }
 }
