@@ -535,6 +535,10 @@ namespace MelsaFen.MobileBridge
 
         private static object MapProductForTerminal(BARCODEDIMENSION p)
         {
+            // p comes from a closed context: its unit's name is read in an open one ("" when the unit row is missing).
+            string unit;
+            using (var db = new StockDatabaseEntities())
+                unit = db.UNITDIMENSION.Where(u => u.UNITID == p.UNITID).Select(u => u.NAME).FirstOrDefault() ?? "";
             return new
             {
                 barcode = p.BARCODE ?? "",
@@ -545,8 +549,8 @@ namespace MelsaFen.MobileBridge
                 subCatId = p.SUBCATID,
                 brandId = p.BRANDID,
                 unitId = p.UNITID,
-                unitName = p.UNITDIMENSION != null ? p.UNITDIMENSION.NAME ?? "" : "",
-                salesType = p.UNITDIMENSION != null ? p.UNITDIMENSION.NAME ?? "" : "",
+                unitName = unit,
+                salesType = unit,
                 quantity = p.QUANTITY,
                 qty = p.QUANTITY,
                 salesPrice = p.SALESPRICE,

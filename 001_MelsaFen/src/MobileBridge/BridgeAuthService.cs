@@ -118,6 +118,9 @@ namespace MelsaFen.MobileBridge
                 s.CanViewAccounts = db.GetSetting("CASHIERONCREDIT") == "1";
             }
             s.CanManageCategories = s.CanViewStock;
+            // Stok bayrağı yalnız kataloğu açar: stok rotaları satış ekranının da yoludur (barkod, hızlı satış),
+            // ana kasada satış stok yetkisi istemez.
+            s.CanViewStock = true;
             return s;
         }
 

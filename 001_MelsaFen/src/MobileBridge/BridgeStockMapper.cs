@@ -7,26 +7,36 @@ namespace MelsaFen.MobileBridge
 {
     /// <summary>
     /// /stok listesinin satır biçimi: ek kasanın (RemoteApiDataService.MapProduct) ve telefonun okuduğu alanlar;
-    /// kategori/marka/birim adları sorguda Include edilmiş olmalıdır. İstenirse ürün fotoğrafının JPEG
-    /// miniatürü (ProductImageThumbHelper) "thumbnail" alanında veri URI'si olarak eklenir.
+    /// satırların bağlamı kapalı geldiğinden kategori/marka/birim adları burada açık bir bağlamda okunur. İstenirse
+    /// ürün fotoğrafının JPEG miniatürü (ProductImageThumbHelper) "thumbnail" alanında veri URI'si olarak eklenir.
     /// </summary>
     internal static class BridgeStockMapper
     {
         public static List<object> Map(List<BARCODEDIMENSION> rows, bool includeThumbnail)
         {
+            Dictionary<int, string> cat, sub, brand, unit;
+            using (var db = new StockDatabaseEntities())
+            {
+                cat = db.CATDIMENSION.ToDictionary(x => x.CATID, x => x.NAME);
+                sub = db.SUBCATDIMENSION.ToDictionary(x => x.SUBCATID, x => x.NAME);
+                brand = db.BRANDDIMENSION.ToDictionary(x => x.BRANDID, x => x.NAME);
+                unit = db.UNITDIMENSION.ToDictionary(x => x.UNITID, x => x.NAME);
+            }
+            // Satırı eksik olan ad "" olur.
+            string Name(Dictionary<int, string> names, int id) => names.TryGetValue(id, out var n) ? n ?? "" : "";
             return (rows ?? new List<BARCODEDIMENSION>()).Where(p => p != null).Select(p => (object)new
             {
                 barcode = p.BARCODE ?? "",
                 productCode = p.PRODUCTCODE ?? "",
                 name = p.NAME ?? "",
                 catId = p.CATID,
-                categoryName = p.CATDIMENSION != null ? p.CATDIMENSION.NAME ?? "" : "",
+                categoryName = Name(cat, p.CATID),
                 subCatId = p.SUBCATID,
-                subCategoryName = p.SUBCATDIMENSION != null ? p.SUBCATDIMENSION.NAME ?? "" : "",
+                subCategoryName = Name(sub, p.SUBCATID),
                 brandId = p.BRANDID,
-                brandName = p.BRANDDIMENSION != null ? p.BRANDDIMENSION.NAME ?? "" : "",
+                brandName = Name(brand, p.BRANDID),
                 unitId = p.UNITID,
-                unitName = p.UNITDIMENSION != null ? p.UNITDIMENSION.NAME ?? "" : "",
+                unitName = Name(unit, p.UNITID),
                 quantity = p.QUANTITY,
                 salesPrice = p.SALESPRICE,
                 buyingPrice = p.BUYINGPRICE,

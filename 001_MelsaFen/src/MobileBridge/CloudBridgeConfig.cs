@@ -49,6 +49,7 @@ namespace MelsaFen.MobileBridge
                 AutoApprovePair = ReadBool(cfg["MobileBridgeAutoApprovePair"], false),
                 PairTimeoutSeconds = ReadInt(cfg["MobileBridgePairTimeoutSec"], 90)
             };
+            var forceOff = false;
             try
             {
                 var db = new DBOperations();
@@ -96,7 +97,7 @@ namespace MelsaFen.MobileBridge
                 else if (!keepLegacy)
                     result.MobileCloudHttpBaseUrl = DefaultMobileCloudHttpBaseUrl;
 
-                var forceOff = db.GetSetting("MOBILE_CLOUD_FORCE_OFF") == "1";
+                forceOff = db.GetSetting("MOBILE_CLOUD_FORCE_OFF") == "1";
                 // A non-local remote URL turns mobile cloud on even when the setting says "0".
                 // Only MOBILE_CLOUD_FORCE_OFF = "1" keeps it off.
                 var remoteUrlConfigured = !forceOff &&
@@ -165,9 +166,8 @@ namespace MelsaFen.MobileBridge
             }
 
             // This runs even when the database block above threw, so a remote URL from app
-            // settings still turns cloud mode on. Only a completed force-off step, which clears
-            // the cloud URL's effect, can keep it off.
-            if (!result.MobileCloudEnabled && result.MobileCloudHttpBaseUrl != null &&
+            // settings still turns cloud mode on. MOBILE_CLOUD_FORCE_OFF = "1" keeps it off here too.
+            if (!forceOff && !result.MobileCloudEnabled && result.MobileCloudHttpBaseUrl != null &&
                 !string.IsNullOrWhiteSpace(result.MobileCloudHttpBaseUrl) &&
                 !IsLocalGatewayUrl(result.MobileCloudHttpBaseUrl))
             {

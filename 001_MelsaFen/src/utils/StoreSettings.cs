@@ -618,7 +618,7 @@ namespace MelsaFen.utils
     //  Tipik anahtarlar:
     //    POS_ENABLED_ODEAL/TOKEN/HUGIN, POS_PRIMARY,
     //    HUGIN_BASEURL, HUGIN_SERIAL_NO, HUGIN_FOOD_TYPE, HUGIN_TSM_TOKEN, HUGIN_DEPT_MAP,
-    //    TOKEN_* , ODEAL_*
+    //    TOKEN_* , ODEAL_*, INGENICO_*
     // ─────────────────────────────────────────────────────────────────
     public static class PosPaymentSettings
     {
@@ -660,9 +660,8 @@ namespace MelsaFen.utils
         public static string StoragePath { get { return FilePath; } }
 
         /// <summary>
-        /// A key counts as a payment key if it has one of the ODEAL_, TOKEN_, HUGIN_ or
+        /// A key counts as a payment key if it has one of the ODEAL_, TOKEN_, HUGIN_, INGENICO_ or
         /// POS_ENABLED_ prefixes, or is exactly POS_PRIMARY or ACTIVE_INTEGRATION, ignoring case.
-        /// Keys with the INGENICO prefix are not matched.
         /// </summary>
         public static bool IsPaymentKey(string key)
         {
@@ -671,6 +670,7 @@ namespace MelsaFen.utils
             if (k.StartsWith("ODEAL_", StringComparison.OrdinalIgnoreCase)) return true;
             if (k.StartsWith("TOKEN_", StringComparison.OrdinalIgnoreCase)) return true;
             if (k.StartsWith("HUGIN_", StringComparison.OrdinalIgnoreCase)) return true;
+            if (k.StartsWith("INGENICO_", StringComparison.OrdinalIgnoreCase)) return true;
             if (k.StartsWith("POS_ENABLED_", StringComparison.OrdinalIgnoreCase)) return true;
             if (string.Equals(k, "POS_PRIMARY", StringComparison.OrdinalIgnoreCase)) return true;
             if (string.Equals(k, "ACTIVE_INTEGRATION", StringComparison.OrdinalIgnoreCase)) return true;

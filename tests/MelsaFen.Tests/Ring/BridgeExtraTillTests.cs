@@ -43,16 +43,19 @@ namespace MelsaFen.Tests.Ring
             Cashier = Pair(Store, "ekkasa");
         }
 
-        internal static EmbeddedGatewayBridgeSession Attach(string store, string market = "EK Market")
+        internal static EmbeddedGatewayBridgeSession Attach(string store, string market = "EK Market", bool shipped = false)
         {
-            // Same secret as MireVikTests sets, so the gateway's check agrees whichever class starts first.
-            Environment.SetEnvironmentVariable("TRENDPOS_BRIDGE_SECRET", "mirevik-test-secret");
+            // Same secret as MireVikTests sets, so the gateway's check agrees whichever class starts first; shipped:
+            // the App.config's, handed over by EmbeddedMobileGateway and signed with as CloudBridgeService does.
+            var secret = shipped ? CloudBridgeConfig.Load().RegisterSecret : "mirevik-test-secret";
+            if (shipped) EmbeddedMobileGateway.EnsureStarted();
+            else Environment.SetEnvironmentVariable("TRENDPOS_BRIDGE_SECRET", secret);
             var ctx = BridgeStoreContext.Load("", false);
             long unix = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
             string iso = DateTimeOffset.FromUnixTimeSeconds(unix).UtcDateTime.ToString("yyyy-MM-dd'T'HH:mm:ss'Z'");
             EmbeddedGatewayBridgeSession session = null;
             session = EmbeddedGatewayBridge.Connect(store, "PC1", iso, unix,
-                BridgeCrypto.ComputeRegisterSignatureV10(GatewayCrypto.DefaultRegisterSecret, store, "PC1", iso), msg =>
+                BridgeCrypto.ComputeRegisterSignatureV10(secret, store, "PC1", iso), msg =>
                 {
                     var m = JObject.Parse(msg);
                     if ((string)m["type"] == "pair_request")
@@ -131,18 +134,20 @@ namespace MelsaFen.Tests.Ring
             Assert.Contains("401", Fails(() => new DesktopClientApi(phone).GetAsync("app-mode").Wait()).Message);
         }
 
-        /// <summary>The extra PC's sale: id from the main till, lines and payments committed there at its prices, stock down.</summary>
+        /// <summary>A default cashier's sale on the extra PC: scan and quick sale, id from the main till, lines and payments committed there at its prices, stock down.</summary>
         [Fact]
         public void Job3_7_SaleThroughRemoteDataService_CommittedOnMainTill()
         {
             var bc = Product("8691000000010", 10, 12.5);
-            DesktopClientRuntime.Activate(_f.Admin);
+            _db.AddQuickSalesProductLocal(bc, 1);
+            DesktopClientRuntime.Activate(_f.Cashier);
             long tid;
             try
             {
                 Assert.True(DataServiceFactory.UseRemote);
                 var remote = Assert.IsType<RemoteApiDataService>(DataServiceFactory.Current);
                 Assert.Equal(12.5, _db.GetProduct(bc).SALESPRICE); // DBOperations → HTTP → main till
+                Assert.Contains(remote.GetQuickSalesProducts(), p => p.BARCODE == bc);
                 tid = remote.NewTransactionId();
                 remote.CommitSale(
                     new List<SALESFACT> { new SALESFACT { TRANSACTIONID = tid, BARCODE = bc, QUANTITY = 2, SALESPRICE = 12.5, BUYINGPRICE = 4, KDV = 10, TIMESTAMP = DateTime.Now } },
@@ -221,6 +226,46 @@ namespace MelsaFen.Tests.Ring
             Assert.Equal(JTokenType.Null, pc.PostUserAsync("ek-kasa/jobs/claim", new { }).Result["job"].Type);
             Assert.True((bool)pc.PostUserAsync("ek-kasa/jobs/complete", new { jobId, success = true, resultJson = "{\"z\":1}" }).Result["ok"]);
             Assert.False((bool)pc.PostUserAsync("ek-kasa/jobs/complete", new { jobId, success = true }).Result["ok"]);
+        }
+    }
+
+    [CollectionDefinition("Shipped secret", DisableParallelization = true)]
+    public class ShippedSecretCollection { }
+
+    /// <summary>
+    /// Alone, as the gateway's secret is process-wide (MireVikTests sets its own), and in a fresh domain: under Mono the
+    /// first System.Web.HttpUtility call (the payment stand-ins') swaps in the web configuration, and App.config reads come back empty.
+    /// </summary>
+    [Collection("Shipped secret")]
+    public class ShippedSecretTests
+    {
+        [Fact]
+        public void Job1_ShippedSecret_BridgeAttachesToEmbeddedGateway_PhonePairsOverLanReadsStock()
+        {
+            AppDomain.CreateDomain("job1", null, AppDomain.CurrentDomain.SetupInformation).DoCallBack(Job1);
+        }
+
+        private static void Job1()
+        {
+            using (new FreshStockDatabase())
+            {
+                var db = new DBOperations();
+                var c = db.Catalog("J1");
+                db.AddBarcodeDimension("8691000000034", "URUN J1", c[0], c[1], c[2], c[3], 3, 7, 4, 10, false, 5, 0, 0, 0, 0);
+                db.AddUsers("j1admin", HashHelper.passToHash("1234"), "Admin");
+                var store = "J1" + Guid.NewGuid().ToString("N").Substring(0, 8);
+                using (ExtraTillFixture.Attach(store, shipped: true))
+                {
+                    Func<string, object, string, JObject> http = (path, body, bearer) => JObject.FromObject(MobileGatewayHost.ProcessHttp(new GatewayHttpRequest
+                    {
+                        Method = body == null ? "GET" : "POST", Path = "/api/v1/" + path, Query = "", RemoteIp = "192.168.50.7",
+                        Body = JObject.FromObject(body ?? new { }), Headers = new Dictionary<string, string> { ["Authorization"] = "Bearer " + bearer }
+                    }).Body);
+                    var device = (string)http("pair/lan", new { deviceId = "j1tel", deviceName = "Telefon", storeId = store }, "")["deviceToken"];
+                    var user = (string)http("stores/" + store + "/api/login", new { username = "j1admin", password = "1234" }, device)["token"];
+                    Assert.Equal(7, (double)http("stores/" + store + "/api/stok/barkod/8691000000034", null, user)["salesPrice"]);
+                }
+            }
         }
     }
 }

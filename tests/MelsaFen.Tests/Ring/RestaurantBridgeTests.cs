@@ -64,10 +64,13 @@ namespace MelsaFen.Tests.Ring
             return barcode;
         }
 
+        /// <summary>The product's unit row is missing: search and barcode read still answer.</summary>
         [Fact]
         public void Job2_LoginAndStockSearch_CashierRefusedAdminRoutes()
         {
-            var bc = Product("8690000000011", 10, 12.5);
+            var bc = "8690000000011";
+            var c = _db.Catalog("RB" + bc);
+            _db.AddBarcodeDimension(bc, "URUN " + bc, c[0], c[1], c[2], -7, 10, 12.5, 4, 10, false, 5, 11, 0, 0, 0);
             Assert.Equal(401, Call("POST", "/api/login", new { username = "rbadmin", password = "yanlis" }).Status);
             var admin = Login("rbadmin", "Admin");
             var cashier = Login("rbkasa", "Kasiyer");
@@ -78,9 +81,9 @@ namespace MelsaFen.Tests.Ring
             var row = J(list).Single();
             Assert.Equal(bc, (string)row["barcode"]);
             Assert.Equal(12.5, (double)row["salesPrice"]);
+            Assert.Equal(12.5, (double)Ok(Call("GET", "/api/stok/barkod/" + bc, token: admin))["salesPrice"]);
 
             Assert.Equal(403, Call("POST", "/api/users", new { username = "x1", password = "1" }, cashier).Status);
-            Assert.Equal(403, Call("GET", "/api/stok", token: cashier).Status); // CASHIERSTOCK kapalı
         }
 
         /// <summary>The extra PC's CommitSale body goes out camelCased (SALESPRICE → "salesprice").</summary>

@@ -25,6 +25,8 @@ namespace MelsaFen.Tests.Ring
             db.SetScalesType("2");
             KdvRatesHelper.SaveRates(db, new List<double> { 20, 150, 1, -5, 10, 10 });   // KDV: 150 and -5 refused
             CustomerDisplayConfig.Save(true, " C:\\medya ", 500, -2, "fill");             // Müşteri ekranı: clamped
+            db.UpdateSetting("INGENICO_IP", "127.0.0.1");                // Ingenico: Save / Bağlantı testi
+            db.UpdateSetting("INGENICO_PORT", "7501");
 
             var reopened = new DBOperations();
             Assert.Equal("1", reopened.QuickSalesStatusControl());
@@ -38,6 +40,8 @@ namespace MelsaFen.Tests.Ring
             Assert.Equal(120, CustomerDisplayConfig.GetSlideSeconds());
             Assert.Equal(0, CustomerDisplayConfig.GetPreferredMonitorIndex());
             Assert.Equal("FILL", CustomerDisplayConfig.GetImageMode());
+            Assert.Equal("127.0.0.1", PosPaymentSettings.Get("INGENICO_IP"));   // as the POS tab reopens them
+            Assert.Equal("7501", PosPaymentSettings.Get("INGENICO_PORT"));
         }
 
         [Fact]
@@ -66,6 +70,8 @@ namespace MelsaFen.Tests.Ring
             Assert.Throws<ArgumentException>(() => BridgeLanAddress.SetManualLanIp("300.1.1.1", true));
             Assert.Equal("192.168.1.20", BridgeLanAddress.TryGetPreferredIPv4());
             Assert.Equal("http://127.0.0.1:8443", BridgeLanAddress.NormalizeForLocalHttpClient("http://0.0.0.0:8443/"));
+            new DBOperations().UpdateSetting("MOBILE_CLOUD_FORCE_OFF", "1");
+            Assert.False(CloudBridgeConfig.Load().MobileCloudEnabled);
 
             using (var ef = new StockDatabaseEntities())
             {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -109,13 +108,6 @@ namespace MelsaFen.Tests.Ring
             TokenIntegrationHelper.ClearAccessTokenCache();
         }
 
-        /// <summary>Places a stand-in vendor DLL (built beside the tests) where the helper loads it from.</summary>
-        private static void PlaceDll(string fileName, string dir)
-        {
-            Directory.CreateDirectory(dir);
-            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, fileName), Path.Combine(dir, fileName), true);
-        }
-
         [Fact]
         public void Token_CloudCardSale_Booked_DeviceCancelNotBooked_RefundAndCariCollectionSent()
         {
@@ -182,7 +174,6 @@ namespace MelsaFen.Tests.Ring
         [Fact]
         public void Token_UsbHubCashSale_DeviceReceiptKept_ScreenClosedRefused()
         {
-            PlaceDll("IntegrationHub.dll", TokenWiredHubHelper.GetTokenHubDirectory());
             UseToken(null, hub: true);
             long tid = NextTid();
             try
@@ -292,7 +283,6 @@ namespace MelsaFen.Tests.Ring
             var device = new TcpListener(IPAddress.Loopback, 0);
             device.Start();
             int port = ((IPEndPoint)device.LocalEndpoint).Port;
-            PlaceDll("GMPSmartDLL.dll", IngenicoIntegrationHelper.GetGmp3Directory());
             PosIntegrationConfig.Save(false, false, false, true, PosProviderKind.Ingenico);
             var db = new DBOperations();
             db.UpdateSetting("INGENICO_IP", "127.0.0.1");
@@ -314,7 +304,6 @@ namespace MelsaFen.Tests.Ring
             var device = new TcpListener(IPAddress.Loopback, 0);
             device.Start();
             int port = ((IPEndPoint)device.LocalEndpoint).Port;
-            PlaceDll("GMPSmartDLL.dll", IngenicoIntegrationHelper.GetGmp3Directory());
             using (var cloud = new TokenCloudStandIn())
             using (var hugin = new HuginS1StandIn())
             {
