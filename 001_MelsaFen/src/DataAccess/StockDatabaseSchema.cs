@@ -9,7 +9,7 @@ using MelsaFen.Props;
 namespace MelsaFen.DataAccess
 {
     /// <summary>
-    /// Yeni kurulum: StockDatabase.sdf yoksa boş veritabanını gömülü StockDatabase.sql betiğinden oluşturur
+    /// Yeni kurulum: StockDatabase.sdf yoksa yeni veritabanını (tablolar ve kodun varsaydığı satırlar) gömülü StockDatabase.sql betiğinden oluşturur
     /// (kurulumun şablon dosyasının yerine). Kodun kendi şema yükseltmeleri bunun üzerine çalışır.
     /// </summary>
     public static class StockDatabaseSchema
