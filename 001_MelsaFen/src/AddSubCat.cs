@@ -46,7 +46,7 @@ namespace MelsaFen
                 if (bag.SubCatCheck(this.subcatTxt.Text.Trim().ToUpper()).Count == 0)
                 {
                     // Reached only when SubCatCheck returned no rows.
-                    if (!this.subcatTxt.Text.Equals(""))
+                    if (!this.subcatTxt.Text.Trim().Equals(""))
                     {
                         int catID = bag.GetCategoryID(this.categoryCombobox.Text.Trim().ToUpper());
                         bag.AddSubCat(this.subcatTxt.Text.Trim().ToUpper(), catID);
