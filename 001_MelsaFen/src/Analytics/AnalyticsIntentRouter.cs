@@ -139,6 +139,7 @@ namespace MelsaFen.Analytics
  if (ContainsAny(q, "kategor")) k = AnalyticsIntentKind.TopCategories;
  else if (ContainsAny(q, "stok bitecek", "kritik stok", "stok")) k = AnalyticsIntentKind.LowStock;
  else if (ContainsAny(q, "sipariş", "siparis", "tedarik")) k = AnalyticsIntentKind.OrderSuggestion;
+ else if (ContainsAny(q, "zarar", "negatif kâr", "negatif kar")) k = AnalyticsIntentKind.LossProducts;
  else if (ContainsAny(q, "ürün", "urun", "satan")) k = AnalyticsIntentKind.TopProducts;
  else if (ContainsAny(q, "saatlik")) k = AnalyticsIntentKind.HourlySales;
  else if (ContainsAny(q, "kâr", "kar ", "marj")) k = AnalyticsIntentKind.ProfitOverview;
