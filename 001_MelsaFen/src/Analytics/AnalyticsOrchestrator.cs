@@ -162,6 +162,7 @@ namespace MelsaFen.Analytics
                 AnalyticsResponse cached = CloneShallow(hit.Response);
                 cached.ElapsedMs = sw.ElapsedMilliseconds;
                 cached.Summary = cached.Summary + "  (önbellek)";
+                RememberIntent(intent, questionForPrefs);
                 // Drill labels start with "↘" and are kept out of the recent-questions list.
                 if (!string.IsNullOrEmpty(questionForPrefs) && !questionForPrefs.StartsWith("↘"))
                     AnalyticsPrefs.PushRecent(_dbo, questionForPrefs);
@@ -171,7 +172,28 @@ namespace MelsaFen.Analytics
             AnalyticsResponse response = AnalyticsExecutors.Execute(_dbo, intent);
             response.ElapsedMs = sw.ElapsedMilliseconds;
 
-            if (response.Ok && intent.Kind != AnalyticsIntentKind.Help && intent.Kind != AnalyticsIntentKind.Unknown)
+            if (response.Ok)
+                RememberIntent(intent, questionForPrefs);
+
+            // Failed answers are still pushed to recent questions; Help and drills are not.
+            if (!string.IsNullOrEmpty(questionForPrefs) && intent.Kind != AnalyticsIntentKind.Help &&
+                !questionForPrefs.StartsWith("↘"))
+                AnalyticsPrefs.PushRecent(_dbo, questionForPrefs);
+
+            if (response.Ok)
+            {
+                // Only successful responses are cached, so an error is retried on the next ask.
+                _cache[cacheKey] = new CacheEntry { Response = response, Utc = DateTime.UtcNow };
+                if (_cache.Count > 32)
+                    PruneCache();
+            }
+
+            return response;
+        }
+
+        private void RememberIntent(AnalyticsIntent intent, string questionForPrefs)
+        {
+            if (intent.Kind != AnalyticsIntentKind.Help && intent.Kind != AnalyticsIntentKind.Unknown)
             {
                 if (intent.Kind == AnalyticsIntentKind.CategoryDrill ||
                     intent.Kind == AnalyticsIntentKind.ProductDrill)
@@ -197,21 +219,6 @@ namespace MelsaFen.Analytics
                 if (!string.IsNullOrEmpty(questionForPrefs))
                     _memory.LastQuestion = questionForPrefs;
             }
-
-            // Failed answers are still pushed to recent questions; Help and drills are not.
-            if (!string.IsNullOrEmpty(questionForPrefs) && intent.Kind != AnalyticsIntentKind.Help &&
-                !questionForPrefs.StartsWith("↘"))
-                AnalyticsPrefs.PushRecent(_dbo, questionForPrefs);
-
-            if (response.Ok)
-            {
-                // Only successful responses are cached, so an error is retried on the next ask.
-                _cache[cacheKey] = new CacheEntry { Response = response, Utc = DateTime.UtcNow };
-                if (_cache.Count > 32)
-                    PruneCache();
-            }
-
-            return response;
         }
 
         private void PruneCache()
