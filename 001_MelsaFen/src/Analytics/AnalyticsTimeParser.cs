@@ -170,10 +170,10 @@ namespace MelsaFen.Analytics
             else
             {
                 // The comparison window ends just before Start and goes back the same length,
-                // snapped to midnight, for example Start 1 Mar with 7 days gives 21 Feb 00:00 to
+                // snapped to midnight, for example Start 1 Mar with 7 days gives 22 Feb 00:00 to
                 // 28 Feb 23:59:59.
                 intent.CompareEnd = intent.Start.AddSeconds(-1);
-                intent.CompareStart = intent.CompareEnd.Value.AddDays(-days).Date;
+                intent.CompareStart = intent.Start.AddDays(-days).Date;
             }
         }
 
