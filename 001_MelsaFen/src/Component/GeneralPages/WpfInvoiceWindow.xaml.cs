@@ -156,7 +156,16 @@ namespace MelsaFen.Component.GeneralPages
                 _filterInvoiceId = "";
                 _filterCompanyName = "";
             }
-            RefreshList();
+            try
+            {
+                RefreshList();
+            }
+            catch (Exception ex)
+            {
+                Logger.Error("WpfInvoiceWindow.RefreshList", ex.Message);
+                ThemedMessageBox.Show(this, TranslateHelper.checkAndTranslate("Fatura listesi yüklenirken hata oluştu.") + "\n\n" + ex.Message,
+                    TranslateHelper.checkAndTranslate("Hata"), MessageBoxButton.OK, MessageBoxImage.Error);
+            }
         }
 
         private void BtnNew_Click(object sender, RoutedEventArgs e) => OpenNewInvoiceFlow();
