@@ -95,7 +95,8 @@ namespace MelsaFen.Component.GeneralPages
             {
                 // The WPF key is converted to its virtual-key code, which the WinForms Keys enum
                 // shares. If the conversion fails, the key is left unhandled.
-                k = (System.Windows.Forms.Keys)System.Windows.Input.KeyInterop.VirtualKeyFromKey(e.Key);
+                k = (System.Windows.Forms.Keys)System.Windows.Input.KeyInterop.VirtualKeyFromKey(
+                    e.Key == System.Windows.Input.Key.System ? e.SystemKey : e.Key);
             }
             catch
             {
