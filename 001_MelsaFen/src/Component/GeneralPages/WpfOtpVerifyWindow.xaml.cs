@@ -18,6 +18,7 @@ namespace MelsaFen.Component.GeneralPages
         private readonly string _phone10;
         private DispatcherTimer _timer;
         private bool _busy;
+        private bool _closed;
 
         /// <summary>Kod doğrulandıysa true.</summary>
         public bool Verified { get; private set; }
@@ -76,6 +77,7 @@ namespace MelsaFen.Component.GeneralPages
         /// </summary>
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
+            _closed = true;
             if (_timer != null)
             {
                 _timer.Stop();
@@ -204,6 +206,10 @@ namespace MelsaFen.Component.GeneralPages
             RegistrationOtpService.OtpResult r = await RegistrationOtpService
                 .VerifyCodeAsync(_target, _companyId, _fullName, _phone10, code)
                 .ConfigureAwait(true);
+            if (_closed)
+            {
+                return;
+            }
 
             if (r.Success)
             {
