@@ -232,11 +232,12 @@ namespace MelsaFen.Component.GeneralPages
                 }
                 else if (cmbUsers.SelectedItem == null && n > 1)
                 {
-                    ThemedMessageBox.Show(this, "\n\n" + TranslateHelper.checkAndTranslate("Şifresini sıfırlayacağınız kullanıcıyı listeden seçin."),
+                    ThemedMessageBox.Show(this, "\n\n" + TranslateHelper.checkAndTranslate("Onay koduna ait kullanıcı bulunamadı. Lütfen yöneticinizle iletişime geçin."),
                         TranslateHelper.checkAndTranslate("Bilgi"), MessageBoxButton.OK, MessageBoxImage.Information);
                 }
 
-                _forgotCodeValidated = true;
+                _forgotCodeValidated = cmbUsers.SelectedItem != null;
+                cmbUsers.IsEnabled = !_forgotCodeValidated;
                 RefreshSaveEnabled(n);
             }
             else
@@ -288,6 +289,7 @@ namespace MelsaFen.Component.GeneralPages
                 ThemedMessageBox.Show(this, "\n\n" + TranslateHelper.checkAndTranslate("Kullanıcı şifresi değiştirilmiştir.Lütfen şifre değiştirme sayfasını kapatıp yeni şifreniz ile giriş yapınız."),
                     TranslateHelper.checkAndTranslate("Tamam"), MessageBoxButton.OK, MessageBoxImage.Information);
                 Logger.Info("ForgotPassword:metroTile2_Click", "password has been changed");
+                _forgotCodeValidated = false;
                 btnSave.IsEnabled = false;
                 if (((cmbUsers.ItemsSource as System.Collections.IList)?.Count ?? cmbUsers.Items.Count) <= 1)
                     Close();
