@@ -524,7 +524,7 @@ namespace MelsaFen.Component.GeneralPages
             // Parsing tries Turkish culture first, where the comma is the decimal separator, for
             // example "18,5" gives 18.5. If that fails, commas are turned into dots and the
             // invariant culture is tried.
-            if (!double.TryParse(raw, NumberStyles.Any, CultureInfo.GetCultureInfo("tr-TR"), out val)
+            if (!double.TryParse(raw, NumberStyles.Float, CultureInfo.GetCultureInfo("tr-TR"), out val)
                 && !double.TryParse(raw.Replace(",", "."), NumberStyles.Any, CultureInfo.InvariantCulture, out val))
             {
                 ThemedMessageBox.Show(this, "Geçerli bir sayı girin (örn. 18 veya 18,5).", "Uyarı",
