@@ -206,7 +206,8 @@ namespace MelsaFen.Component.InvoicePages
                     break;
                 }
             }
-            double currentBuyingPrice = product.BUYINGPRICE;
+            // Gram-based quantities are in grams and prices per kilogram, so the price is taken per gram.
+            double currentBuyingPrice = isGramProduct ? product.BUYINGPRICE / 1000 : product.BUYINGPRICE;
             // Worked example: quantity 10, buying price 5, discount 10 %, KDV 18 %. The discount
             // is 10*5*10/100 = 5.00. KDV is taken on the discounted base: (50 - 5)*18/100 = 8.10.
             double discount = product.QUANTITY * currentBuyingPrice * product.DISCOUNT / 100;
@@ -216,12 +217,14 @@ namespace MelsaFen.Component.InvoicePages
 
             if (cartd != -1)
             {
-                double tempQty = Convert.ToDouble(salesGrid.Rows[cartd].Cells[3].Value);
+                // Gram-based rows show kilograms in cell 3, so the quantity is taken back to grams
+                // to match the amounts that were added.
+                double tempQty = Convert.ToDouble(salesGrid.Rows[cartd].Cells[3].Value) * (isGramProduct ? 1000 : 1);
                 double buyingPrice = Convert.ToDouble(salesGrid.Rows[cartd].Cells[8].Value);
                 double salesPrice = Convert.ToDouble(salesGrid.Rows[cartd].Cells[9].Value);
                 // The old row is valued with the same price choice as the owner type, so the
                 // amount subtracted matches the one that was added.
-                double price = ownerType == 2 ? buyingPrice : salesPrice;
+                double price = (ownerType == 2 ? buyingPrice : salesPrice) / (isGramProduct ? 1000 : 1);
 
                 // Substring(1, IndexOf(" ")) takes the rate that follows "%". For "%10.00 - 5.00"
                 // this is "10.00 ", and the trailing space is accepted by the conversion.
@@ -229,7 +232,7 @@ namespace MelsaFen.Component.InvoicePages
                 double tempDiscount = tempQty * price * temp / 100;
                 double temp2 = Convert.ToDouble(salesGrid.Rows[cartd].Cells[6].Value.ToString().Substring(1, salesGrid.Rows[cartd].Cells[6].Value.ToString().IndexOf(" ")));
                 double tempKdv = (tempQty * price - f.formatCurrency(tempDiscount.ToString())) * temp2 / 100;
-                total -= isGramProduct ? (tempQty * price - tempDiscount) / 1000 : tempQty * price - tempDiscount;
+                total -= tempQty * price - tempDiscount;
                 this.discount -= tempDiscount;
                 this.kdv -= tempKdv;
                 totalQuantity -= tempQty;
@@ -241,14 +244,14 @@ namespace MelsaFen.Component.InvoicePages
                                 ++index, // NO
                                 product.BARCODE,
                                 product.NAME,
-                                isGramProduct ? (product.QUANTITY/1000).ToString("0.00") : product.QUANTITY.ToString(),
+                                isGramProduct ? (product.QUANTITY/1000).ToString("0.000") : product.QUANTITY.ToString(),
                                 product.UNITNAME,
                                 "%"+ discountTxt,
                                 "%"+kdvTxt,
                                 DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"),
                                 product.BUYINGPRICE.ToString("0.0000"), //BUYINGPRICE
                                 product.SALESPRICE.ToString("0.00"),
-                                isGramProduct ? ((product.QUANTITY * currentBuyingPrice - discount) / 1000).ToString("0.00") : (product.QUANTITY * currentBuyingPrice - discount).ToString("0.00")
+                                (product.QUANTITY * currentBuyingPrice - discount).ToString("0.00")
                             });
             // Shows a warning colour when current stock plus this quantity stays below the
             // critical stock level.
@@ -262,7 +265,7 @@ namespace MelsaFen.Component.InvoicePages
             {
                 salesGrid.Rows[lastRow].DefaultCellStyle.BackColor = Color.IndianRed;
             }
-            total += isGramProduct ? (product.QUANTITY * currentBuyingPrice - discount) / 1000 : product.QUANTITY * currentBuyingPrice - discount;
+            total += product.QUANTITY * currentBuyingPrice - discount;
             this.discount += discount;
             this.kdv += kdv;
             totalQuantity += product.QUANTITY;
@@ -373,7 +376,7 @@ namespace MelsaFen.Component.InvoicePages
                         double fixedQuantity = invoiceDetail.QUANTITY;
                         double truePrice = invoiceDetail.QUANTITY;
                         double price = ownerType == 2 ? invoiceDetail.PRICE : currentSalePrice;
-                        double discount = price * truePrice;
+                        double discount = invoiceDetail.PRICE * truePrice;
                         // Rates are derived back from the stored amounts, with a guard against
                         // dividing by zero. Example: base 50 and stored discount 5 give 10 %. Then
                         // 45 remaining and stored KDV 8.10 give 18 %.
@@ -392,7 +395,7 @@ namespace MelsaFen.Component.InvoicePages
                                         "%"+ discountTxt,
                                         "%"+kdvTxt,
                                         invoiceDetail.TIMESTAMP.ToString("yyyy-MM-dd HH:mm:ss"),
-                                        ownerType == 2 ? invoiceDetail.PRICE.ToString("0.0000") : product.BUYINGPRICE.ToString("0.0000"), //BUYINGPRICE
+                                        ownerType == 2 ? invoiceDetail.PRICE.ToString("0.0000") : (barcode != null ? barcode.BUYINGPRICE : invoiceDetail.PRICE).ToString("0.0000"), //BUYINGPRICE
                                         currentSalePrice.ToString("0.00"),
                                         (price * truePrice - invoiceDetail.DISCOUNT).ToString("0.00")
                                     });
@@ -420,6 +423,16 @@ namespace MelsaFen.Component.InvoicePages
                 // later checks run only when the earlier ones pass.
                 if (!InvoiceHeaderValidations() || !InvoiceLinesValidations() || !InvoiceAlreadyExistValidation())
                     return;
+                // Every row's unit must be resolvable before anything is written.
+                foreach (DataGridViewRow row in salesGrid.Rows)
+                {
+                    BARCODEDIMENSION rowProduct = dbo.GetProduct(row.Cells[1].Value.ToString());
+                    if (dbo.GetUnitID(row.Cells[4].Value.ToString()) == 0 && (rowProduct == null || rowProduct.UNITID == 0))
+                    {
+                        MessageBox.Show(this, TranslateHelper.checkAndTranslate("Satır birimi veritabanında bulunamadı."), TranslateHelper.checkAndTranslate("Uyarı!"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                        return;
+                    }
+                }
                 int invoiceId = -1;
                 if (invoiceType == 0)
                 {
@@ -502,6 +515,7 @@ namespace MelsaFen.Component.InvoicePages
             catch (Exception ex)
             {
                 Logger.Error("AddInvoicePage Error", "Error happened when trying the add invoice : \n" + ex);
+                MessageBox.Show(this, "\n\n" + TranslateHelper.checkAndTranslate("Fatura kaydedilirken bir hata oluştu!"), TranslateHelper.checkAndTranslate("Hata!"), MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
 
         }
@@ -657,11 +671,8 @@ namespace MelsaFen.Component.InvoicePages
 
                 row.Cells[5].Value = "%" + discountText;
                 row.Cells[6].Value = "%" + kdvText;
-                string unit = row.Cells[4].Value.ToString();
-                // Gram-based units are matched by name against the unit records last loaded into
-                // food and food2. The net amount is divided by 1000.
-                double TutarTotal = food != null && unit == food.NAME ||
-                  food2 != null && unit == food2.NAME ? (total - discountTotal) / 1000 : total - discountTotal;
+                // Cell 3 already holds kilograms for gram-based units, so the net amount is not divided.
+                double TutarTotal = total - discountTotal;
                 row.Cells[10].Value = TutarTotal.ToString("0.00");
 
                 this.total += TutarTotal;
