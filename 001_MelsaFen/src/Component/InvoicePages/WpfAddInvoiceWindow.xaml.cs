@@ -316,7 +316,7 @@ namespace MelsaFen.Component.InvoicePages
                 // For owner type 2 the stored line price is used. Otherwise the product's current
                 // sales price is used, and 0 if the product no longer exists.
                 double originalPrice = _ownerType == 2 ? item.PRICE : salesPricePr;
-                double lineCalc = originalPrice * quantity;
+                double lineCalc = item.PRICE * quantity;
                 // Only amounts are stored, so the rates are derived back from them. Example: price
                 // 10 × qty 3 = 30 and discount 3 give 10%. The net is 27, and KDV 2.70 on 27 gives
                 // 10%. A zero base yields rate 0 to avoid dividing by zero.
@@ -508,14 +508,15 @@ namespace MelsaFen.Component.InvoicePages
             double buy = product.BUYINGPRICE;
             // Discount applies to quantity × buying price, and KDV to the amount after discount.
             // Example: qty 2 × 50 = 100, 10% discount = 10, and 20% KDV on 90 = 18.
-            double discountAmount = (product.QUANTITY * buy) * product.DISCOUNT / 100.0;
-            double kdvAmount = ((product.QUANTITY * buy) - discountAmount) * product.KDV / 100.0;
+            double scale = food ? 1000.0 : 1.0;
+            double discountAmount = (product.QUANTITY * buy) * product.DISCOUNT / 100.0 / scale;
+            double kdvAmount = ((product.QUANTITY * buy) / scale - discountAmount) * product.KDV / 100.0;
             string discountCell = product.DISCOUNT.ToString("0.00") + " - " + discountAmount.ToString("0.00");
             string kdvCell = product.KDV.ToString("0.00") + " - " + kdvAmount.ToString("0.00");
             // For weighed units the quantity is in thousandths of the price unit, so the total is
             // divided by 1000. Example: 1500 × 40 = 60000, shown as 60.00.
             string totalStr = food
-                ? (((product.QUANTITY * buy) - discountAmount) / 1000.0).ToString("0.00")
+                ? (((product.QUANTITY * buy) / 1000.0) - discountAmount).ToString("0.00")
                 : ((product.QUANTITY * buy) - discountAmount).ToString("0.00");
 
             var line = new InvoiceLineVm
@@ -523,7 +524,7 @@ namespace MelsaFen.Component.InvoicePages
                 LineNo = ++_lineIndex,
                 Barcode = product.BARCODE,
                 ProductName = product.NAME,
-                Quantity = food ? (product.QUANTITY / 1000.0).ToString("0.00") : product.QUANTITY.ToString(),
+                Quantity = food ? (product.QUANTITY / 1000.0).ToString("0.000") : product.QUANTITY.ToString(),
                 UnitName = product.UNITNAME,
                 DiscountCell = "%" + discountCell,
                 KdvCell = "%" + kdvCell,
@@ -540,7 +541,7 @@ namespace MelsaFen.Component.InvoicePages
             _lines.Add(line);
             // The same ÷1000 rule as the displayed line total, so the running total matches the
             // grid.
-            _total += food ? ((product.QUANTITY * buy) - discountAmount) / 1000.0 : ((product.QUANTITY * buy) - discountAmount);
+            _total += food ? ((product.QUANTITY * buy) / 1000.0) - discountAmount : ((product.QUANTITY * buy) - discountAmount);
             _discount += discountAmount;
             _kdv += kdvAmount;
             _totalQuantity += product.QUANTITY;
@@ -702,10 +703,7 @@ namespace MelsaFen.Component.InvoicePages
                 string kdvCell = kdvRate.ToString("0.00") + " - " + kdvAmount.ToString("0.00");
                 row.DiscountCell = "%" + discountCell;
                 row.KdvCell = "%" + kdvCell;
-                string un = row.UnitName;
-                double lineTotal = (_food != null && un == _food.NAME) || (_food2 != null && un == _food2.NAME)
-                    ? (lineCalc - discountAmount) / 1000.0
-                    : (lineCalc - discountAmount);
+                double lineTotal = lineCalc - discountAmount;
                 row.LineTotal = lineTotal.ToString("0.00");
                 _total += lineTotal;
                 _discount += discountAmount;
@@ -794,7 +792,7 @@ namespace MelsaFen.Component.InvoicePages
             {
                 var waybillDt = WaybillDateForSave();
                 var invoiceDt = InvoiceDateForSave();
-                if (waybillDt < invoiceDt)
+                if (waybillDt.Date < invoiceDt.Date)
                 {
                     ThemedMessageBox.Show(this, TranslateHelper.checkAndTranslate("Sevkiyat tarihi fatura tarihinden küçük olamaz!"),
                         TranslateHelper.checkAndTranslate("Uyarı!"), MessageBoxButton.OK, MessageBoxImage.Exclamation);
@@ -806,7 +804,7 @@ namespace MelsaFen.Component.InvoicePages
             {
                 var waybillDtEi = WaybillDateForSave();
                 var invoiceDtEi = InvoiceDateForSave();
-                if (waybillDtEi < invoiceDtEi)
+                if (waybillDtEi.Date < invoiceDtEi.Date)
                 {
                     ThemedMessageBox.Show(this, TranslateHelper.checkAndTranslate("Sevkiyat tarihi fatura tarihinden küçük olamaz!"),
                         TranslateHelper.checkAndTranslate("Uyarı!"), MessageBoxButton.OK, MessageBoxImage.Exclamation);
@@ -969,6 +967,21 @@ namespace MelsaFen.Component.InvoicePages
                         TranslateHelper.checkAndTranslate("Uyarı!"), MessageBoxButton.OK, MessageBoxImage.Exclamation);
                     TxtInvoiceNo.Focus();
                     return;
+                }
+
+                foreach (var row in _lines)
+                {
+                    string bcCheck = (row.Barcode ?? "").Trim();
+                    if (bcCheck.Length > 25)
+                        bcCheck = bcCheck.Substring(0, 25);
+                    var productCheck = _dbo.GetProduct(bcCheck);
+                    if (_dbo.GetUnitID(row.UnitName) == 0 && (productCheck == null || productCheck.UNITID == 0))
+                    {
+                        ThemedMessageBox.Show(this,
+                            TranslateHelper.checkAndTranslate("Satır birimi veritabanında bulunamadı (birim: ") + row.UnitName + ").",
+                            TranslateHelper.checkAndTranslate("Uyarı!"), MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                        return;
+                    }
                 }
 
                 DateTime invoiceDateSave = InvoiceDateForSave();
