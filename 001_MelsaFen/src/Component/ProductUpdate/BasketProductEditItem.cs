@@ -1,5 +1,6 @@
 using MetroFramework.Forms;
 using System;
+using System.Globalization;
 using System.Windows.Forms;
 using MelsaFen.Component.ProductUpdate;
 using MelsaFen.utils;
@@ -35,10 +36,34 @@ namespace MelsaFen.Component.ProductUpdate
 
         private void editRowButton_Click(object sender, EventArgs e)
         {
-            // double.Parse reads the text in the current culture. An empty field or a lone
-            // separator makes it throw, so the basket is not updated and Close is not reached.
-            _basketProductUpdate.UpdateSelectedStockListItem(double.Parse(newBuyingPrice.Text.Trim()), double.Parse(newSalesPrice.Text.Trim()));
+            // The text is read in the current culture, with a single typed separator taken as the decimal one.
+            // An empty field or a lone separator is refused, so the basket is not updated and Close is not reached.
+            double buyingPrice, salesPrice;
+            if (!TryParsePrice(newBuyingPrice.Text, out buyingPrice))
+            {
+                newBuyingPrice.Focus();
+                return;
+            }
+            if (!TryParsePrice(newSalesPrice.Text, out salesPrice))
+            {
+                newSalesPrice.Focus();
+                return;
+            }
+            _basketProductUpdate.UpdateSelectedStockListItem(buyingPrice, salesPrice);
             this.Close();
+        }
+
+        private static bool TryParsePrice(string text, out double value)
+        {
+            NumberFormatInfo format = CultureInfo.CurrentCulture.NumberFormat;
+            string trimmed = text.Trim();
+            if (trimmed.Split('.', ',').Length - 1 <= 1)
+            {
+                string separator = format.NumberDecimalSeparator;
+                trimmed = trimmed.Replace(".", separator).Replace(",", separator);
+                return double.TryParse(trimmed, NumberStyles.Float, format, out value);
+            }
+            return double.TryParse(trimmed, NumberStyles.Float | NumberStyles.AllowThousands, format, out value);
         }
 
         private void newBuyingPrice_KeyPress(object sender, KeyPressEventArgs e)
