@@ -301,10 +301,12 @@ namespace MelsaFen.Component.ProductUpdate
 
                     foreach (var product in productList)
                     {
-                        var item = basketGridView.Rows.Cast<DataGridViewRow>().Where(r => r.Cells["BARCODE"].Value.ToString().Equals(barcodeTextBox.Text.Trim())).FirstOrDefault();
+                        var item = basketGridView.Rows.Cast<DataGridViewRow>().Where(r => r.Cells["BARCODE"].Value.ToString().Equals(product.BARCODE)).FirstOrDefault();
 
                         if ((item == null ? -1 : item.Index) != -1)
                         {
+                            // A filter adds the rest of its products and skips the ones already listed.
+                            if (mode != 0) continue;
                             GardatixMessageBox.Show(this, "\n\n" + string.Format(TranslateHelper.checkAndTranslate("Ürün zaten fiyat güncelleme listesine ekli.")), TranslateHelper.checkAndTranslate("Uyarı!"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
                             barcodeTextBox.Text = "";
                             barcodeTextBox.Focus();
