@@ -702,9 +702,9 @@ namespace MelsaFen.Component.ReportPages
             }
 
             long tid = selected.TransactionId;
-            // Rows with id 0 are account collection or debt entries, which have no receipt to
-            // print.
-            if (tid == 0)
+            // Rows with id 0 or below are account collection or debt entries, which have no
+            // receipt to print.
+            if (tid <= 0)
             {
                 ThemedMessageBox.Show(this,
                     TranslateHelper.checkAndTranslate("Cari Tahsilat ve Borç fişleri çıktı olarak alınamaz!"),
