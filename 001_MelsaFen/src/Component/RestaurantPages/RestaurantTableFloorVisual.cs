@@ -69,7 +69,7 @@ namespace MelsaFen.Component.RestaurantPages
                 {
                     Width = stoolW, Height = stoolH,
                     CornerRadius = new CornerRadius(stoolH * 0.35),
-                    Background = new SolidColorBrush(occupied ? chairEmpty : chairOccupied),
+                    Background = new SolidColorBrush(occupied ? chairOccupied : chairEmpty),
                     BorderBrush = new SolidColorBrush(Color.FromArgb(0x66, 0xFF, 0xFF, 0xFF)),
                     BorderThickness = new Thickness(1),
                     Opacity = occupied ? 1.0 : 0.75,
