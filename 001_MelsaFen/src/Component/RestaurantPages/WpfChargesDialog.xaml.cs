@@ -81,14 +81,17 @@ namespace MelsaFen.Component.RestaurantPages
         }
 
         /// <summary>
-        /// Returns 0 for empty or unparsable text and never a negative value. It tries tr-TR first,
+        /// Returns 0 for empty or unparsable text and never a negative value. It tries tr-TR first
+        /// (skipped when the text has a dot but no comma, so the dot reads as a decimal point),
         /// then retries with commas turned to dots under the invariant culture.
         /// </summary>
         private static double ParseTr(string s)
         {
             if (string.IsNullOrWhiteSpace(s)) return 0;
             s = s.Replace(" ", "").Replace("₺", "").Trim();
-            if (double.TryParse(s, System.Globalization.NumberStyles.Any, TR, out double v))
+            double v;
+            if (!(s.IndexOf('.') >= 0 && s.IndexOf(',') < 0) &&
+                double.TryParse(s, System.Globalization.NumberStyles.Any, TR, out v))
                 return Math.Max(0, v);
             if (double.TryParse(s.Replace(',', '.'), System.Globalization.NumberStyles.Any,
                     CultureInfo.InvariantCulture, out v))
