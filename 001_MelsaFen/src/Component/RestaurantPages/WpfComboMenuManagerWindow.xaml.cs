@@ -288,10 +288,16 @@ namespace MelsaFen.Component.RestaurantPages
                 ComboComponent existing = li.Tag as ComboComponent;
                 if (existing != null && string.Equals(existing.Barcode, p.Barcode, StringComparison.OrdinalIgnoreCase))
                 {
-                    // This changes the same ComboComponent object held in the item's Tag. For a
-                    // loaded combo, that is also the object inside _editing.Components, so the new
-                    // quantity is on it before Kaydet is pressed.
-                    existing.Quantity += qty;
+                    // The row gets its own copy with the new quantity, so the loaded combo in
+                    // _editing.Components is only changed when Kaydet is pressed.
+                    existing = new ComboComponent
+                    {
+                        Barcode = existing.Barcode,
+                        Name = existing.Name,
+                        Quantity = existing.Quantity + qty,
+                        ListPrice = existing.ListPrice
+                    };
+                    li.Tag = existing;
                     // Refresh display
                     DockPanel panel = (DockPanel)li.Content;
                     // The delete button's content is a plain string, not a TextBlock, so the first
