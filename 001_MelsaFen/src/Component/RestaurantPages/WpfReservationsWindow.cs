@@ -208,6 +208,7 @@ namespace MelsaFen.Component.RestaurantPages
                 txtTime.Text = "19:00";
                 txtDuration.Text = "120";
                 txtGuests.Text = "2";
+                cbArea.ItemsSource = _areas.Where(a => a.Active).OrderBy(a => a.SortOrder).ToList();
                 // Index 0 refers to the combo's filtered active list, while the check counts all
                 // areas, so with only inactive areas this can point past an empty list.
                 cbArea.SelectedIndex = _areas.Count > 0 ? 0 : -1;
@@ -243,6 +244,7 @@ namespace MelsaFen.Component.RestaurantPages
                 txtTime.Text = r.StartsAt.ToString("HH:mm");
                 txtDuration.Text = r.DurationMinutes.ToString(CultureInfo.InvariantCulture);
                 txtGuests.Text = r.GuestCount.ToString(CultureInfo.InvariantCulture);
+                cbArea.ItemsSource = _areas.Where(a => a.Active || a.Id == r.AreaId).OrderBy(a => a.SortOrder).ToList();
                 cbArea.SelectedValue = r.AreaId;
                 // The table list must be rebound for the reservation's area before selecting its
                 // table; otherwise the table id may not exist in the old item source and the
@@ -272,7 +274,7 @@ namespace MelsaFen.Component.RestaurantPages
             {
                 new RestTable { Id = 0, Name = "(masa atama)", AreaId = areaId }
             };
-            filtered.AddRange(_tables.Where(t => t.Active && t.AreaId == areaId).OrderBy(t => t.Id));
+            filtered.AddRange(_tables.Where(t => (t.Active || (_editing != null && t.Id == _editing.TableId)) && t.AreaId == areaId).OrderBy(t => t.Id));
 
             cbTable.ItemsSource = filtered;
             // Rebinding can leave no selection; falling back to index 0 picks the placeholder, not
