@@ -216,7 +216,8 @@ namespace MelsaFen.Component.SaleOnCreditPages
             if (e.Key == Key.Return
                 && !(Keyboard.FocusedElement is TextBox tb && tb.AcceptsReturn))
             {
-                _ = SaveAsync();
+                if (btnSave.IsEnabled)
+                    _ = SaveAsync();
                 e.Handled = true;
             }
         }
