@@ -286,11 +286,10 @@ namespace MelsaFen.Component.SaleOnCreditPages
                         // adjusted after. If the account update throws, the entries already
                         // recorded stay in place.
                         _dbo.AddSalesfactList(saleFacts, paymentHistories);
-                        double salesPrice = double.TryParse(sel.SalePrice.Replace(",", "."), NumberStyles.Any, CultureInfo.InvariantCulture, out double pv) ? pv : 0;
+                        double salesPrice = item.SALESPRICE;
                         double qty = double.TryParse(sel.Quantity.Replace(",", "."), NumberStyles.Any, CultureInfo.InvariantCulture, out double qv) ? qv : 0;
-                        // The account adjustment comes from the selected grid row, not from the
-                        // stored item. On a line already shown as a return, the displayed price is
-                        // negative, which flips the sign of this amount.
+                        // The account adjustment uses the stored item's price, as the payment
+                        // entry does, with the quantity taken from the selected grid row.
                         _dbo.UpdateAccountHistoryPrice(salesPrice * qty * -1, (int)_transactionId);
                         ThemedMessageBox.Show(this, "\n" + TranslateHelper.checkAndTranslate("Ürün başarıyla iade edildi."), TranslateHelper.checkAndTranslate("Uyarı!"), MessageBoxButton.OK, MessageBoxImage.Asterisk);
                         break;
