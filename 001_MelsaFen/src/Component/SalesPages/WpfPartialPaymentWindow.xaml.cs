@@ -366,6 +366,13 @@ namespace MelsaFen.Component.SalesPages
             double onCredit = ParseBox(txtOnCredit);
 
             bool cariOn = WithCari;
+            if (cash < 0 || credit < 0 || food < 0 || (cariOn && onCredit < 0))
+            {
+                ThemedMessageBox.Show(this, "Girilen tutarlar negatif olamaz!", "Uyarı!",
+                    MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                txtCash.Focus();
+                return;
+            }
             // The account box is counted only in the account mode, because it stays hidden
             // otherwise yet may still hold text.
             double sum = Math.Round(cariOn ? (cash + credit + food + onCredit) : (cash + credit + food), 2, MidpointRounding.AwayFromZero);
