@@ -726,9 +726,11 @@ namespace MelsaFen.Component.SalesPages
                     try
                     {
                         // Integration 1 cancels the payment through its reference code instead of
-                        // sending an item basket, so the partial quantities are not passed to the
-                        // device here.
-                        bool apiOk = await utils.OdealIntegrationHelper.CancelPaymentAsync(
+                        // sending an item basket, so it is only used when the whole receipt is
+                        // returned at once; otherwise the refund is done on the device by hand.
+                        bool fullReturn = !originalItems.Any(x => x.QUANTITY < 0)
+                            && TransactionItemsList.All(i => i.IadeMiktar >= i.SatisMiktar - 0.0001);
+                        bool apiOk = fullReturn && await utils.OdealIntegrationHelper.CancelPaymentAsync(
                             utils.OdealIntegrationHelper.PaxPhysicalId,
                             utils.OdealIntegrationHelper.GetRefCode(currentTransactionId));
 
@@ -744,7 +746,11 @@ namespace MelsaFen.Component.SalesPages
                             utils.ThemedMessageBox.Show(this, "Fenrira iade kaydedildi.\nAPI ile iade gönderilemedi — cihazdan manuel yapınız.", "Uyarı", MessageBoxButton.OK, MessageBoxImage.Warning);
                         }
                     }
-                    catch (Exception ex) { Logger.Error("PartialReturn_OdealCard", ex.Message); }
+                    catch (Exception ex)
+                    {
+                        Logger.Error("PartialReturn_OdealCard", ex.Message);
+                        utils.ThemedMessageBox.Show(this, "Fenrira iade kaydedildi.\nAPI ile iade gönderilemedi — cihazdan manuel yapınız.", "Uyarı", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    }
                 }
                 else if (integId == 3)
                 {
@@ -789,7 +795,11 @@ namespace MelsaFen.Component.SalesPages
                                 "Uyarı", MessageBoxButton.OK, MessageBoxImage.Warning);
                         }
                     }
-                    catch (Exception ex) { Logger.Error("PartialReturn_Hugin", ex.Message); }
+                    catch (Exception ex)
+                    {
+                        Logger.Error("PartialReturn_Hugin", ex.Message);
+                        utils.ThemedMessageBox.Show(this, "Fenrira iade kaydedildi.\nHugin ile iade gönderilemedi — cihazdan manuel yapınız.", "Uyarı", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    }
                 }
                 else if (integId == 2)
                 {
@@ -830,7 +840,11 @@ namespace MelsaFen.Component.SalesPages
                                 "Uyarı", MessageBoxButton.OK, MessageBoxImage.Warning);
                         }
                     }
-                    catch (Exception ex) { Logger.Error("PartialReturn_Token", ex.Message); }
+                    catch (Exception ex)
+                    {
+                        Logger.Error("PartialReturn_Token", ex.Message);
+                        utils.ThemedMessageBox.Show(this, "Fenrira iade kaydedildi.\nToken ile iade gönderilemedi — cihazdan manuel yapınız.", "Uyarı", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    }
                 }
                 else
                 {
