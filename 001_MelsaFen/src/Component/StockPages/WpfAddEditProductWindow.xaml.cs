@@ -168,7 +168,7 @@ namespace MelsaFen.Component.StockPages
             // The tr-TR format is tried first, so "1,5" gives 1.5. Next the invariant format is
             // tried with commas turned into dots, and finally tr-TR again with dots turned into
             // commas. Blank text or total failure gives 0.
-            if (double.TryParse(s, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.GetCultureInfo("tr-TR"), out var tr))
+            if (double.TryParse(s, s.Contains(",") || s.IndexOf('.') != s.LastIndexOf('.') ? System.Globalization.NumberStyles.Any : System.Globalization.NumberStyles.Any & ~System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.GetCultureInfo("tr-TR"), out var tr))
                 return tr;
             if (double.TryParse(s.Replace(",", "."), System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out var inv))
                 return inv;
@@ -353,7 +353,7 @@ namespace MelsaFen.Component.StockPages
                 {
                     if (string.IsNullOrWhiteSpace(s)) return 0;
                     s = s.Trim().Replace(" ", "");
-                    if (double.TryParse(s, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.GetCultureInfo("tr-TR"), out var tr)) return tr;
+                    if (double.TryParse(s, s.Contains(",") || s.IndexOf('.') != s.LastIndexOf('.') ? System.Globalization.NumberStyles.Any : System.Globalization.NumberStyles.Any & ~System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.GetCultureInfo("tr-TR"), out var tr)) return tr;
                     if (double.TryParse(s.Replace(",", "."), System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out var inv)) return inv;
                     return Convert.ToDouble(s.Replace(".", ","), System.Globalization.CultureInfo.GetCultureInfo("tr-TR"));
                 }
