@@ -193,9 +193,9 @@ namespace MelsaFen.Component.StockPages
         private void TxtBrand_TextChanged(object sender, TextChangedEventArgs e)
         {
             if (_suppress) return;
-            // Only a real brand (id above 0) is dropped when the text changes. The "all brands" id
-            // -1 stays until something else is picked.
-            if (_selectedId.HasValue && _selectedId.Value > 0)
+            // Any picked id, including the "all brands" id -1, is dropped when the text no longer
+            // matches the picked name.
+            if (_selectedId.HasValue)
             {
                 // A text that still matches the picked name apart from case keeps the selection.
                 if (!string.Equals((txtBrand.Text ?? "").Trim(), _selectedName, StringComparison.OrdinalIgnoreCase))
@@ -257,10 +257,9 @@ namespace MelsaFen.Component.StockPages
 
         private void LstResults_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            // The click may land on an item that is not yet selected, so the item is also read
-            // from the clicked element's DataContext.
-            var item = lstResults.SelectedItem as WpfKeyValueComboItem
-                       ?? (e.OriginalSource as FrameworkElement)?.DataContext as WpfKeyValueComboItem;
+            // The click may land on an item that is not yet selected, so the item is read from
+            // the clicked element's DataContext.
+            var item = (e.OriginalSource as FrameworkElement)?.DataContext as WpfKeyValueComboItem;
             if (item == null)
             {
                 // If that fails, the handler walks up the visual tree to the ListBoxItem that
