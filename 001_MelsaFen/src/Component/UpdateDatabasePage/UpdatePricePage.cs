@@ -57,9 +57,13 @@ namespace MelsaFen.Component.UpdateDatabasePage
                     from PRODUCT in productList
                     group PRODUCT by PRODUCT.CATID)
                 {
-                    // This runs on the BackgroundWorker thread, not the UI thread, unlike the
-                    // label changes below, which go through BeginInvoke.
-                    checkedListBox1.Items.Add(categories.Key.ToString(), CheckState.Unchecked);
+                    // The loop runs on the BackgroundWorker thread, so the add is marshalled to
+                    // the UI thread with Invoke, like the label changes below use BeginInvoke.
+                    string categoryKey = categories.Key.ToString();
+                    this.Invoke((MethodInvoker)delegate ()
+                    {
+                        checkedListBox1.Items.Add(categoryKey, CheckState.Unchecked);
+                    });
                 }
                 foreach (var item in productList)
                 {
