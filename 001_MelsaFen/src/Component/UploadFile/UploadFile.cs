@@ -320,6 +320,7 @@ namespace MelsaFen.Component.UploadFile
 		}
 		private void uploadProduct2()
 		{
+			bool cleared = false;
 			try
 			{
 				this.uploadFileButtonLoad.Enabled = false;
@@ -504,6 +505,7 @@ namespace MelsaFen.Component.UploadFile
 							}
 						}
 
+						cleared = true;
 						this.dbo.executeQuery("DELETE FROM BARCODEDIMENSION;");
 						this.dbo.uploadBarcode(bARCODEDIMENSIONs);
 						this.uploadFileButtonLoad.Enabled = true;
@@ -528,8 +530,11 @@ namespace MelsaFen.Component.UploadFile
 			{
 				Exception exception = exception1;
 				this.uploadFileButtonLoad.Enabled = true;
-				if (callBack()) 
+				if (cleared && callBack()) 
 				{
+					this.dbo.executeQuery("DELETE FROM BARCODEDIMENSION;");
+					this.dbo.executeQuery("insert into BARCODEDIMENSION select * from TEMP_BARCODEDIMENSION;");
+					this.dbo.executeQuery("DROP TABLE TEMP_BARCODEDIMENSION;");
 					if (MelsaFen.utils.GardatixMessageBox.GardatixMessageBox.Show((IWin32Window)this, string.Format(TranslateHelper.checkAndTranslate("Hata oluştu.Bütün Bilgiler geri yüklendi yüklemek istediğiniz dosyayı düzenleyiniz ve tekrar deneyiniz. Ürün bilgileri:"), Array.Empty<object>()) + UploadFile.errorLine + "\n" + exception.Message, string.Format(TranslateHelper.checkAndTranslate("Uyarı!"), Array.Empty<object>()), MessageBoxButtons.OK, MessageBoxIcon.Hand, true) == DialogResult.OK)
 					{
 						this.metroProgressBar1.Minimum = 0;
