@@ -495,15 +495,20 @@ namespace MelsaFen.CustomerDisplay
                 return false;
 
             // Uses the full Bounds, not the working area, so the window covers the taskbar area of
-            // that screen. The values are taken as WPF units unchanged.
+            // that screen. The pixel values are converted to WPF units with the system DPI scale.
             DrawingRectangle wa = target.Bounds;
+            DrawingRectangle pb = DrawingScreen.PrimaryScreen.Bounds;
+            double sx = SystemParameters.PrimaryScreenWidth > 0 ? pb.Width / SystemParameters.PrimaryScreenWidth : 1.0;
+            double sy = SystemParameters.PrimaryScreenHeight > 0 ? pb.Height / SystemParameters.PrimaryScreenHeight : 1.0;
+            if (sx <= 0) sx = 1.0;
+            if (sy <= 0) sy = 1.0;
             win.WindowStartupLocation = WindowStartupLocation.Manual;
             win.WindowStyle = WindowStyle.None;
             win.ResizeMode = ResizeMode.NoResize;
-            win.Left = wa.Left;
-            win.Top = wa.Top;
-            win.Width = wa.Width;
-            win.Height = wa.Height;
+            win.Left = wa.Left / sx;
+            win.Top = wa.Top / sy;
+            win.Width = wa.Width / sx;
+            win.Height = wa.Height / sy;
             win.WindowState = WindowState.Normal;
             // Topmost plus no activation and no focus keeps the cashier's keyboard focus on the
             // main window while the display stays in front.
