@@ -222,11 +222,12 @@ namespace MelsaFen
                 {
                     return false;
                 }
-                var unknownsbcatdimension = x.SUBCATDIMENSION.Where(c => c.NAME == "").FirstOrDefault();
+                EnsureEmptyCategoryRefs(x);
                 var unknowcatdimension = x.CATDIMENSION.Where(c => c.NAME == "").FirstOrDefault();
-                // Barcodes are selected by the subcatid argument, not by s.SUBCATID. When the row
-                // was found by name these ids can differ.
-                List<BARCODEDIMENSION> barcodedimensions = x.BARCODEDIMENSION.Where(c => c.SUBCATID == subcatid).ToList();
+                var unknownsbcatdimension = x.SUBCATDIMENSION.Where(c => c.NAME == "" && c.CATID == unknowcatdimension.CATID).FirstOrDefault();
+                // Barcodes are selected by the id of the row that was found, s.SUBCATID.
+                int foundSubCatId = s.SUBCATID;
+                List<BARCODEDIMENSION> barcodedimensions = x.BARCODEDIMENSION.Where(c => c.SUBCATID == foundSubCatId).ToList();
                 if (barcodedimensions.Count > 0)
                 {
                     // Products are only moved when both empty-named fallbacks exist. Otherwise the
@@ -395,12 +396,12 @@ namespace MelsaFen
                         {
                             cmdAcc.Parameters.AddWithValue("@uid", activeUser);
                             cmdAcc.Parameters.AddWithValue("@tid", transactionId);
-                            // A failure marking account entries is logged and swallowed, so the
-                            // transaction still commits with ACCOUNTHISTORY untouched. Rows
+                            // A failure marking account entries is logged and rethrown, so the
+                            // transaction is not committed. Rows
                             // already marked deleted, or with a NULL flag set before, are only
                             // updated when DELETED is 0 or NULL.
                             try { cmdAcc.ExecuteNonQuery(); }
-                            catch (Exception exAcc) { MelsaFen.Business.Logger.Error("DeleteSalesTransaction.Account", exAcc.Message); }
+                            catch (Exception exAcc) { MelsaFen.Business.Logger.Error("DeleteSalesTransaction.Account", exAcc.Message); throw; }
                         }
 
                         // 5. Son olarak SALESFACT satırlarını sil
