@@ -148,13 +148,13 @@ namespace MelsaFen
                     MediaFilterSettingName = filteredName.Equals("") ? new StringBuilder(" ") : new StringBuilder(" AND A.NAME LIKE @NAME "),
                     MediaFilterSettingStatus = filteredStatus == -1 ? new StringBuilder(" ") : new StringBuilder(" AND A.STATUS = @STATUS "),
                     MediaFilterSettingPhone = filteredPhone.Equals("") ? new StringBuilder(" ") : new StringBuilder(" AND PHONE LIKE @PHONE "),
-                    MediaFilterSettingTotal = filteredTotal == -1 ? new StringBuilder(" ") : new StringBuilder(" AND (AH.PRICE IS NOT NULL OR AH.PRICE != 0) ");
+                    MediaFilterSettingTotal = filteredTotal == -1 ? new StringBuilder(" ") : new StringBuilder(" HAVING SUM(CASE WHEN AH.DELETED IS NULL OR AH.DELETED = 0 THEN AH.PRICE ELSE 0 END) != 0 ");
 
                 // The balance sums only rows that are not soft-deleted. Deleted rows add 0 and are
                 // not filtered out, so the LEFT JOIN still lists accounts that have no live
                 // history. The filter fragments are appended after "WHERE 1=1", so each one can
                 // start with AND.
-                SqlCeCommand Sqlcmd = new SqlCeCommand("SELECT A.ID,A.NAME,A.TYPE,A.PHONE,A.UPDATEDDATE,A.LIMIT,A.STATUS,SUM(CASE WHEN AH.DELETED IS NULL OR AH.DELETED = 0 THEN AH.PRICE ELSE 0 END) AS PRICE FROM ACCOUNTS AS A LEFT OUTER JOIN ACCOUNTHISTORY AS AH ON A.ID=AH.ACCOUNTID WHERE 1=1 " + MediaFilterSettingType + MediaFilterSettingName + MediaFilterSettingStatus + MediaFilterSettingPhone + MediaFilterSettingTotal + "GROUP BY A.ID,A.NAME,A.TYPE,A.PHONE,A.UPDATEDDATE,A.LIMIT,A.STATUS", ConnectionRuntime);
+                SqlCeCommand Sqlcmd = new SqlCeCommand("SELECT A.ID,A.NAME,A.TYPE,A.PHONE,A.UPDATEDDATE,A.LIMIT,A.STATUS,SUM(CASE WHEN AH.DELETED IS NULL OR AH.DELETED = 0 THEN AH.PRICE ELSE 0 END) AS PRICE FROM ACCOUNTS AS A LEFT OUTER JOIN ACCOUNTHISTORY AS AH ON A.ID=AH.ACCOUNTID WHERE 1=1 " + MediaFilterSettingType + MediaFilterSettingName + MediaFilterSettingStatus + MediaFilterSettingPhone + "GROUP BY A.ID,A.NAME,A.TYPE,A.PHONE,A.UPDATEDDATE,A.LIMIT,A.STATUS" + MediaFilterSettingTotal, ConnectionRuntime);
                 // All four parameters are always added, even when their filter fragment is blank.
                 Sqlcmd.Parameters.AddWithValue("@TYPE", filteredType);
                 // The name pattern is upper-cased and wrapped in %, so "ali" matches any name
