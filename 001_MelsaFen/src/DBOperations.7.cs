@@ -71,9 +71,12 @@ namespace MelsaFen
                     db.BARCODEVALUEHISTORY.Add(update);
 
 
-                    BARCODEDIMENSION bar = db.BARCODEDIMENSION.Where(x => x.BARCODE == newproduct.BARCODE).First();
+                    BARCODEDIMENSION bar = db.BARCODEDIMENSION.Where(x => x.BARCODE == newproduct.BARCODE).SingleOrDefault();
 
-                    bar.UPDATEDDATE = dt;
+                    if (bar != null)
+                    {
+                        bar.UPDATEDDATE = dt;
+                    }
                 }
 
                 db.SaveChanges();
