@@ -96,13 +96,12 @@ namespace MelsaFen.DataAccess
             };
 
             var result = Api().SaleAsync(sale).GetAwaiter().GetResult();
-            // Success is accepted under either an "ok" or a "success" flag. A failed reply throws
-            // only when it carries an "error" field, so a reply with neither flag and no error
-            // returns silently.
+            // Success is accepted under either an "ok" or a "success" flag. Any other reply throws,
+            // with the "error" field as the message when present.
             bool ok = result["ok"] != null && result["ok"].Value<bool>()
                       || result["success"] != null && result["success"].Value<bool>();
-            if (!ok && result["error"] != null)
-                throw new Exception(result["error"].ToString());
+            if (!ok)
+                throw new Exception(result["error"]?.ToString() ?? "Satış ana kasaya kaydedilemedi.");
         }
 
         public void SetActiveUser(int userId)
