@@ -323,7 +323,11 @@ namespace MelsaFen
 
             using (StockDatabaseEntities sdb = new StockDatabaseEntities())
             {
-                SUBCATDIMENSION subCAT = (from x in sdb.SUBCATDIMENSION where x.NAME == "" select x).FirstOrDefault();
+                EnsureEmptyCategoryRefs(sdb);
+                SUBCATDIMENSION subCAT = (from x in sdb.SUBCATDIMENSION
+                                          where x.NAME == "" && !x.DELETED && x.CATID != catid
+                                                && sdb.CATDIMENSION.Any(c => c.CATID == x.CATID && !c.DELETED)
+                                          select x).FirstOrDefault();
 
                 List<BARCODEDIMENSION> barcodes = (from x in sdb.BARCODEDIMENSION where x.CATID == catid select x).ToList();
 
@@ -347,7 +351,7 @@ namespace MelsaFen
                     item.DELETED = true;
                 }
 
-                CATDIMENSION category = (from x in sdb.CATDIMENSION where x.NAME == catname select x).FirstOrDefault();
+                CATDIMENSION category = (from x in sdb.CATDIMENSION where x.CATID == catid select x).FirstOrDefault();
 
                 if (category != null)
                 {
