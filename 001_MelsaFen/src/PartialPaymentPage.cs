@@ -42,19 +42,25 @@ namespace MelsaFen
             // On the first tab the on-credit box is hidden and its value is ignored. On the second
             // tab all three amounts count toward the sale.
             double inputtedMoneyValue = metroTabControl1.SelectedIndex == 0 ? cashValue + cardValue : cashValue + cardValue + onCreditValue;
+            if (cashValue < 0 || cardValue < 0 || onCreditValue < 0)
+            {
+                GardatixMessageBox.GardatixMessageBox.Show(this, "\n\n" + TranslateHelper.checkAndTranslate("Girilen tutarlar negatif olamaz!"), TranslateHelper.checkAndTranslate("Uyarı!"), MessageBoxButtons.OK, MessageBoxIcon.Warning, true);
+                cashOrOnCreditTextBox.Focus();
+                return;
+            }
 
 
             // Partial payment needs at least two methods with a positive amount. A single method,
             // even one equal to the total, ends in the warning below.
             if ((cashValue > 0 && cardValue > 0) || (cashValue > 0 && onCreditValue > 0) || (cardValue > 0 && onCreditValue > 0))
             {
-                // The sum must match the total exactly. Otherwise the greater or smaller warning
+                // The sum must match the total to the cent. Otherwise the greater or smaller warning
                 // is shown and the dialog stays open.
-                if (inputtedMoneyValue == totalprice)
+                if (Math.Round(inputtedMoneyValue, 2) == Math.Round(totalprice, 2))
                 {
                     // One transaction id is shared by every payment entry written for this sale.
                     long transactionId = dbo.NewTransactionId();
-                    if (metroTabControl1.SelectedIndex == 0)
+                    if (metroTabControl1.SelectedIndex == 0 || onCreditValue <= 0)
                     {
                         if (cashValue > 0)
                         {
