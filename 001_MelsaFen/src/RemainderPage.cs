@@ -145,9 +145,9 @@ namespace MelsaFen
                 remainderlabel.Text = "";
                 return;
             }
-            // Doubles are subtracted directly, so repeated coin taps can leave tiny binary
-            // remainders; the exact-change branch needs remaindermoney to be exactly zero.
-            double remaindermoney = amount - totalprice1;
+            // The difference is rounded to whole kuruş, so tiny binary remainders from summed
+            // prices or repeated coin taps still reach the exact-change branch.
+            double remaindermoney = Math.Round(amount - totalprice1, 2);
             if (remaindermoney < 0)
             {
                 // Negated so the amount still owed shows as positive, e.g. 7.50 received against

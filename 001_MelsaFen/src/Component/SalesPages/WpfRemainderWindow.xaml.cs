@@ -169,7 +169,7 @@ namespace MelsaFen.Component.SalesPages
                 return;
             }
 
-            var diff = remainder - _totalPrice;
+            var diff = Math.Round(remainder - _totalPrice, 2);
             // Example: total 87.40, received 100 → "12.60" change; received 80 → "7.40" still to
             // collect.
             if (diff < 0)
