@@ -65,12 +65,19 @@ namespace MelsaFen
             this.Close();
         }
 
-        private void btnReturnProduct1_Click(object sender, EventArgs e)
+        private async void btnReturnProduct1_Click(object sender, EventArgs e)
         {
             // Tab 1 cancels a whole receipt; any other tab returns a single scanned product.
             if (metroTabControl1.SelectedIndex == 1)
             {
-                returnTransaction();
+                try
+                {
+                    await returnTransaction();
+                }
+                catch (Exception ex)
+                {
+                    GardatixMessageBox.GardatixMessageBox.Show(this, ex.Message + "\n" + TranslateHelper.checkAndTranslate("Fiş iade edilemedi. Lütfen tekrar deneyiniz."), TranslateHelper.checkAndTranslate(string.Format("Uyarı!")), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                }
             }
             else
             {
