@@ -156,6 +156,7 @@ namespace MelsaFen
             // "Kasiyer" is the cashier role.
             if (MainPage.user[0].STATUS == "Kasiyer")
             {
+                quicksalesstatuseditactive = false;
                 GardatixMessageBox.Show(this, "\n\n" + string.Format(TranslateHelper.checkAndTranslate("orün güncelleme yetkiniz yok! Lütfen market sahibi ile iletişime geçin.")), TranslateHelper.checkAndTranslate("Uyarı!"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 return;
             }
