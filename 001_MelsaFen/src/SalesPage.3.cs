@@ -242,6 +242,8 @@ namespace MelsaFen
                 {
                     byte[] sendbytes = Encoding.Default.GetBytes(barcode);
                     stream.Write(sendbytes, 0, sendbytes.Length);
+                    stream.Close();
+                    client.Close();
                 }
                 else
                 {
