@@ -350,7 +350,7 @@ namespace MelsaFen
             this.partialRadio.FontSize = MetroFramework.MetroCheckBoxSize.Medium;
             this.partialRadio.FontWeight = MetroFramework.MetroCheckBoxWeight.Light;
             this.partialRadio.ForeColor = System.Drawing.SystemColors.InfoText;
-            this.partialRadio.Location = new System.Drawing.Point(260, 24);
+            this.partialRadio.Location = new System.Drawing.Point(8, 38);
             this.partialRadio.Name = "partialRadio";
             this.partialRadio.Size = new System.Drawing.Size(63, 19);
             this.partialRadio.TabIndex = 4;
@@ -367,7 +367,7 @@ namespace MelsaFen
             this.onCreditRadio.FontSize = MetroFramework.MetroCheckBoxSize.Medium;
             this.onCreditRadio.FontWeight = MetroFramework.MetroCheckBoxWeight.Light;
             this.onCreditRadio.ForeColor = System.Drawing.SystemColors.InfoText;
-            this.onCreditRadio.Location = new System.Drawing.Point(200, 24);
+            this.onCreditRadio.Location = new System.Drawing.Point(200, 18);
             this.onCreditRadio.Name = "onCreditRadio";
             this.onCreditRadio.Size = new System.Drawing.Size(49, 19);
             this.onCreditRadio.TabIndex = 3;
@@ -384,7 +384,7 @@ namespace MelsaFen
             this.foodCardRadio.FontSize = MetroFramework.MetroCheckBoxSize.Medium;
             this.foodCardRadio.FontWeight = MetroFramework.MetroCheckBoxWeight.Light;
             this.foodCardRadio.ForeColor = System.Drawing.SystemColors.InfoText;
-            this.foodCardRadio.Location = new System.Drawing.Point(133, 24);
+            this.foodCardRadio.Location = new System.Drawing.Point(133, 18);
             this.foodCardRadio.Name = "foodCardRadio";
             this.foodCardRadio.Size = new System.Drawing.Size(61, 19);
             this.foodCardRadio.TabIndex = 2;
@@ -401,7 +401,7 @@ namespace MelsaFen
             this.creditCardRadio.FontSize = MetroFramework.MetroCheckBoxSize.Medium;
             this.creditCardRadio.FontWeight = MetroFramework.MetroCheckBoxWeight.Light;
             this.creditCardRadio.ForeColor = System.Drawing.SystemColors.InfoText;
-            this.creditCardRadio.Location = new System.Drawing.Point(65, 24);
+            this.creditCardRadio.Location = new System.Drawing.Point(65, 18);
             this.creditCardRadio.Name = "creditCardRadio";
             this.creditCardRadio.Size = new System.Drawing.Size(62, 19);
             this.creditCardRadio.TabIndex = 1;
@@ -419,7 +419,7 @@ namespace MelsaFen
             this.cashRadio.FontSize = MetroFramework.MetroCheckBoxSize.Medium;
             this.cashRadio.FontWeight = MetroFramework.MetroCheckBoxWeight.Light;
             this.cashRadio.ForeColor = System.Drawing.SystemColors.InfoText;
-            this.cashRadio.Location = new System.Drawing.Point(8, 24);
+            this.cashRadio.Location = new System.Drawing.Point(8, 18);
             this.cashRadio.Name = "cashRadio";
             this.cashRadio.Size = new System.Drawing.Size(55, 19);
             this.cashRadio.Style = MetroFramework.MetroColorStyle.Blue;
