@@ -181,10 +181,10 @@ namespace MelsaFen.utils
                         MessageBoxButtons.YesNo,
                         MessageBoxIcon.Warning, true) == DialogResult.Yes)
                     {
-                        Component.StockPages.WpfAddEditProductWindow.ShowDialogFromWinForms(owner, barcode);
-                        // The product is reloaded by the scanned barcode. For a scale label that
-                        // barcode is the full label, not the prefix.
-                        existProduct = dbo.GetProduct(barcode);
+                        Component.StockPages.WpfAddEditProductWindow.ShowDialogFromWinForms(owner, existProduct.BARCODE);
+                        // The product is reloaded by its own barcode. For a scale label that
+                        // barcode is the prefix, not the full label.
+                        existProduct = dbo.GetProduct(existProduct.BARCODE);
                     }
                     else
                     {
@@ -199,8 +199,8 @@ namespace MelsaFen.utils
                         MessageBoxButtons.YesNo,
                         MessageBoxIcon.Warning, true) == DialogResult.Yes)
                     {
-                        Component.StockPages.WpfAddEditProductWindow.ShowDialogFromWinForms(owner, barcode);
-                        existProduct = dbo.GetProduct(barcode);
+                        Component.StockPages.WpfAddEditProductWindow.ShowDialogFromWinForms(owner, existProduct.BARCODE);
+                        existProduct = dbo.GetProduct(existProduct.BARCODE);
                     }
                     else
                     {
