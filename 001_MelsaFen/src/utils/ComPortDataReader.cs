@@ -27,11 +27,11 @@ namespace MelsaFen.utils
         void parseFromString(string str, out string name)
         {
             // Splits on any of the four characters and joins the first four pieces. "S 12.5kg"
-            // gives ["", "", "12.5", "", ""] → "12.5". Fewer than four pieces makes the indexing
-            // throw.
+            // gives ["", "", "12.5", "", ""] → "12.5". Fewer than four pieces are joined as they
+            // are.
             char[] chars = { 'S', ' ', 'k', 'g' };
             string[] words = str.Split(chars);
-            name = words[0] + words[1] + words[2] + words[3];
+            name = string.Join("", words, 0, Math.Min(4, words.Length));
         }
 
 
