@@ -52,7 +52,10 @@ namespace MelsaFen.utils
 
             lock (Gate)
             {
-                Dictionary<string, HuginSaleRefEntry> map = LoadMap(scope);
+                bool loaded;
+                Dictionary<string, HuginSaleRefEntry> map = LoadMap(scope, out loaded);
+                if (!loaded)
+                    return;
                 // An existing entry for the same transaction is overwritten, so the last save
                 // wins.
                 map[transactionId.ToString()] = entry;
@@ -115,6 +118,13 @@ namespace MelsaFen.utils
 
         private static Dictionary<string, HuginSaleRefEntry> LoadMap(TokenRefScope scope)
         {
+            bool loaded;
+            return LoadMap(scope, out loaded);
+        }
+
+        private static Dictionary<string, HuginSaleRefEntry> LoadMap(TokenRefScope scope, out bool loaded)
+        {
+            loaded = true;
             try
             {
                 string path = PathFor(scope);
@@ -127,6 +137,7 @@ namespace MelsaFen.utils
             }
             catch
             {
+                loaded = false;
                 return new Dictionary<string, HuginSaleRefEntry>(StringComparer.Ordinal);
             }
         }
