@@ -262,7 +262,7 @@ namespace MelsaFen.utils
                 // The value is written with the round-trip "o" format in UTC. AssumeUniversal
                 // keeps an older value without an offset from being read as local time.
                 if (DateTime.TryParse(raw, CultureInfo.InvariantCulture,
-                        DateTimeStyles.AssumeUniversal | DateTimeStyles.RoundtripKind, out var dt))
+                        DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out var dt))
                     return dt.ToUniversalTime();
             }
             catch { }
@@ -1409,9 +1409,10 @@ namespace MelsaFen.utils
         {
             if (string.IsNullOrWhiteSpace(raw)) return "ACTIVE";
             string u = raw.Trim().ToUpperInvariant();
-            if (u.Contains("COMPLET") || u.Contains("PAID") || u.Contains("SUCCESS") || u.Contains("SUCCEEDED")
+            bool negated = u.Contains("UNPAID") || u.Contains("NOT_") || u.Contains("INCOMPLET");
+            if (!negated && (u.Contains("COMPLET") || u.Contains("PAID") || u.Contains("SUCCESS") || u.Contains("SUCCEEDED")
                 || u.Contains("APPROVED") || u.Contains("AUTHORIZED") || u.Contains("SETTLED") || u == "CLOSED"
-                || u.Contains("CLOSE"))
+                || u.Contains("CLOSE")))
                 return "COMPLETED";
             if (u.Contains("CANCEL") || u.Contains("VOID") || u.Contains("REJECT") || u.Contains("DECLIN")
                 || u.Contains("FAIL") || u.Contains("ABORT") || u.Contains("REFUSED") || u.Contains("EXPIR")
@@ -1975,6 +1976,7 @@ namespace MelsaFen.utils
             if (u.Contains("CANCEL") || u.Contains("VOID") || u.Contains("REJECT") || u.Contains("IPTAL")
                 || u.Contains("FAIL") || u.Contains("ERROR") || (u.Contains("UNPAID") && u.Contains("CANCEL")))
                 return "İptal";
+            if (u.Contains("UNPAID") || u.Contains("INCOMPLET")) return "Beklemede";
             if (u.Contains("PAYMENT_COMPLETED") || u.Contains("PAID") || u.Contains("COMPLETED")
                 || u.Contains("SUCCESS") || u.Contains("APPROV") || u.Contains("SIGNED"))
                 return "Başarılı";
@@ -1991,7 +1993,8 @@ namespace MelsaFen.utils
             if (!string.IsNullOrWhiteSpace(paymentType))
                 return MapPaymentTypeLabel(paymentType);
             string u = ((currentStatus ?? "") + " " + (basketStatus ?? "")).Trim().ToUpperInvariant();
-            if (u.Contains("CANCEL") || u.Contains("VOID") || u.Contains("FAIL"))
+            if (u.Contains("CANCEL") || u.Contains("VOID") || u.Contains("FAIL")
+                || u.Contains("UNPAID") || u.Contains("INCOMPLET"))
                 return "Ödenmedi";
             if (u.Contains("PAID") || u.Contains("PAYMENT_COMPLETED") || u.Contains("COMPLETED"))
                 return "Ödendi";
