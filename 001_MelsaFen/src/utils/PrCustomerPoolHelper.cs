@@ -24,7 +24,7 @@ namespace MelsaFen.utils
                 if (e.InnerException.Message == "GARDATIX")
                     throw e;
 
-                return PrCustomerPoolRes(request, apiPrCustomerPoolControlUrl.Replace("https://", "http://"));
+                return PrCustomerPoolRes(request, apiPrCustomerPoolControlUrl);
             }
         }
 
