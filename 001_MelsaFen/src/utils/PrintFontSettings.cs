@@ -39,7 +39,7 @@ namespace MelsaFen.utils
                 _headerFontSize = ParseOrDefault(dbo.GetSetting("PRINT_HEADER_FONTSIZE"), DEFAULT_HEADER_SIZE);
                 _bodyFontSize = ParseOrDefault(dbo.GetSetting("PRINT_BODY_FONTSIZE"), DEFAULT_BODY_SIZE);
                 _footerFontSize = ParseOrDefault(dbo.GetSetting("PRINT_FOOTER_FONTSIZE"), DEFAULT_FOOTER_SIZE);
-                _charPerLine = ParseOrDefault(dbo.GetSetting("PRINT_CHAR_PER_LINE"), DEFAULT_CHAR_PER_LINE);
+                _charPerLine = ParseOrDefault(dbo.GetSetting("PRINT_CHAR_PER_LINE"), DEFAULT_CHAR_PER_LINE, int.MaxValue);
             }
             catch
             {
@@ -62,11 +62,16 @@ namespace MelsaFen.utils
 
         private static int ParseOrDefault(string value, int defaultValue)
         {
+            return ParseOrDefault(value, defaultValue, 30);
+        }
+
+        private static int ParseOrDefault(string value, int defaultValue, int maxValue)
+        {
             if (string.IsNullOrEmpty(value)) return defaultValue;
             int result;
-            // The same 4..30 range applies to CharPerLine as well as the font sizes. For example,
-            // a stored "40" for PRINT_CHAR_PER_LINE yields 32.
-            if (int.TryParse(value, out result) && result >= 4 && result <= 30)
+            // Font sizes use the 4..30 range; CharPerLine only needs to be at least 4. For example,
+            // a stored "40" for PRINT_CHAR_PER_LINE yields 40.
+            if (int.TryParse(value, out result) && result >= 4 && result <= maxValue)
                 return result;
             return defaultValue;
         }
