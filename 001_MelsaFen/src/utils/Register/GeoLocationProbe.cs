@@ -268,6 +268,8 @@ namespace MelsaFen.utils.Register
             JToken t = o[name];
             if (t == null || t.Type == JTokenType.Null)
                 return 0;
+            if (t.Type == JTokenType.Float || t.Type == JTokenType.Integer)
+                return (double)t;
             double d;
             // Invariant culture lets "39.9" parse under a Turkish locale, where the comma is the
             // decimal separator. Unparseable text gives 0, which means unknown.
