@@ -46,7 +46,9 @@ namespace MelsaFen.utils.Restaurant
         private const string Key = "REST_COMBO_MENUS";
         public const string ComboBarcodePrefix = "RST-CMB-";
 
-        public static List<RestComboMenu> LoadAll()
+        public static List<RestComboMenu> LoadAll() => LoadAll(false);
+
+        private static List<RestComboMenu> LoadAll(bool rethrow)
         {
             try
             {
@@ -58,6 +60,7 @@ namespace MelsaFen.utils.Restaurant
             catch (Exception ex)
             {
                 Logger.Error("ComboMenuStore.LoadAll", ex.Message);
+                if (rethrow) throw;
                 return new List<RestComboMenu>();
             }
         }
@@ -89,7 +92,7 @@ namespace MelsaFen.utils.Restaurant
 
             // Loading happens outside any lock, so concurrent upserts can drop each other's
             // changes.
-            var list = LoadAll();
+            var list = LoadAll(true);
             if (string.IsNullOrWhiteSpace(combo.Id))
             {
                 combo.Id = Guid.NewGuid().ToString("N").Substring(0, 12);
@@ -116,7 +119,7 @@ namespace MelsaFen.utils.Restaurant
         public static void Delete(string id)
         {
             if (string.IsNullOrWhiteSpace(id)) return;
-            var list = LoadAll();
+            var list = LoadAll(true);
             var existing = list.FirstOrDefault(x => string.Equals(x.Id, id, StringComparison.OrdinalIgnoreCase));
             // Unknown ids return early, so the product row is left untouched.
             if (existing == null) return;
@@ -158,7 +161,7 @@ namespace MelsaFen.utils.Restaurant
                             QUANTITY = 9999,
                             CATID = catId, SUBCATID = subCatId, UNITID = unitId, BRANDID = brandId,
                             UPDATEDDATE = DateTime.Now,
-                            DELETED = false,
+                            DELETED = !combo.Active,
                             YERLI = false,
                             CRITICALSTOCK = 0,
                             QUICKSALES = 0
@@ -177,7 +180,7 @@ namespace MelsaFen.utils.Restaurant
                         dim.QUANTITY = 9999;
                         dim.UPDATEDDATE = DateTime.Now;
                         // Deactivating a combo hides its product row, and reactivating restores
-                        // it. New rows are always created visible, whatever Active is.
+                        // it. New rows are likewise created hidden when Active is false.
                         dim.DELETED = !combo.Active;
                     }
                     db.SaveChanges();
