@@ -251,13 +251,14 @@ namespace MelsaFen.utils.Restaurant
             // nChars is the slip width in characters and sets both the paper width and the font
             // sizes.
             int nChars = RestTicketLayout.FromPrinter(printer);
-            // Page height is fixed at 700 hundredths of an inch and HasMorePages is always false.
-            // Content longer than this is not carried onto a second page.
+            // Page height is fixed at 700 hundredths of an inch. Items that do not fit are
+            // carried onto further pages.
             doc.DefaultPageSettings.PaperSize = new PaperSize("CancelSlip", RestTicketLayout.PaperWidthHundredths(nChars), 700);
             doc.DefaultPageSettings.Margins = new Margins(8, 8, 8, 8);
+            List<RestOrderItem> pending = new List<RestOrderItem>(items);
             doc.PrintPage += delegate(object s, PrintPageEventArgs e)
             {
-                DrawCancellationTicket(e, printer, area, table, order, items, waiterName, reason);
+                DrawCancellationTicket(e, printer, area, table, order, pending, waiterName, reason);
             };
             doc.Print();
         }
@@ -307,24 +308,29 @@ namespace MelsaFen.utils.Restaurant
 
                 DrawWrapped(g, "HAZIRLAMAYIN / SERVİS ETMEYİN:", boldFont, x, ref y, maxW, lineH);
 
+                int drawn = 0;
                 foreach (RestOrderItem it in items)
                 {
+                    List<string> mods = ParseModifierLabels(it.ModifierJson);
+                    int need = lineH + (mods.Count + (string.IsNullOrWhiteSpace(it.Note) ? 0 : 1)) * (lineH - 2);
+                    if (drawn > 0 && y + need + lineH > e.MarginBounds.Bottom) break;
                     string qtyStr = FormatQty(it.Quantity) + "x";
                     // The leading "X" marks each line as cancelled, so it is not mistaken for a
                     // new order line.
                     DrawWrapped(g, "X " + qtyStr + "  " + it.Name, boldFont, x, ref y, maxW, lineH);
 
-                    List<string> mods = ParseModifierLabels(it.ModifierJson);
                     foreach (string m in mods)
                         DrawWrapped(g, "    > " + m, regFont, x, ref y, maxW, lineH - 2);
                     if (!string.IsNullOrWhiteSpace(it.Note))
                         DrawWrapped(g, "    NOT: " + it.Note, regFont, x, ref y, maxW, lineH - 2);
+                    drawn++;
                 }
 
                 // Alta da bir ayraç
                 g.DrawString(RestTicketLayout.Sep(nChars, '#'), boldFont, Brushes.Black, x, y);
                 y += lineH;
-                e.HasMorePages = false;
+                items.RemoveRange(0, drawn);
+                e.HasMorePages = items.Count > 0;
             }
         }
 
@@ -339,13 +345,14 @@ namespace MelsaFen.utils.Restaurant
             doc.PrinterSettings.PrinterName = RestaurantPrinterHelper.GetPrintQueueName(printer.Endpoint);
 
             int nChars = RestTicketLayout.FromPrinter(printer);
-            // Taller page (1000) than the cancellation slip, and likewise a single page only.
+            // Taller page (1000) than the cancellation slip; overflow likewise continues on further pages.
             doc.DefaultPageSettings.PaperSize = new PaperSize("KitchenSlip", RestTicketLayout.PaperWidthHundredths(nChars), 1000);
             doc.DefaultPageSettings.Margins = new Margins(8, 8, 8, 8);
 
+            List<RestOrderItem> pending = new List<RestOrderItem>(items);
             doc.PrintPage += delegate(object s, PrintPageEventArgs e)
             {
-                DrawTicket(e, printer, area, table, order, items, waiterName);
+                DrawTicket(e, printer, area, table, order, pending, waiterName);
             };
             doc.Print();
         }
@@ -385,20 +392,25 @@ namespace MelsaFen.utils.Restaurant
                 g.DrawString(RestTicketLayout.Sep(nChars, '-'), regFont, Brushes.Black, x, y);
                 y += lineH;
 
+                int drawn = 0;
                 foreach (RestOrderItem it in items)
                 {
+                    List<string> mods = ParseModifierLabels(it.ModifierJson);
+                    int need = lineH + (mods.Count + (string.IsNullOrWhiteSpace(it.Note) ? 0 : 1)) * (lineH - 2);
+                    if (drawn > 0 && y + need + lineH > e.MarginBounds.Bottom) break;
                     string qtyStr = FormatQty(it.Quantity) + "x";
                     DrawWrapped(g, qtyStr + "  " + it.Name, boldFont, x, ref y, maxW, lineH);
-                    List<string> mods = ParseModifierLabels(it.ModifierJson);
                     foreach (string m in mods)
                         DrawWrapped(g, "    > " + m, regFont, x, ref y, maxW, lineH - 2);
                     if (!string.IsNullOrWhiteSpace(it.Note))
                         DrawWrapped(g, "    NOT: " + it.Note, boldFont, x, ref y, maxW, lineH - 2);
+                    drawn++;
                 }
 
                 g.DrawString(RestTicketLayout.Sep(nChars, '='), regFont, Brushes.Black, x, y);
                 y += lineH;
-                e.HasMorePages = false;
+                items.RemoveRange(0, drawn);
+                e.HasMorePages = items.Count > 0;
             }
         }
 
