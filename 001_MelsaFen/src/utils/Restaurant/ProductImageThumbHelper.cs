@@ -169,7 +169,7 @@ namespace MelsaFen.utils.Restaurant
                         // Clearing to white before drawing gives transparent sources, such as PNG
                         // or GIF, a white background in the 24-bit JPEG.
                         g.Clear(Color.White);
-                        g.CompositingMode = CompositingMode.SourceCopy;
+                        g.CompositingMode = CompositingMode.SourceOver;
                         g.CompositingQuality = CompositingQuality.HighQuality;
                         g.InterpolationMode = InterpolationMode.HighQualityBicubic;
                         g.SmoothingMode = SmoothingMode.HighQuality;
