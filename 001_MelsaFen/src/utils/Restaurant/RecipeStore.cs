@@ -30,8 +30,8 @@ namespace MelsaFen.utils.Restaurant
             }
             catch (Exception ex)
             {
-                // Unreadable JSON is logged and yields an empty list; saving after that replaces
-                // the stored data with the empty list.
+                // Unreadable JSON is logged and yields an empty list; SaveIngredient and
+                // DeleteIngredient read the stored list strictly instead.
                 Business.Logger.Error("RecipeStore.LoadIngredients", ex.Message);
                 return new List<RecipeIngredient>();
             }
@@ -48,13 +48,23 @@ namespace MelsaFen.utils.Restaurant
             catch (Exception ex)
             {
                 Business.Logger.Error("RecipeStore.SaveIngredients", ex.Message);
+                throw;
             }
+        }
+
+        private static List<RecipeIngredient> LoadIngredientsStrict()
+        {
+            var json = RestaurantSettingsStore.Load(KeyIngredients);
+            if (string.IsNullOrWhiteSpace(json))
+                return new List<RecipeIngredient>();
+            return JsonConvert.DeserializeObject<List<RecipeIngredient>>(json)
+                   ?? new List<RecipeIngredient>();
         }
 
         /// <summary>Yeni malzeme ekler veya var olanı günceller (Id'ye göre).</summary>
         public static RecipeIngredient SaveIngredient(RecipeIngredient ing)
         {
-            var all = LoadIngredients();
+            var all = LoadIngredientsStrict();
             // A new ingredient gets the highest existing Id plus one, e.g. Ids 1, 4, 7 give 8;
             // this is a read-modify-write without locking.
             if (ing.Id <= 0)
@@ -70,7 +80,7 @@ namespace MelsaFen.utils.Restaurant
 
         public static void DeleteIngredient(int id)
         {
-            var all = LoadIngredients();
+            var all = LoadIngredientsStrict();
             all.RemoveAll(x => x.Id == id);
             SaveIngredients(all);
         }
@@ -104,7 +114,17 @@ namespace MelsaFen.utils.Restaurant
             catch (Exception ex)
             {
                 Business.Logger.Error("RecipeStore.SaveRecipes", ex.Message);
+                throw;
             }
+        }
+
+        private static List<ProductRecipe> LoadRecipesStrict()
+        {
+            var json = RestaurantSettingsStore.Load(KeyRecipes);
+            if (string.IsNullOrWhiteSpace(json))
+                return new List<ProductRecipe>();
+            return JsonConvert.DeserializeObject<List<ProductRecipe>>(json)
+                   ?? new List<ProductRecipe>();
         }
 
         public static ProductRecipe GetRecipe(string barcode)
@@ -117,7 +137,7 @@ namespace MelsaFen.utils.Restaurant
         public static void SaveRecipe(ProductRecipe recipe)
         {
             if (recipe == null || string.IsNullOrWhiteSpace(recipe.Barcode)) return;
-            var all = LoadRecipes();
+            var all = LoadRecipesStrict();
             // Recipes are keyed by barcode, ignoring case; at most one recipe per barcode is kept
             // by this method.
             int idx = all.FindIndex(r => string.Equals(r.Barcode, recipe.Barcode, StringComparison.OrdinalIgnoreCase));
@@ -128,7 +148,7 @@ namespace MelsaFen.utils.Restaurant
 
         public static void DeleteRecipe(string barcode)
         {
-            var all = LoadRecipes();
+            var all = LoadRecipesStrict();
             all.RemoveAll(r => string.Equals(r.Barcode, barcode, StringComparison.OrdinalIgnoreCase));
             SaveRecipes(all);
         }
