@@ -81,9 +81,24 @@ namespace MelsaFen.utils.Restaurant
             catch (Exception ex)
             {
                 Logger.Error("ReservationStore.LoadAll", ex.Message);
-                // Unreadable data gives an empty list, and a later Upsert would then overwrite the
-                // stored value with that list.
+                // Unreadable data gives an empty list; Upsert and Delete load through LoadForWrite,
+                // which throws instead, so the stored value is not saved over.
                 return new List<RestReservation>();
+            }
+        }
+
+        private static List<RestReservation> LoadForWrite()
+        {
+            try
+            {
+                string json = RestaurantSettingsStore.Load(SETTINGS_KEY);
+                if (string.IsNullOrWhiteSpace(json)) return new List<RestReservation>();
+                return JsonConvert.DeserializeObject<List<RestReservation>>(json) ?? new List<RestReservation>();
+            }
+            catch (Exception ex)
+            {
+                Logger.Error("ReservationStore.LoadForWrite", ex.Message);
+                throw;
             }
         }
 
@@ -116,7 +131,7 @@ namespace MelsaFen.utils.Restaurant
             // FindConflict read without it.
             lock (_lock)
             {
-                var list = LoadAll();
+                var list = LoadForWrite();
                 int i = list.FindIndex(x => x != null && string.Equals(x.Id, r.Id, StringComparison.OrdinalIgnoreCase));
                 if (i < 0) list.Add(r);
                 else list[i] = r;
@@ -129,7 +144,7 @@ namespace MelsaFen.utils.Restaurant
             if (string.IsNullOrWhiteSpace(id)) return;
             lock (_lock)
             {
-                var list = LoadAll();
+                var list = LoadForWrite();
                 list.RemoveAll(x => x != null && string.Equals(x.Id, id, StringComparison.OrdinalIgnoreCase));
                 SaveAll(list);
             }
