@@ -50,21 +50,27 @@ namespace MelsaFen.utils.Restaurant {
                 .Where(i => i != null && !i.Cancelled && !i.IsGratis && !idSet.Contains(i.Id))
                 .ToList();
 
-            // The sale is written first; a failure when removing an item afterwards is only
-            // logged, and that item stays on the order although it is already paid.
+            // The sale is written first; a failure when removing an item afterwards is logged, the
+            // item stays visible, and the checkout stops with an error so it is not billed again unnoticed.
             var core = WriteSaleAndPayments(order, billable, payments, false);
 
+            var notRemoved = new List<string>();
             foreach (var it in billable) {
                 try { RestaurantDataHelper.RemoveOrderItem(order.Id, it.Id); }
                 catch (Exception ex) {
                     Logger.Error("CompletePartialItems.Remove", it.Id + ": " + ex.Message);
+                    notRemoved.Add(it.Id);
                 }
             }
 
             foreach (var it in billable) {
+                if (notRemoved.Contains(it.Id)) continue;
                 var dbItem = allItems.FirstOrDefault(x => x.Id == it.Id);
                 if (dbItem != null) allItems.Remove(dbItem);
             }
+
+            if (notRemoved.Count > 0)
+                throw new InvalidOperationException("Satış kaydedildi ama bazı ürünler adisyondan silinemedi. Tekrar ödeme almadan önce yenileyin.");
 
             var remainingGross = remaining.Sum(i => i.LineTotal);
             // The header's gross is reset to what is still unpaid, so the next checkout only bills
