@@ -427,7 +427,10 @@ namespace MelsaFen.utils.Restaurant
             {
                 var row = sdb.ORDER.FirstOrDefault(o => o.PROVIDERID == 999 && o.ORDERID == order.Id);
                 if (row == null) return;
+                var keptTotal = row.TOTALPRICE;
                 ApplyDomainToRow(order, row, isNew: false);
+                // The order total is kept from the database; it is maintained by the item methods.
+                row.TOTALPRICE = keptTotal;
                 sdb.SaveChanges();
             }
         }
