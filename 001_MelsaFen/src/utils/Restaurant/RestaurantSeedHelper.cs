@@ -761,8 +761,7 @@ namespace MelsaFen.utils.Restaurant
                         // duplicate.
                         var matches = activeCats
                             .Where(c => !string.IsNullOrEmpty(c.NAME) &&
-                                        (c.NAME.Trim().ToUpper().EndsWith(seedNameUpper) ||
-                                         c.NAME.Trim().ToUpper() == seedNameUpper))
+                                        IsSeedCategoryName(c.NAME, seedNameUpper))
                             .OrderBy(c => c.CATID)
                             .ToList();
 
@@ -835,6 +834,7 @@ namespace MelsaFen.utils.Restaurant
 
                             foreach (var grp in dupes)
                             {
+                                if (!grp.Any(x => x.BARCODE != null && x.BARCODE.StartsWith(BarcodePrefix))) continue;
                                 // In whitelisted categories, an RST- copy is preferred over a
                                 // non-RST one, with ties broken by barcode. Rows that share the
                                 // kept barcode all survive.
@@ -866,6 +866,13 @@ namespace MelsaFen.utils.Restaurant
                 Logger.Error("RestaurantSeedHelper.CleanupRstDuplicates.SaveChanges", ex.Message);
             }
             return removed;
+        }
+
+        private static bool IsSeedCategoryName(string name, string seedNameUpper)
+        {
+            string up = (name ?? "").Trim().ToUpper();
+            if (!up.EndsWith(seedNameUpper)) return false;
+            return !up.Substring(0, up.Length - seedNameUpper.Length).Any(char.IsLetterOrDigit);
         }
 
         public static bool HasSeed()
