@@ -71,7 +71,7 @@ namespace MelsaFen.utils
                 bool cari_satis_mi = salesitem.ONSALESVALUE != 0 && !odemeVar;
                 // On-account wins over delivery. A transaction id of 0 is never matched as
                 // delivery.
-                bool paket_satis_mi = !cari_satis_mi && salesitem.TRANSACTIONID != 0 && paketServisTransactions.Contains(salesitem.TRANSACTIONID);
+                bool paket_satis_mi = !cari_satis_mi && salesitem.TRANSACTIONID != 0 && string.IsNullOrWhiteSpace(salesitem.BranchName) && paketServisTransactions.Contains(salesitem.TRANSACTIONID);
 
                 double satisFiyati = (double)salesitem.SALESPRICE;
 
