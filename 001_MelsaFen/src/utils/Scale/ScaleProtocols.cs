@@ -287,12 +287,9 @@ namespace MelsaFen.utils.Scale
             var w = "";
             for (var i = 0; i < 4 && i < sp.Length; i++)
                 w += sp[i];
-            // This returns the value as parsed, without the kilogram-to-gram scaling the other
-            // models apply.
-            if (decimal.TryParse(w, out grams))
-                return true;
+            // The parsed kilogram value is scaled to grams, as the other models do.
             // An unparseable frame still counts as a successful read with 0 grams.
-            grams = 0;
+            grams = To2Decimal(w) * 1000;
             return true;
         }
 
