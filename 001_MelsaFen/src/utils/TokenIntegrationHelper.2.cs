@@ -120,7 +120,7 @@ namespace MelsaFen.utils
                 }
                 // Item1 equal to 1 means card. Any other value is treated as cash.
                 bool isCard = p.Item1 == 1;
-                string basketId = await ProcessTokenCariCollectionAsync(custName, taxId, p.Item2, isCard, docDate, docNo).ConfigureAwait(continueOnCapturedContext: false);
+                string basketId = await ProcessTokenCariCollectionAsync(custName, taxId, p.Item2, isCard, docDate, docNo).ConfigureAwait(continueOnCapturedContext: true);
                 // An empty result or "SKIP" counts as a failure for this collection only. The loop
                 // moves on.
                 if (string.IsNullOrEmpty(basketId) || basketId == "SKIP")
@@ -132,7 +132,7 @@ namespace MelsaFen.utils
                 {
                     try
                     {
-                        await AwaitPaymentAsync(owner, basketId, isCard, p.Item2).ConfigureAwait(continueOnCapturedContext: false);
+                        await AwaitPaymentAsync(owner, basketId, isCard, p.Item2).ConfigureAwait(continueOnCapturedContext: true);
                     }
                     catch (Exception pex2)
                     {
@@ -379,7 +379,7 @@ namespace MelsaFen.utils
 
         private static async Task<bool> ProcessCloudRefundAsync(TokenSaleRefEntry saleRef, List<BARCODEDIMENSION> returnItems, List<PAYMENTHISTORY> phl, double refundAmount, bool isCardPayment, bool isFullReceiptVoid)
         {
-            string token = await ObtainAccessTokenAsync(force: false).ConfigureAwait(continueOnCapturedContext: false);
+            string token = await ObtainAccessTokenAsync(force: false).ConfigureAwait(continueOnCapturedContext: true);
             if (string.IsNullOrEmpty(token))
             {
                 return false;
@@ -397,7 +397,7 @@ namespace MelsaFen.utils
             }
             try
             {
-                if (!await EnsureFiscalParametersAsync(token, baseUrl, force: false).ConfigureAwait(continueOnCapturedContext: false) || !HasFiscalMapForCurrentTerminal())
+                if (!await EnsureFiscalParametersAsync(token, baseUrl, force: false).ConfigureAwait(continueOnCapturedContext: true) || !HasFiscalMapForCurrentTerminal())
                 {
                     _lastBasketPostError = "İade için mali kısım listesi alınamadı. Ayarlar → «Mali kısımları çek». " + (string.IsNullOrEmpty(LastFiscalError) ? "" : LastFiscalError);
                     return false;
@@ -438,7 +438,7 @@ namespace MelsaFen.utils
             string method = Get("TOKEN_BASKET_MODE");
             // Posting is asynchronous unless TOKEN_BASKET_MODE is "multi" (case-insensitive).
             bool async = !string.Equals(method, "multi", StringComparison.OrdinalIgnoreCase);
-            string bid = await PostBasketUrlsAsync(token, refundId, json, async, urls).ConfigureAwait(continueOnCapturedContext: false);
+            string bid = await PostBasketUrlsAsync(token, refundId, json, async, urls).ConfigureAwait(continueOnCapturedContext: true);
             if (bid == null)
             {
                 if (string.IsNullOrEmpty(_lastBasketPostError))
