@@ -148,7 +148,8 @@ namespace MelsaFen.utils
                         {
                             // Status 1111 or 1112 at the top level means the basket is still open,
                             // even though a deeper status might say otherwise.
-                            long? liveCode = jo["status"]?.Value<long?>();
+                            long? liveCode = (jo["status"]?.Type == JTokenType.Integer || jo["status"]?.Type == JTokenType.Float)
+                                ? jo["status"].Value<long?>() : null;
                             if (liveCode == 1111 || liveCode == 1112)
                                 primary = "ACTIVE";
                             else
@@ -247,11 +248,12 @@ namespace MelsaFen.utils
             if (raw.Equals("CODE_0", StringComparison.Ordinal)) return "ACTIVE";
 
             string u = raw.ToUpperInvariant();
-            // Keywords are plain substring tests. "UNPAID" contains "PAID" and would map to
-            // COMPLETED, and completion words are checked before cancellation words.
-            if (u.Contains("COMPLET") || u.Contains("PAID") || u.Contains("SUCCESS") || u.Contains("CLOSED") ||
+            // Keywords are plain substring tests. "UNPAID", "NOT_..." and "INCOMPLETE" are excluded
+            // from the completion words, and completion words are checked before cancellation words.
+            if (!u.Contains("UNPAID") && !u.Contains("NOT_") && !u.Contains("INCOMPLET") &&
+                (u.Contains("COMPLET") || u.Contains("PAID") || u.Contains("SUCCESS") || u.Contains("CLOSED") ||
                 u.Contains("DONE") || u.Contains("APPROVED") || u.Contains("AUTHORIZED") || u.Contains("SETTLED") ||
-                u.Contains("CAPTURED"))
+                u.Contains("CAPTURED")))
                 return "COMPLETED";
             if (u.Contains("CANCEL") || u.Contains("VOID") || u.Contains("REJECT") || u.Contains("FAIL") ||
                 u.Contains("ABORT"))
@@ -320,7 +322,8 @@ namespace MelsaFen.utils
             string op = ((string)jo["operation"] ?? "").Trim();
             if (string.Equals(op, "BASKET_COMPLETED", StringComparison.OrdinalIgnoreCase))
             {
-                var bs = b["status"]?.Value<long?>();
+                var bs = (b["status"]?.Type == JTokenType.Integer || b["status"]?.Type == JTokenType.Float)
+                    ? b["status"].Value<long?>() : null;
                 var pi2 = b["paymentItems"] as JArray;
                 if (pi2 != null && pi2.Count > 0)
                     return "COMPLETED";
