@@ -32,6 +32,7 @@ namespace MelsaFen.utils
     {
         private static readonly object Gate = new object();
         private static bool _legacyMigrated;
+        private static bool _lastLoadFailed;
 
         private static string PathFor(TokenRefScope scope)
         {
@@ -81,6 +82,12 @@ namespace MelsaFen.utils
                 if (scope == TokenRefScope.Market)
                     EnsureLegacyMigrated();
                 Dictionary<string, TokenSaleRefEntry> map = LoadMap(scope);
+                if (_lastLoadFailed)
+                {
+                    // The store could not be read; writing now would replace its existing contents.
+                    try { Logger.Error("TokenSaleRefStore.Save", scope + ": store could not be read, entry not saved"); } catch {}
+                    return;
+                }
                 map[transactionId.ToString()] = entry;
                 WriteMap(scope, map);
             }
@@ -160,6 +167,7 @@ namespace MelsaFen.utils
         private static Dictionary<string, TokenSaleRefEntry> LoadMap(TokenRefScope scope)
         {
             string path = PathFor(scope);
+            _lastLoadFailed = false;
             try
             {
                 if (!File.Exists(path))
@@ -170,6 +178,7 @@ namespace MelsaFen.utils
             }
             catch
             {
+                _lastLoadFailed = true;
                 return new Dictionary<string, TokenSaleRefEntry>();
             }
         }
