@@ -29,7 +29,8 @@ namespace MelsaFen.Business
                         // CreateSubdirectory does nothing if the folder already exists, so merging
                         // into an existing target works.
                         DirectoryInfo nextTargetSubDir = target.CreateSubdirectory(diSourceSubDir.Name);
-                        FileOperationHelper.CopyGarnerixFiles(diSourceSubDir, nextTargetSubDir);
+                        if (!FileOperationHelper.CopyGarnerixFiles(diSourceSubDir, nextTargetSubDir))
+                            return false;
                     }
                 }
                 return true;
