@@ -349,6 +349,12 @@ namespace MireVik
         {
             try
             {
+                if (ctx.Request.IsWebSocketRequest &&
+                    string.Equals(ctx.Request.Url.AbsolutePath, "/bridge/connect", StringComparison.OrdinalIgnoreCase))
+                {
+                    HandleBridgeWebSocket(ctx);
+                    return;
+                }
                 DispatchHttp(BuildRequest(ctx), new GatewayWriteContext(ctx));
             }
             catch (Exception ex)
@@ -544,6 +550,11 @@ namespace MireVik
 
         private static void DispatchPairRegister(GatewayHttpRequest req, GatewayWriteContext w)
         {
+            if (!IsAuthorizedAdminRevoke(req, req.RemoteIp ?? ""))
+            {
+                w.Json(403, new { error = "Yetkisiz." });
+                return;
+            }
             var body = req.Body ?? new JObject();
             var pairToken = body["pairToken"]?.ToString();
             var storeId = body["storeId"]?.ToString();
