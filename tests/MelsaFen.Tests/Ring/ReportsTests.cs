@@ -91,6 +91,14 @@ namespace MelsaFen.Tests.Ring
             var day = new MelsaFen.Analytics.AnalyticsOrchestrator(_db).Ask("Dün ciro");
             Assert.Equal(new object[] { 30.0, -2.0, 2, 3.0 }, new[] { 0, 1, 3, 4 }.Select(i => day.Table[i]["Değer"]));
             Assert.Equal("0869100000012", Assert.Single(new MelsaFen.Analytics.AnalyticsOrchestrator(_db).Ask("Dün zarar eden ürünler").Table)["Barkod"]);
+            // As a follow-up the loss question keeps its kind; asked again from cache, the first question is remembered.
+            var ai = new MelsaFen.Analytics.AnalyticsOrchestrator(_db);
+            ai.Ask("Dün ciro");
+            Assert.Equal("LossProducts", ai.Ask("Dün zarar eden ürünler").IntentId);
+            ai.Ask("Dün ciro");
+            Assert.Equal(MelsaFen.Analytics.AnalyticsIntentKind.PeriodRevenue, ai.Memory.LastKind);
+            // Yesterday is compared with the day before, one whole day.
+            Assert.Equal(today.Date.AddDays(-2), MelsaFen.Analytics.AnalyticsIntentRouter.Route("dün ile karşılaştır", null).CompareStart);
         }
 
         [Fact]
@@ -136,6 +144,12 @@ namespace MelsaFen.Tests.Ring
             var acc = _db.GetAccountsReport(2, "", -1, "", -1).Single(a => a.ID == id);
             Assert.Equal(300, acc.ACCOUNTHISTORYPRICE);
             Assert.DoesNotContain(_db.GetAccountsReport(1, "", -1, "", -1), a => a.ID == id);
+            // "Bakiye 0 olanlarıda göster" unticked: an account whose rows net to zero is left out.
+            Assert.True(_db.AddAccount(2, "TOPTANCI S", "", "", "", "", "", "", "", "", "", 0, 1, out msg), msg);
+            int zero = _db.GetAccounts(-1, "TOPTANCI S", -1, null).Single().ID;
+            _db.AddAccountHistory(zero, DateTime.Now, 3, 0, 100, "", -1L, -1);
+            _db.AddAccountHistory(zero, DateTime.Now, 4, 0, -100, "", -1L, -1);
+            Assert.Equal(new[] { id }, _db.GetAccountsReport(2, "TOPTANCI", -1, "", 0).Select(a => a.ID));
 
             string path = Path.Combine(Path.GetTempPath(), "melsafen-cari-" + Guid.NewGuid().ToString("N") + ".xlsx");
             var rowStrings = new List<string[]> { new[] { acc.ID.ToString(), acc.NAME, "Firma", acc.PHONE, "", (-acc.ACCOUNTHISTORYPRICE).ToString("0.00") } };
