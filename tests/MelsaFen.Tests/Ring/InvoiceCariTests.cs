@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using MelsaFen.Component.SaleOnCreditPages;
 using MelsaFen.Data.utils;
@@ -132,6 +133,31 @@ namespace MelsaFen.Tests.Ring
             Assert.Equal(0, _db.GetAccountBalanceByTransactionId(tid));
             Assert.Equal(new[] { 2, 3 }, _db.GetPaymentHistory(tid).Select(p => (int)p.TYPE).OrderBy(t => t));
         }
+
+        [Fact]
+        public void Job5_KgLineOnTheInvoiceForm_KeptToTheGram_AmountsInLiraAlsoAfterRepricing()
+        {
+            var c = Catalog("I5");
+            if (_db.GetKG() == null) _db.AddUnit("KG");
+            var kg = _db.GetKG();
+            _db.AddBarcodeDimension("869120000005", "peynir", c[0], c[1], c[2], kg.UNITID, 2, 100, 80, 10, false, 0, 0, 0, 0, 0);
+            using (var page = new MelsaFen.Component.InvoicePages.AddInvoicePage(0))
+            {
+                // 1234 g at 80 per kg with 10 % KDV, as the line dialog hands it back; then the repricing an owner pick runs.
+                Call(page, "addProductToSalesGrid", new CustomBarcodedimension { BARCODE = "869120000005", NAME = "peynir", UNITID = kg.UNITID, UNITNAME = kg.NAME, QUANTITY = 1234, BUYINGPRICE = 80, SALESPRICE = 100, KDV = 10 });
+                foreach (var step in new[] { "", "UpdateGridPrices" })
+                {
+                    if (step != "") Call(page, step);
+                    var row = ((System.Windows.Forms.DataGridView)Get(page, "salesGrid")).Rows[0];
+                    Assert.Equal(new[] { 1.234, 98.72, 9.87 }, new[] { row.Cells[3].Value, ((System.Windows.Forms.Control)Get(page, "totalBalanceLabel")).Text,
+                        ((System.Windows.Forms.Control)Get(page, "totalKdvLabel")).Text }.Select(Convert.ToDouble));
+                }
+            }
+        }
+
+        private const BindingFlags Bf = BindingFlags.NonPublic | BindingFlags.Instance;
+        private static object Get(object o, string f) => o.GetType().GetField(f, Bf).GetValue(o);
+        private static object Call(object o, string m, params object[] a) => o.GetType().GetMethod(m, Bf).Invoke(o, a);
 
         [Fact]
         public async Task Job4_EDocumentList_TokenProvider_ListsTheSalesKeptOnThisPc()
