@@ -105,6 +105,20 @@ namespace MelsaFen.Tests.Ring
         }
 
         [Fact]
+        public void Job3_CategoryDeletedReAddedAndDeletedAgain_LiveRowDeleted()
+        {
+            var c = Catalog("9");
+            _db.DeleteCategory("KAT9", c[0]);
+            _db.AddCategory("KAT9");
+            int cat;
+            using (var ef = new StockDatabaseEntities()) cat = ef.CATDIMENSION.Single(x => x.NAME == "KAT9" && !x.DELETED).CATID;
+            Product("869900000001", "UN", new[] { cat, c[1], c[2], c[3] }, 1, 1, 1);
+            _db.DeleteCategory("KAT9", cat);
+            using (var ef = new StockDatabaseEntities()) Assert.True(ef.CATDIMENSION.Single(x => x.CATID == cat).DELETED);
+            Assert.Equal(1, _db.GetProduct("869900000001").CATID);
+        }
+
+        [Fact]
         public void Job8_ExcelImport_EachSubcategoryUnderItsRowsCategory()
         {
             using (var wb = new XLWorkbook())
@@ -159,6 +173,48 @@ namespace MelsaFen.Tests.Ring
             var history = _db.ProductBarcodeValueHistoryAll("869400000001");
             Assert.Contains(history, h => h.TYPE == 21 && h.OLDVALUE == 100 && h.NEWVALUE == 110);
             Assert.Contains(history, h => h.TYPE == 20 && h.OLDVALUE == 80 && h.NEWVALUE == 85);
+        }
+
+        [Fact]
+        public void Job4_PriceServerBuyingChange_BarcodeNotStoredExactly_HistoryStillWritten()
+        {
+            _db.UpdateProductsServer(new GetUpdateProductListResponse { BARCODE = "869400000009 ", SALESPRICE = 10, BUYINGPRICE = 9 },
+                new BARCODEDIMENSION { BARCODE = "869400000009", SALESPRICE = 10, BUYINGPRICE = 8 }, 21);
+            Assert.Contains(_db.ProductBarcodeValueHistoryAll("869400000009"), h => h.TYPE == 20 && h.NEWVALUE == 9);
+        }
+
+        [Fact]
+        public void Job4_BasketPriceList_CategoryAddSkipsListedProduct_RowEditReadsDotAsDecimalInTurkish()
+        {
+            var c = Catalog("6");
+            Product("869600000001", "TUZ", c, 1, 10, 8);
+            Product("869600000002", "BIBER", c, 1, 20, 15);
+            Product("869600000003", "KIMYON", c, 1, 30, 25);
+            _db.UpdateSetting("BASKETPRODUCTUPDATE", "10");
+            using (var form = new Component.ProductUpdate.BasketProductUpdate())
+            {
+                form.Show();
+                form.UpdateBasketPriceRule("1", false, true, "", false, false, 0);
+                var add = (System.Windows.Forms.Button)form.Controls.Find("addProductButton", true).Single();
+                form.Controls.Find("barcodeTextBox", true).Single().Text = "869600000002";
+                add.PerformClick();
+                ((System.Windows.Forms.ComboBox)form.Controls.Find("catComboBox", true).Single()).SelectedValue = c[0];
+                add.PerformClick();
+                var grid = (System.Windows.Forms.DataGridView)form.Controls.Find("basketGridView", true).Single();
+                Assert.Equal(3, grid.Rows.Count);
+
+                var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("tr-TR");
+                try
+                {
+                    grid.Rows[0].Selected = true;
+                    var edit = new Component.ProductUpdate.BasketProductEditItem("", "8.5", "12,5", form);
+                    edit.Show();
+                    ((System.Windows.Forms.Button)edit.Controls.Find("editRowButton", true).Single()).PerformClick();
+                    Assert.Equal(new object[] { 8.5, 12.5 }, new[] { grid.Rows[0].Cells["NEWBUYINGPRICE"].Value, grid.Rows[0].Cells["NEWSALESPRICE"].Value });
+                }
+                finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+            }
         }
 
         [Fact]
