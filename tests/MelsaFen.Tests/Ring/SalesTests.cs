@@ -264,5 +264,29 @@ namespace MelsaFen.Tests.Ring
                 listener.Stop();
             }
         }
+
+        [Fact]
+        public void Job9_OctopusConnectionClosedAfterTheBarcode()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                var page = new SalesPage();
+                typeof(SalesPage).GetField("Port", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(page, ((IPEndPoint)listener.LocalEndpoint).Port);
+                Call(page, "sendToSocketOctopus", "8691009000028");
+                using (TcpClient peer = listener.AcceptTcpClient())
+                {
+                    peer.ReceiveTimeout = 5000;
+                    var buf = new byte[64];
+                    Assert.Equal(13, peer.GetStream().Read(buf, 0, buf.Length));
+                    Assert.Equal(0, peer.GetStream().Read(buf, 0, buf.Length));
+                }
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
     }
 }
