@@ -288,5 +288,21 @@ namespace MelsaFen.Tests.Ring
                 listener.Stop();
             }
         }
+
+        [Fact]
+        public void Job10_StandardScaleKgFrame_ReadAsGrams_InTurkishAndEnglishCulture()
+        {
+            var held = System.Threading.Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                foreach (string c in new[] { "en-US", "tr-TR" })
+                {
+                    System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo(c);
+                    Assert.True(MelsaFen.utils.Scale.ScaleProtocols.TryParseGrams(MelsaFen.utils.Scale.ScaleModel.Standart_Fenrira, "S  1.250kg", out decimal grams));
+                    Assert.Equal(1250m, grams);
+                }
+            }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = held; }
+        }
     }
 }
