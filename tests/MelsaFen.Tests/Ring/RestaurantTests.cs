@@ -58,6 +58,10 @@ namespace MelsaFen.Tests.Ring
                 Assert.NotEmpty(seeded);
                 RestaurantSeedHelper.EnsureSeeded();
                 Assert.Equal(seeded.Count, rst().Count);
+                _db.AddCategory("RT Köy Kahvaltı"); // a user's category whose name only ends like a seed category's
+                RestaurantSeedHelper.CleanupRstDuplicates();
+                using (var e = new StockDatabaseEntities())
+                    Assert.False(e.CATDIMENSION.Single(c => c.NAME == "RT Köy Kahvaltı").DELETED);
 
                 string dish = RestaurantSeedHelper.DefaultMenu()[0].Items[0].Name;
                 photos.Photos.Add(dish);
@@ -109,8 +113,12 @@ namespace MelsaFen.Tests.Ring
                 Components = { new ComboComponent { Barcode = "RTK2", Name = "KOFTE", ListPrice = 30 } }
             }, cat, _db.GetSubCategoryID("ALTRTRTK2"), _db.GetUnitID("BIRIMRTRTK2"), _db.GetBrandID("MARKARTRTK2"));
             Assert.True(ComboMenuStore.IsComboBarcode(combo.Barcode));
+            var off = ComboMenuStore.Upsert(new RestComboMenu { Name = "RT KAPALI", Price = 40, Active = false }, cat, 0, 0, 0);
             using (var e = new StockDatabaseEntities())
+            {
                 Assert.Equal(45, e.BARCODEDIMENSION.Single(p => p.BARCODE == combo.Barcode).SALESPRICE);
+                Assert.True(e.BARCODEDIMENSION.Single(p => p.BARCODE == off.Barcode).DELETED); // pasif combo satışta görünmez
+            }
 
             var order = RestaurantDataHelper.OpenNewOrder(area.Id, table.Id, "rt", 2);
             var kofte = RestaurantDataHelper.AddOrderItem(order.Id, new RestOrderItem
@@ -158,6 +166,15 @@ namespace MelsaFen.Tests.Ring
             };
             doc.Print();
             Assert.Contains("TOPLAM TL 45,00", SalesTests.PrintedPdf(start, "TOPLAM"));
+        }
+
+        /// <summary>A kitchen slip longer than its page goes on over further pages, so its last item prints too.</summary>
+        [Fact]
+        public void Job2_LongKitchenSlip_GoesOnToFurtherPages()
+        {
+            DateTime start = DateTime.UtcNow.AddSeconds(-1);
+            KitchenTicketPrinter.Print(null, null, null, Enumerable.Range(1, 90).Select(i => Item("RTK7", "YEMEK" + i, 1, 10)).ToList(), "rt", "PDF");
+            SalesTests.PrintedPdf(start, "1x YEMEK1\n", "1x YEMEK90");
         }
 
         [Fact]
@@ -275,6 +292,26 @@ namespace MelsaFen.Tests.Ring
             RestaurantCategoryStyleStore.Set(cat, new RestaurantCategoryStyleStore.CatStyle { Color1 = "#FF0000", Gradient = false });
             RestaurantCategoryStyleStore.InvalidateCache();
             Assert.Equal("#FF0000", RestaurantCategoryStyleStore.Get(cat).Color1);
+        }
+
+        /// <summary>A stored list that cannot be read is not saved over by the next change: the change fails instead.</summary>
+        [Fact]
+        public void Job5_UnreadableStoredLists_AreNotOverwritten()
+        {
+            var keys = new[] { "REST_COMBO_MENUS", "REST_RESERVATIONS", "REST_INGREDIENTS", "REST_RECIPES" };
+            foreach (var k in keys) RestaurantSettingsStore.Save(k, "[{");
+            try
+            {
+                Assert.ThrowsAny<Exception>(() => ComboMenuStore.Upsert(new RestComboMenu { Name = "RT YENI" }, 0, 0, 0, 0));
+                Assert.ThrowsAny<Exception>(() => ReservationStore.Upsert(new RestReservation { CustomerName = "RT Ali" }));
+                Assert.ThrowsAny<Exception>(() => RecipeStore.SaveIngredient(new RecipeIngredient { Name = "RT Un" }));
+                Assert.ThrowsAny<Exception>(() => RecipeStore.SaveRecipe(new ProductRecipe { Barcode = "RTK5" }));
+                Assert.All(keys, k => Assert.Equal("[{", RestaurantSettingsStore.Load(k)));
+            }
+            finally
+            {
+                foreach (var k in keys) RestaurantSettingsStore.Save(k, "");
+            }
         }
 
         /// <summary>WpfCurrencyDialog's rates: TCMB's today.xml from the stand-in, per-unit quotes divided out.</summary>
