@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -35,6 +37,14 @@ namespace MelsaFen.Tests.Ring
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static void TouchCustomerDisplay() { var _ = MelsaFen.CustomerDisplay.CustomerDisplayService.Instance; }
+
+        /// <summary>The wait dialogs' owner (SalesPage): notes each time a dialog reads it.</summary>
+        private sealed class Owner : IWin32Window
+        {
+            private readonly Action _read;
+            public Owner(Action read) { _read = read; }
+            public IntPtr Handle { get { _read(); return IntPtr.Zero; } }
+        }
 
         private static long NextTid() { return Interlocked.Increment(ref _tid); }
 
@@ -143,6 +153,59 @@ namespace MelsaFen.Tests.Ring
                     Assert.NotNull(await TokenIntegrationHelper.AwaitPaymentAndRecordSaleAsync(null, NextTid(), cari, true, 150));
                 });
             }
+        }
+
+        /// <summary>A split sale's pending cari collections: each one's wait dialog opens on the till's UI thread.</summary>
+        [Fact]
+        public void Token_PendingCariCollections_WaitDialogsOnUiThread()
+        {
+            using (var cloud = new TokenCloudStandIn())
+            {
+                UseToken(cloud, hub: false);
+                RunUi(async () =>
+                {
+                    var ui = Thread.CurrentThread;
+                    var onUi = new List<bool>();
+                    await TokenIntegrationHelper.SendPendingCariCollectionsAsTokenInfoReceiptsAsync(new Owner(() => onUi.Add(Thread.CurrentThread == ui)), 1, NextTid(),
+                        new List<Tuple<int, double, string>> { Tuple.Create(1, 40.0, ""), Tuple.Create(1, 60.0, "") });
+                    Assert.Equal(new[] { true }, onUi.Distinct());
+                });
+            }
+        }
+
+        /// <summary>An unpaid or incomplete basket status keeps the basket open rather than reading as paid.</summary>
+        [Fact]
+        public void Token_Odeal_UnpaidOrIncompleteStatus_NotPaid()
+        {
+            var flags = BindingFlags.NonPublic | BindingFlags.Static;
+            foreach (var status in new object[] { "UNPAID", "INCOMPLETE" })
+            {
+                Assert.Equal("ACTIVE", typeof(TokenIntegrationHelper).GetMethod("MapStatus", flags).Invoke(null, new[] { status }));
+                Assert.Equal("ACTIVE", typeof(OdealIntegrationHelper).GetMethod("MapOdealStatusToken", flags).Invoke(null, new[] { status }));
+            }
+        }
+
+        /// <summary>First run makes each store; a store file cut short (a crash mid-write) is kept, not replaced by the next sale's entry.</summary>
+        [Fact]
+        public void SaleRefStores_FirstRunSaves_CutShortFileKept()
+        {
+            var paths = new[] { "hugin_sale_refs_restaurant.json", "token_sale_refs_restaurant.json" }.Select(n => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, n)).ToList();
+            paths.ForEach(File.Delete);
+            try
+            {
+                long tid = NextTid();
+                HuginSaleRefStore.Save(TokenRefScope.Restaurant, tid, new HuginSaleRefEntry { DocumentId = "D1" });
+                TokenSaleRefStore.Save(TokenRefScope.Restaurant, tid, new TokenSaleRefEntry { BasketId = "B1" });
+                Assert.Equal("D1", HuginSaleRefStore.Get(TokenRefScope.Restaurant, tid).DocumentId);
+                Assert.Equal("B1", TokenSaleRefStore.Get(TokenRefScope.Restaurant, tid).BasketId);
+
+                var cut = paths.Select(p => File.ReadAllText(p).Substring(0, 20)).ToList();
+                for (int i = 0; i < 2; i++) File.WriteAllText(paths[i], cut[i]);
+                HuginSaleRefStore.Save(TokenRefScope.Restaurant, NextTid(), new HuginSaleRefEntry { DocumentId = "D2" });
+                TokenSaleRefStore.Save(TokenRefScope.Restaurant, NextTid(), new TokenSaleRefEntry { BasketId = "B2" });
+                Assert.Equal(cut, paths.Select(File.ReadAllText));
+            }
+            finally { paths.ForEach(File.Delete); }
         }
 
         [Fact]
@@ -275,6 +338,14 @@ namespace MelsaFen.Tests.Ring
                     Assert.Equal(new List<string> { rc }, odeal.CancelledPayments);
                 });
             }
+        }
+
+        /// <summary>After «Anahtarları Gir» the key's age is read back, so the renewal warning can show.</summary>
+        [Fact]
+        public void Odeal_DeviceKeyUpdated_AgeReadBack()
+        {
+            OdealIntegrationHelper.MarkDeviceKeyUpdatedNow();
+            Assert.True(OdealIntegrationHelper.GetDeviceKeyAgeHours() < 1);
         }
 
         [Fact]
