@@ -51,10 +51,11 @@ namespace MelsaFen.Tests
             return conn;
         }
 
-        private static GatewayHttpResponse Call(string method, string path, string ip, object body = null, string bearer = null)
+        private static GatewayHttpResponse Call(string method, string path, string ip, object body = null, string bearer = null, string secret = null)
         {
             var headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
             if (bearer != null) headers["Authorization"] = "Bearer " + bearer;
+            if (secret != null) headers["X-Bridge-Secret"] = secret;
             return MobileGatewayHost.ProcessHttp(new GatewayHttpRequest
             {
                 Method = method, Path = path, Query = "", RemoteIp = ip, Headers = headers,
@@ -64,11 +65,12 @@ namespace MelsaFen.Tests
 
         private static JObject J(GatewayHttpResponse r) => JObject.FromObject(r.Body);
 
-        /// <summary>pair/register then pair/complete; returns the response.</summary>
+        /// <summary>pair/register (refused without the bridge secret) then pair/complete; returns the response.</summary>
         private static GatewayHttpResponse Pair(string store, string device, string ip)
         {
             var pairToken = Guid.NewGuid().ToString("N");
-            Assert.Equal(200, Call("POST", "/api/v1/pair/register", ip, new { pairToken, storeId = store }).Status);
+            Assert.Equal(403, Call("POST", "/api/v1/pair/register", ip, new { pairToken, storeId = store }).Status);
+            Assert.Equal(200, Call("POST", "/api/v1/pair/register", ip, new { pairToken, storeId = store }, null, Secret).Status);
             return Call("POST", "/api/v1/pair/complete", ip, new { pairToken, storeId = store, deviceId = device, deviceName = "Tel " + device });
         }
 
