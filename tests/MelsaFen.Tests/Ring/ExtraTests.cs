@@ -71,6 +71,20 @@ namespace MelsaFen.Tests.Ring
         }
 
         [Fact]
+        public void GeoProbe_NumericCoordinates_ReadUnderTurkishCulture()
+        {
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("tr-TR");
+            try
+            {
+                var geo = (GeoLocationProbe.GeoResult)typeof(GeoLocationProbe).GetMethod("ParseIpApiCom", BindingFlags.NonPublic | BindingFlags.Static)
+                    .Invoke(null, new object[] { JObject.Parse("{\"status\":\"success\",\"lat\":39.92,\"lon\":32.85}") });
+                Assert.Equal(39.92, geo.Latitude);
+            }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+        }
+
+        [Fact]
         public void PartialReturn_OnTheReceipt_LeavesTheRestReturnable()
         {
             var c = _db.Catalog("I");
