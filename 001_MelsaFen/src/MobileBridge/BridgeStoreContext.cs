@@ -10,7 +10,7 @@ namespace MelsaFen.MobileBridge
     /// </summary>
     internal sealed class BridgeStoreContext
     {
-        /// <summary>Kurulum şablonunun ve veritabanı sıfırlamanın yazdığı yer tutucu firma kimliği (DBOperations.2.cs).</summary>
+        /// <summary>Kurulum şablonunun ve veritabanı sıfırlamanın yazdığı yer tutucu firma kimliği (DBOperations.QuickSalesAndSettings.cs).</summary>
         private const string PlaceholderCompanyId = "020FFA977FCCA728198668AC8CBC0FB124732BE34BD8FEAB91F64D681BB53D27";
 
         public string StoreId { get; private set; }
