@@ -400,7 +400,7 @@ namespace MelsaFen
                     {
                         _updateinvoices.WAYBILLNO = string.IsNullOrWhiteSpace(waybillno) ? null : ClampLen(waybillno.Trim(), 20);
                         _updateinvoices.WAYBILLDATE = waybilldate;
-                        _updateinvoices.SERIALNO = ClampLen(serialno ?? "", UserDashboardFlagCount);
+                        _updateinvoices.SERIALNO = ClampLen(serialno ?? "", 10);
                     }
                     else if (type == 2)
                     {
@@ -418,7 +418,7 @@ namespace MelsaFen
                     }
                     else if (type == 0)
                     {
-                        _updateinvoices.SERIALNO = ClampLen(serialno ?? "", UserDashboardFlagCount);
+                        _updateinvoices.SERIALNO = ClampLen(serialno ?? "", 10);
                         _updateinvoices.WAYBILLNO = null;
                         _updateinvoices.WAYBILLDATE = null;
                     }
@@ -465,7 +465,7 @@ namespace MelsaFen
             invoiceno = ClampLen(invoiceno, 20);
             // A blank serial becomes "NULL" for type 2 and empty otherwise. Any other type then
             // fails the check below.
-            serialno = string.IsNullOrWhiteSpace(serialno) ? (type == 2 ? "NULL" : "") : ClampLen(serialno.Trim(), UserDashboardFlagCount);
+            serialno = string.IsNullOrWhiteSpace(serialno) ? (type == 2 ? "NULL" : "") : ClampLen(serialno.Trim(), 10);
             if (type != 2 && string.IsNullOrEmpty(serialno))
                 throw new InvalidOperationException("Seri numarası boş olamaz.");
 

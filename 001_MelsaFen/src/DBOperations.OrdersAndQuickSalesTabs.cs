@@ -50,14 +50,14 @@ namespace MelsaFen
                 List<ORDER> orders = null;
                 if (filter == null)
                 {
-                    // The row count is capped at AccountHistoryNoteMaxLen, newest first.
-                    orders = dbContext.ORDER.Where(x => x.DELIVERYSTATUS == 900 || x.DELIVERYSTATUS == 1500 || x.DELIVERYSTATUS == 1600).OrderByDescending(x => x.CREATEDATE).Take(AccountHistoryNoteMaxLen).ToList();
+                    // The row count is capped at 100, newest first.
+                    orders = dbContext.ORDER.Where(x => x.DELIVERYSTATUS == 900 || x.DELIVERYSTATUS == 1500 || x.DELIVERYSTATUS == 1600).OrderByDescending(x => x.CREATEDATE).Take(100).ToList();
                 }
                 else
                 {
                     // The filter matches either the customer name or the confirmation id. The
                     // status set is the same as the unfiltered branch.
-                    orders = dbContext.ORDER.Where(x => (x.DELIVERYSTATUS == 900 || x.DELIVERYSTATUS == 1500 || x.DELIVERYSTATUS == 1600) && (x.CUSTOMER_NAME.Contains(filter) || x.CONFIRMATIONID.Contains(filter))).OrderByDescending(x => x.CREATEDATE).Take(AccountHistoryNoteMaxLen).ToList();
+                    orders = dbContext.ORDER.Where(x => (x.DELIVERYSTATUS == 900 || x.DELIVERYSTATUS == 1500 || x.DELIVERYSTATUS == 1600) && (x.CUSTOMER_NAME.Contains(filter) || x.CONFIRMATIONID.Contains(filter))).OrderByDescending(x => x.CREATEDATE).Take(100).ToList();
                 }
                 return orders;
             }

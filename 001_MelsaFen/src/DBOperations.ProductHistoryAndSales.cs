@@ -202,7 +202,7 @@ namespace MelsaFen
 
                 if (oldbarcode.UNITID != newbarcode.UNITID)
                 {
-                    UpdateHistoryList(newbarcode.BARCODE, UserDashboardFlagCount, oldbarcode.UNITID, newbarcode.UNITID);
+                    UpdateHistoryList(newbarcode.BARCODE, 10, oldbarcode.UNITID, newbarcode.UNITID);
                 }
 
                 if (oldbarcode.CRITICALSTOCK != newbarcode.CRITICALSTOCK)

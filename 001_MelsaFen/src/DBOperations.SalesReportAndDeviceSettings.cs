@@ -209,9 +209,7 @@ namespace MelsaFen
         public static string ValidateAccountFieldLengths(string name, string contact, string phone, string phone2,
             string address, string city, string district, string vdaire, string vkn, string mail)
         {
-            // The limit here comes from AccountHistoryNoteMaxLen, while the message states 100.
-            // Changing that constant changes this check without updating the text.
-            if (ExceedsMaxLen(name, AccountHistoryNoteMaxLen))
+            if (ExceedsMaxLen(name, 100))
             {
                 return "Ünvan en fazla 100 karakter olabilir.";
             }

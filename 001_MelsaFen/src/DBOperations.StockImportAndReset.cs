@@ -256,7 +256,7 @@ namespace MelsaFen
                                 // parameter size; two spreadsheet barcodes that share their first
                                 // 25 characters end up on the same row.
                                 string barcode = ClampLen((r.Barcode ?? "").Trim(), 25);
-                                string name = ClampLen((r.Name ?? "İSİMSİZ ÜRÜN").Trim().ToUpperInvariant(), AccountHistoryNoteMaxLen);
+                                string name = ClampLen((r.Name ?? "İSİMSİZ ÜRÜN").Trim().ToUpperInvariant(), 100);
                                 if (barcode.Length == 0)
                                     continue;
 
@@ -351,7 +351,7 @@ namespace MelsaFen
         private static void AddBulkUpsertParams(System.Data.SqlServerCe.SqlCeCommand cmd)
         {
             cmd.Parameters.Add("@BARCODE", System.Data.SqlDbType.NVarChar, 25);
-            cmd.Parameters.Add("@NAME", System.Data.SqlDbType.NVarChar, AccountHistoryNoteMaxLen);
+            cmd.Parameters.Add("@NAME", System.Data.SqlDbType.NVarChar, 100);
             cmd.Parameters.Add("@CATID", System.Data.SqlDbType.Int);
             cmd.Parameters.Add("@SUBCATID", System.Data.SqlDbType.Int);
             cmd.Parameters.Add("@BRANDID", System.Data.SqlDbType.Int);
