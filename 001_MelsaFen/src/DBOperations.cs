@@ -10,7 +10,6 @@ using Microsoft.Win32.TaskScheduler;
 using Task = System.Threading.Tasks.Task;
 using MelsaFen.utils;
 using MelsaFen.Business;
-using DateTime = System.DateTime;
 
 using Microsoft.Win32;
 using System.Management;
@@ -26,17 +25,11 @@ namespace MelsaFen
         /// <summary>Ayarlar > Kullanıcı dashboard katsayıları (DSETTINGS anahtar öneki).</summary>
         public const string UserDashboardSettingPrefix = "USERDASH_";
 
-        /// <summary>USERDASH_0 … USERDASH_9.</summary>
+        /// <summary>Her USERDASH_{kullanıcı ID} anahtarında tutulan dashboard bayrağı sayısı.</summary>
         public const int UserDashboardFlagCount = 10;
 
         /// <summary>Stok sorgusunda ada göre sıralama ayarının anahtarı.</summary>
         public const string StockSortByNameSettingKey = "STOCKSORTBYNAME";
-
-        /// <summary>Stok Sorgu tablosunda kategori adı için üst sınır.</summary>
-        private const int CatDimensionNameMaxLen = 50;
-
-        /// <summary>Stok Sorgu tablosunda alt kategori adı için üst sınır.</summary>
-        private const int SubCatDimensionNameMaxLen = 50;
 
         /// <summary>Hesap hareketi açıklaması için üst sınır.</summary>
         private const int AccountHistoryNoteMaxLen = 100;
