@@ -206,10 +206,10 @@ namespace MelsaFen
                         return;
                     }
                     double tokenChargePurchase = totalAmountlabel2;
-                    bool acikwepet = _wpfView != null && _wpfView.IsTokenWirelessUnpaidSelected;
+                    bool sendWithoutPayment = _wpfView != null && _wpfView.IsTokenWirelessUnpaidSelected;
                     // The device may be charged an amount different from the screen total once
                     // basket options are applied. The local records still use totalAmountlabel2.
-                    if (!TryApplyTokenWirelessBasketOptions(acikwepet, ref tokenChargePurchase))
+                    if (!TryApplyTokenWirelessBasketOptions(sendWithoutPayment, ref tokenChargePurchase))
                     {
                         return;
                     }

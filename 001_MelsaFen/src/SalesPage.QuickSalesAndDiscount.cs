@@ -232,27 +232,27 @@ namespace MelsaFen
         }
 
         private void ButtonMouseEnter(object sender, EventArgs e) {
-            Button btnn = (Button)sender;
-            if (btnn.BackgroundImage != null) {
-                btnn.FlatAppearance.MouseOverBackColor = GrayColor;
+            Button button = (Button)sender;
+            if (button.BackgroundImage != null) {
+                button.FlatAppearance.MouseOverBackColor = GrayColor;
             }
             else {
-                btnn.BackColor = GrayColor;
+                button.BackColor = GrayColor;
             }
         }
 
         private void ButtonMouseLeave(object sender, EventArgs e) {
-            Button btnnn = (Button)sender;
-            if (btnnn.BackgroundImage != null) {
+            Button button = (Button)sender;
+            if (button.BackgroundImage != null) {
                 // Image buttons keep BackColor and only change the hover colour. Plain buttons
                 // change BackColor: blue when assigned, green when empty.
-                btnnn.FlatAppearance.MouseOverBackColor = (!(btnnn.Name == "")) ? BlueColor : GreenColor;
+                button.FlatAppearance.MouseOverBackColor = (!(button.Name == "")) ? BlueColor : GreenColor;
             }
-            else if (btnnn.Name == "") {
-                btnnn.BackColor = GreenColor;
+            else if (button.Name == "") {
+                button.BackColor = GreenColor;
             }
             else {
-                btnnn.BackColor = BlueColor;
+                button.BackColor = BlueColor;
             }
         }
 
@@ -378,26 +378,26 @@ namespace MelsaFen
         }
 
         private void butonClick(object sender, EventArgs e) {
-            Button butonn = (Button)sender;
+            Button button = (Button)sender;
             // In edit mode an empty slot opens the add window. slotIndex turns the on-page
             // TabIndex into the global slot number using the tab offset.
-            if (quicksalesstatuseditactive && butonn.Name == "")
+            if (quicksalesstatuseditactive && button.Name == "")
             {
                 int tabOffset = dbo.GetQuickSalesMaxCount() * (quicksalesstatustab - 1);
-                int slotIndex = butonn.TabIndex + tabOffset;
+                int slotIndex = button.TabIndex + tabOffset;
                 Component.SalesPages.WpfAddProductQuickSalesWindow.ShowDialogFromWinForms(this, this, slotIndex, tabOffset);
             }
             else if (fmp.Controls.Count > 2)
             {
                 if (GardatixMessageBox.Show(this, "\n\n" + string.Format(TranslateHelper.checkAndTranslate("orün Hızlı Satıştan çıkarılacaktır. Bu ürünü çıkarmak istedişinize emin misiniz?")), TranslateHelper.checkAndTranslate("Uyarı!"), MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation) == DialogResult.Yes)
                 {
-                    dbo.DeleteQuickSalesProduct(butonn.Name);
-                    deleteQuickSalesButton(butonn.TabIndex);
+                    dbo.DeleteQuickSalesProduct(button.Name);
+                    deleteQuickSalesButton(button.TabIndex);
                 }
             }
             else
             {
-                barcodeTextBox.Text = butonn.Name.ToString();
+                barcodeTextBox.Text = button.Name.ToString();
                 AddBarcode(barcodeTextBox.Text.Trim());
             }
             FocusSalesBarcodeInput();
