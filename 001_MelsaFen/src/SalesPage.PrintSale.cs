@@ -200,7 +200,7 @@ namespace MelsaFen
                 // Route 2 sends the basket to the payment device before anything is saved locally.
                 if (activeIntegration == 2 && paymentHistory.Count > 0)
                 {
-                    bool tokenPaymentHasCreditCard = paymentHistory.Exists(p => p.TYPE == 1);
+                    bool tokenPaymentHasCreditCard = paymentHistory.Exists(p => p.TYPE == PaymentTypeCodes.CreditCard);
                     if (TryShowTokenLocalLimitBlock(this, cart[selectedPage].cartList, totalAmountlabel2))
                     {
                         return;
@@ -245,7 +245,7 @@ namespace MelsaFen
                 if (tokenBasketJson != "SKIP")
                     {
 
-                    bool paymentHasCreditCard = paymentHistory.Exists(p => p.TYPE == 1);
+                    bool paymentHasCreditCard = paymentHistory.Exists(p => p.TYPE == PaymentTypeCodes.CreditCard);
                     long? tokenMobileTransactionId = await TokenIntegrationHelper.AwaitPaymentAndRecordSaleAsync(
                         this, transactionId, tokenBasketJson, paymentHasCreditCard, totalAmountlabel2);
                     // A missing or non-positive id means the payment was not finished. A note that
@@ -289,7 +289,7 @@ namespace MelsaFen
                 // Only a card payment through route 2 counts as a device payment. showToken is 0
                 // then and 1 otherwise.
                 bool isToken = (activeIntegration == 2
-                                && paymentHistory.Exists(p => p.TYPE == 1));
+                                && paymentHistory.Exists(p => p.TYPE == PaymentTypeCodes.CreditCard));
 
 
                 int showToken = isToken ? 0 : 1;

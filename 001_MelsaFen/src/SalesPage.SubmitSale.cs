@@ -154,8 +154,8 @@ namespace MelsaFen
                     bool hasDevicePayment = PaymentTypeCodes.HasDevicePayment(paymentHistories);
                     // The 0.0001 threshold treats zero and rounding-noise amounts as absent. A
                     // split with a 0.00 cash line therefore does not count as a cash payment.
-                    bool hasCash = paymentHistories.Exists((PAYMENTHISTORY p) => p.TYPE == 0 && p.VALUE > 0.0001);
-                    bool hasCariLine = paymentHistories.Exists((PAYMENTHISTORY p) => p.TYPE == 3 && p.VALUE > 0.0001);
+                    bool hasCash = paymentHistories.Exists((PAYMENTHISTORY p) => p.TYPE == PaymentTypeCodes.Cash && p.VALUE > 0.0001);
+                    bool hasCariLine = paymentHistories.Exists((PAYMENTHISTORY p) => p.TYPE == PaymentTypeCodes.OnCredit && p.VALUE > 0.0001);
                     // Resolves which terminal handles cash and which handles card. A false result
                     // means routing already failed, so the method returns with the cart kept.
                     if (!PosIntegrationConfig.TryResolvePaymentRoute(hasCash, hasDevicePayment, out var pr, out var requiresOdealPosPath, null, this))
@@ -169,7 +169,7 @@ namespace MelsaFen
                         {
                             if (item != null)
                             {
-                                if (item.TYPE == 0)
+                                if (item.TYPE == PaymentTypeCodes.Cash)
                                 {
                                     cashTotal += item.VALUE;
                                 }

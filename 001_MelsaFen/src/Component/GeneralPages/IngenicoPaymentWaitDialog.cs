@@ -54,7 +54,7 @@ namespace MelsaFen.Component.GeneralPages
             _cart = cart;
             _amount = amount;
             _hasCard = phl != null && phl.Exists(p => p != null && PaymentTypeCodes.IsDevicePayment(p.TYPE) && p.VALUE > 0.0001);
-            _hasFood = phl != null && phl.Exists(p => p != null && (p.TYPE == 4 || p.TYPE == 7) && p.VALUE > 0.0001);
+            _hasFood = phl != null && phl.Exists(p => p != null && (p.TYPE == PaymentTypeCodes.FoodCard || p.TYPE == 7) && p.VALUE > 0.0001);
             BuildUi();
         }
 
