@@ -121,7 +121,7 @@ namespace MelsaFen
                 flowLayoutPanel2.Controls.Clear();
                 flatlistHeader();
                 QuickSalesTabsFunction(sender, e, quicksalesstatustab + 1);
-                mt1.SelectedIndex = quicksalesstatustab;
+                quickSalesTabs.SelectedIndex = quicksalesstatustab;
             }
             else {
                 GardatixMessageBox.Show(this, "\n\n" + string.Format(TranslateHelper.checkAndTranslate("Daha fazla ürün ekleyemezsiniz. Maksimum 200 ürün eklenebilir.")), TranslateHelper.checkAndTranslate("Uyarı!"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
@@ -324,12 +324,12 @@ namespace MelsaFen
             // previous size and may wrap.
             if (tabTemp > 200)
             {
-                mt1.Size = new System.Drawing.Size(tabTemp, 39);
+                quickSalesTabs.Size = new System.Drawing.Size(tabTemp, 39);
             }
             // fmp is added to flowLayoutPanel2 a second time. WinForms ignores adding a control
             // that is already present, so it stays first.
-            fmp.Controls.Add(mt1);
-            fmp.Size = new System.Drawing.Size(remainderTemp, mt1.Size.Height + 3);
+            fmp.Controls.Add(quickSalesTabs);
+            fmp.Size = new System.Drawing.Size(remainderTemp, quickSalesTabs.Size.Height + 3);
             flowLayoutPanel2.Controls.Add(fmp);
             ResizeScreenForQuickSales();
             TranslateHelper.Translate(fmp.Controls);

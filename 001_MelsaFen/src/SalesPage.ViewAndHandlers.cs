@@ -63,7 +63,7 @@ namespace MelsaFen
         private int maxItemCount, quikSalesCount;
         private int screenWidth, screenHeight, screenHeightLimit = 800;
         private FlowLayoutPanel fmp = new FlowLayoutPanel();
-        private MetroTabControl mt1 = new MetroTabControl();
+        private MetroTabControl quickSalesTabs = new MetroTabControl();
         private Color BlueColor = Color.FromArgb(0, 120, 215);
         private Color GreenColor = Color.FromArgb(0, 166, 81);
         private Color GrayColor = Color.Gray;
@@ -107,7 +107,7 @@ namespace MelsaFen
             _wpfView.SetCurrencySymbol(remainderPageButton.Text);
             _wpfView.SetActivePaymentType(0);
             _wpfView.SetSalesTabs(cart.Count, selectedPage);
-            _wpfView.SetQuickSalesTabs(mt1.TabPages.Cast<TabPage>().Select(t => t.Text).ToList());
+            _wpfView.SetQuickSalesTabs(quickSalesTabs.TabPages.Cast<TabPage>().Select(t => t.Text).ToList());
             _wpfView.SetQuickSalesVisible(quicksalesstatuschange);
             RefreshWpfQuickSales();
 
@@ -137,8 +137,8 @@ namespace MelsaFen
             _wpfView.SalesTabCloseRequested += (s, index) => removeNewSalesPage(index);
             _wpfView.QuickSalesTabChanged += (s, index) =>
             {
-                if (mt1.SelectedIndex != index) mt1.SelectedIndex = index;
-                else Mt1_SelectedIndexChanged(mt1, EventArgs.Empty);
+                if (quickSalesTabs.SelectedIndex != index) quickSalesTabs.SelectedIndex = index;
+                else QuickSalesTabs_SelectedIndexChanged(quickSalesTabs, EventArgs.Empty);
             };
             _wpfView.QuickSalesTabRenamed += (s, tab) => RenameQuickSalesTab(tab.Item1, tab.Item2);
             _wpfView.QuickSalesImageChanged += WpfView_QuickSalesImageChanged;
@@ -453,29 +453,29 @@ namespace MelsaFen
             RefreshWpfQuickSales();
         }
 
-        private void Mt1_SelectedIndexChanged(object sender, EventArgs e)
+        private void QuickSalesTabs_SelectedIndexChanged(object sender, EventArgs e)
         {
-            QuickSalesTabsFunction(sender, e, mt1.SelectedIndex + 1);
+            QuickSalesTabsFunction(sender, e, quickSalesTabs.SelectedIndex + 1);
             RefreshWpfQuickSales();
             FocusSalesBarcodeInput();
         }
 
         private void RenameTabMenuItem_Click(object sender, EventArgs e)
         {
-            if (mt1.SelectedIndex < 0)
+            if (quickSalesTabs.SelectedIndex < 0)
                 return;
-            string name = ShowInputDialog(TranslateHelper.checkAndTranslate("Tab Adı"), mt1.SelectedTab.Text);
+            string name = ShowInputDialog(TranslateHelper.checkAndTranslate("Tab Adı"), quickSalesTabs.SelectedTab.Text);
             if (!string.IsNullOrWhiteSpace(name))
-                RenameQuickSalesTab(mt1.SelectedIndex, name);
+                RenameQuickSalesTab(quickSalesTabs.SelectedIndex, name);
             FocusSalesBarcodeInput();
         }
 
         private void RenameQuickSalesTab(int index, string name)
         {
-            if (index < 0 || index >= mt1.TabPages.Count)
+            if (index < 0 || index >= quickSalesTabs.TabPages.Count)
                 return;
             dbo.SaveQuickSalesTabName((short)index, name);
-            mt1.TabPages[index].Text = name.Trim();
+            quickSalesTabs.TabPages[index].Text = name.Trim();
             _wpfView?.UpdateQuickSalesTabLabel(index, name.Trim());
         }
 

@@ -228,27 +228,27 @@ namespace MelsaFen
 
             notificationPcitureBox.Visible = false;
 
-            this.mt1.Name = "quickSalesTab";
+            this.quickSalesTabs.Name = "quickSalesTab";
             // The tab strip is never narrower than 300 px, even on a narrow panel.
-            this.mt1.Size = new System.Drawing.Size(Math.Max(300, flowLayoutPanel3.ClientSize.Width - 120), 39);
-            mt1.TabPages.Add("Hızlı Satış 1");
-            mt1.TabPages.Add("Hızlı Satış 2");
-            mt1.TabPages.Add("Hızlı Satış 3");
-            mt1.TabPages.Add("Hızlı Satış 4");
-            mt1.TabPages.Add("Hızlı Satış 5");
+            this.quickSalesTabs.Size = new System.Drawing.Size(Math.Max(300, flowLayoutPanel3.ClientSize.Width - 120), 39);
+            quickSalesTabs.TabPages.Add("Hızlı Satış 1");
+            quickSalesTabs.TabPages.Add("Hızlı Satış 2");
+            quickSalesTabs.TabPages.Add("Hızlı Satış 3");
+            quickSalesTabs.TabPages.Add("Hızlı Satış 4");
+            quickSalesTabs.TabPages.Add("Hızlı Satış 5");
             // Tabs 6–10 exist only on screens wider than 1024. Saved tab names keyed by index 5–9
             // are ignored otherwise.
             if (screenWidth > 1024)
             {
-                mt1.TabPages.Add("Hızlı Satış 6");
-                mt1.TabPages.Add("Hızlı Satış 7");
-                mt1.TabPages.Add("Hızlı Satış 8");
-                mt1.TabPages.Add("Hızlı Satış 9");
-                mt1.TabPages.Add("Hızlı Satış 10");
+                quickSalesTabs.TabPages.Add("Hızlı Satış 6");
+                quickSalesTabs.TabPages.Add("Hızlı Satış 7");
+                quickSalesTabs.TabPages.Add("Hızlı Satış 8");
+                quickSalesTabs.TabPages.Add("Hızlı Satış 9");
+                quickSalesTabs.TabPages.Add("Hızlı Satış 10");
             }
             // The handler is attached after the tabs are added, so adding them does not raise
             // SelectedIndexChanged.
-            this.mt1.SelectedIndexChanged += new System.EventHandler(this.Mt1_SelectedIndexChanged);
+            this.quickSalesTabs.SelectedIndexChanged += new System.EventHandler(this.QuickSalesTabs_SelectedIndexChanged);
 
             MelsaFen.utils.TranslateHelper.Translate(this.Controls);
             MelsaFen.utils.TranslateHelper.Translate(this.flowLayoutPanel1.Controls);
@@ -256,7 +256,7 @@ namespace MelsaFen
             MelsaFen.utils.TranslateHelper.Translate(this.metroPanel3.Controls);
             MelsaFen.utils.TranslateHelper.Translate(this.paymentGroup.Controls);
             MelsaFen.utils.TranslateHelper.Translate(this.metroTabControl1.Controls);
-            MelsaFen.utils.TranslateHelper.Translate(this.mt1.Controls);
+            MelsaFen.utils.TranslateHelper.Translate(this.quickSalesTabs.Controls);
             if (MelsaFen.utils.TranslateHelper.choosenLanguage == "EN")
             {
                 this.remainderPageButton.Text = "€";
@@ -550,7 +550,7 @@ namespace MelsaFen
             ToolStripMenuItem renameItem = new ToolStripMenuItem("Tabı şeniden Adlandır");
             renameItem.Click += RenameTabMenuItem_Click;
             mnu.Items.Add(renameItem);
-            mt1.ContextMenuStrip = mnu;
+            quickSalesTabs.ContextMenuStrip = mnu;
         }
 
         /// <summary>splitter kaydirildiginda yuksekligi kaydet</summary>
@@ -598,11 +598,11 @@ namespace MelsaFen
         private void LoadQuickSalesTabNames()
         {
             Dictionary<int, string> savedNames = dbo.LoadQuickSalesTabNames();
-            for (int i = 0; i < mt1.TabPages.Count; i++)
+            for (int i = 0; i < quickSalesTabs.TabPages.Count; i++)
             {
                 // Saved names are matched by tab index, and blank names keep the default tab text.
                 if (savedNames.ContainsKey(i) && !string.IsNullOrWhiteSpace(savedNames[i]))
-                    mt1.TabPages[i].Text = savedNames[i].Trim();
+                    quickSalesTabs.TabPages[i].Text = savedNames[i].Trim();
             }
         }
 
