@@ -116,7 +116,7 @@ namespace MelsaFen.Component.GeneralPages
                         InitCustomerDisplayPanel(dbo);
                         break;
 
-                    // The printer tab's tag is "PointOfSale" (WpfSettingsWindow.7.xaml.cs); "Printer" stays as an alias.
+                    // The printer tab's tag is "PointOfSale" (WpfSettingsWindow.Layout.cs); "Printer" stays as an alias.
                     case "PointOfSale":
                     case "Printer":
                         scrollPrinterSettings.Visibility = Visibility.Visible;
