@@ -11,9 +11,6 @@ using MelsaFen.utils;
 using MelsaFen.Component.RestaurantPages;
 using MelsaFen.utils.Restaurant;
 
-// Belirsiz referans düzeltmesi için gerekli eklemeler
-using WpfThemeHelper = MelsaFen.utils.WpfThemePreset.UiScheme;
-
 namespace MelsaFen.Component.GeneralPages
 {
     public partial class WpfMainView : System.Windows.Controls.UserControl
@@ -814,7 +811,7 @@ namespace MelsaFen.Component.GeneralPages
             return b;
         }
 
-        private void ApplyDashboardTileGradients(WpfThemeHelper s)
+        private void ApplyDashboardTileGradients(WpfThemePreset.UiScheme s)
         {
             Func<string, Color> toColor = hex => (Color)ColorConverter.ConvertFromString(hex);
 
