@@ -15,7 +15,7 @@ namespace MelsaFen
     /// <summary>
     /// Kullanıcı bilgileri güncellenebilir.
     /// </summary>
-    public class v : MetroForm
+    public class EditUserPage : MetroForm
     {
         #region Variables
         private string[] userdata;
@@ -46,7 +46,7 @@ namespace MelsaFen
         #endregion
 
         #region Main
-        public v()
+        public EditUserPage()
         {
             InitializeComponent();
             // Applied after InitializeComponent so the shared defaults override designer values.
@@ -509,7 +509,7 @@ namespace MelsaFen
             this.label7.TabIndex = 19;
             this.label7.Text = "*";
             // 
-            // v
+            // EditUserPage
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = AutoScaleMode.Font;
@@ -537,7 +537,7 @@ namespace MelsaFen
             this.Controls.Add(this.cancelButtonmetroTile);
             this.MinimizeBox = false;
             this.Movable = false;
-            this.Name = "v";
+            this.Name = "EditUserPage";
             this.Resizable = false;
             this.Text = "Kullanıcı Düzenleme";
             this.TopMost = true;
