@@ -1134,7 +1134,7 @@ namespace MelsaFen.utils
         {
             try
             {
-                var requestModel = new fk<string>(basketReferenceCode);
+                var requestModel = new ReferenceCodeRequest<string>(basketReferenceCode);
                 string json = JsonConvert.SerializeObject(requestModel);
                 string cleanBaseUrl = (BaseUrl ?? "").TrimEnd('/');
                 string url = $"{cleanBaseUrl}/payment/cancel";
@@ -3373,7 +3373,7 @@ namespace MelsaFen.utils
             {
                 string cleanBaseUrl = BaseUrl.TrimEnd('/');
                 string url = $"{cleanBaseUrl}/payment/cancel";
-                var requestModel = new fk<string>(referenceCode);
+                var requestModel = new ReferenceCodeRequest<string>(referenceCode);
                 string json = JsonConvert.SerializeObject(requestModel);
                 var response = await SendWithRetryAsync(() =>
                 {
@@ -3438,9 +3438,9 @@ namespace MelsaFen.utils
     }
 
     /// <summary>Ödeal payment/cancel gövdesi: tek alan {"referenceCode": …}.</summary>
-    public sealed class fk<T>
+    public sealed class ReferenceCodeRequest<T>
     {
-        public fk(T referenceCode) { ReferenceCode = referenceCode; }
+        public ReferenceCodeRequest(T referenceCode) { ReferenceCode = referenceCode; }
 
         [JsonProperty("referenceCode")]
         public T ReferenceCode { get; }
