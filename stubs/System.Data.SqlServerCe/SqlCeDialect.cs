@@ -20,43 +20,43 @@ namespace System.Data.SqlServerCe
         /// <summary>The SQL with string literals, quoted names and comments blanked (for parameter look-up).</summary>
         internal static string StripLiterals(string sql) => Literals.Replace(sql, " ");
 
-        private enum K { Ws, Str, Id, Word, Punct }
+        private enum TokenKind { Ws, Str, Id, Word, Punct }
 
-        private sealed class T
+        private sealed class Token
         {
-            public K Kind;
+            public TokenKind Kind;
             public string Text;
-            public T(K kind, string text) { Kind = kind; Text = text; }
-            public bool Is(string word) => Kind == K.Word && string.Equals(Text, word, StringComparison.OrdinalIgnoreCase);
+            public Token(TokenKind kind, string text) { Kind = kind; Text = text; }
+            public bool Is(string word) => Kind == TokenKind.Word && string.Equals(Text, word, StringComparison.OrdinalIgnoreCase);
         }
 
         private static readonly Regex Lexer = new Regex(
             @"(?<ws>\s+|--[^\n]*|/\*.*?\*/)|[Nn]?(?<str>'(?:[^']|'')*')|(?<id>\[[^\]]*\]|""[^""]*"")|(?<word>@@?\w+|[\w#$.]+)|(?<p>.)",
             RegexOptions.Singleline | RegexOptions.Compiled);
 
-        private static List<T> Lex(string sql)
+        private static List<Token> Lex(string sql)
         {
-            var list = new List<T>();
+            var list = new List<Token>();
             foreach (Match m in Lexer.Matches(sql))
             {
-                if (m.Groups["ws"].Success) list.Add(new T(K.Ws, m.Value));
-                else if (m.Groups["str"].Success) list.Add(new T(K.Str, m.Groups["str"].Value)); // N'…' loses its N
-                else if (m.Groups["id"].Success) list.Add(new T(K.Id, m.Value));
-                else if (m.Groups["word"].Success) list.Add(new T(K.Word, m.Value));
-                else list.Add(new T(K.Punct, m.Value));
+                if (m.Groups["ws"].Success) list.Add(new Token(TokenKind.Ws, m.Value));
+                else if (m.Groups["str"].Success) list.Add(new Token(TokenKind.Str, m.Groups["str"].Value)); // N'…' loses its N
+                else if (m.Groups["id"].Success) list.Add(new Token(TokenKind.Id, m.Value));
+                else if (m.Groups["word"].Success) list.Add(new Token(TokenKind.Word, m.Value));
+                else list.Add(new Token(TokenKind.Punct, m.Value));
             }
             return list;
         }
 
-        private static int Next(List<T> t, int i)
+        private static int Next(List<Token> t, int i)
         {
-            for (i++; i < t.Count && t[i].Kind == K.Ws; i++) { }
+            for (i++; i < t.Count && t[i].Kind == TokenKind.Ws; i++) { }
             return i;
         }
 
-        private static int Prev(List<T> t, int i)
+        private static int Prev(List<Token> t, int i)
         {
-            for (i--; i >= 0 && t[i].Kind == K.Ws; i--) { }
+            for (i--; i >= 0 && t[i].Kind == TokenKind.Ws; i--) { }
             return i;
         }
 
@@ -71,10 +71,10 @@ namespace System.Data.SqlServerCe
             int depth = 0;
             for (int i = 0; i < t.Count; i++)
             {
-                T tok = t[i];
+                Token tok = t[i];
                 string limit;
-                if (tok.Kind == K.Punct && tok.Text == "(") depth++;
-                else if ((tok.Kind == K.Punct && (tok.Text == ")" || tok.Text == ";")) || tok.Is("UNION") || tok.Is("EXCEPT") || tok.Is("INTERSECT"))
+                if (tok.Kind == TokenKind.Punct && tok.Text == "(") depth++;
+                else if ((tok.Kind == TokenKind.Punct && (tok.Text == ")" || tok.Text == ";")) || tok.Is("UNION") || tok.Is("EXCEPT") || tok.Is("INTERSECT"))
                 {
                     if (limits.TryGetValue(depth, out limit)) { sb.Append(" LIMIT ").Append(limit).Append(' '); limits.Remove(depth); }
                     if (tok.Text == ")") depth--;
@@ -87,9 +87,9 @@ namespace System.Data.SqlServerCe
                 }
                 else if (tok.Is("@@IDENTITY"))
                     sb.Append("last_insert_rowid()");
-                else if (tok.Kind == K.Punct && tok.Text == "+" && ((Prev(t, i) >= 0 && t[Prev(t, i)].Kind == K.Str) || (Next(t, i) < t.Count && t[Next(t, i)].Kind == K.Str)))
+                else if (tok.Kind == TokenKind.Punct && tok.Text == "+" && ((Prev(t, i) >= 0 && t[Prev(t, i)].Kind == TokenKind.Str) || (Next(t, i) < t.Count && t[Next(t, i)].Kind == TokenKind.Str)))
                     sb.Append("||");
-                else if (tok.Kind == K.Word && tok.Text.StartsWith("INFORMATION_SCHEMA.", StringComparison.OrdinalIgnoreCase))
+                else if (tok.Kind == TokenKind.Word && tok.Text.StartsWith("INFORMATION_SCHEMA.", StringComparison.OrdinalIgnoreCase))
                     sb.Append(InformationSchema(tok.Text.Substring(19).ToUpperInvariant(), con) ?? tok.Text);
                 else if (tok.Is("SELECT"))
                 {
@@ -111,7 +111,7 @@ namespace System.Data.SqlServerCe
                         sb.Append(' ');
                     }
                 }
-                else if (tok.Kind == K.Word && tok.Text.IndexOf('.') > 0 && !char.IsDigit(tok.Text[0]))
+                else if (tok.Kind == TokenKind.Word && tok.Text.IndexOf('.') > 0 && !char.IsDigit(tok.Text[0]))
                     sb.Append(string.Join(".", tok.Text.Split('.').Select((p, n) => n > 0 && Keywords.Contains(p) ? "[" + p + "]" : p)));  // A.LIMIT → A.[LIMIT]
                 else sb.Append(tok.Text);
             }
