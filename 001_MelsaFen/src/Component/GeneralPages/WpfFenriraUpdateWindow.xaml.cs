@@ -112,7 +112,7 @@ namespace MelsaFen.Component.GeneralPages
             bw.RunWorkerAsync();
         }
 
-        private void StartUpdaterx()
+        private void DownloadAndStartUpdater()
         {
             string folder = FileProps.TempFolder;
             if (!Directory.Exists(folder))
@@ -285,7 +285,7 @@ namespace MelsaFen.Component.GeneralPages
                 _xmlModel = ServerHelper.XMLReader();
                 ProcessHelper.DeleteUpdater(false);
                 Registry.CurrentUser.CreateSubKey("Gardatix").SetValue("Version", Assembly.GetExecutingAssembly().GetName().Version.Major + "." + Assembly.GetExecutingAssembly().GetName().Version.Minor + ".0.0");
-                StartUpdaterx();
+                DownloadAndStartUpdater();
             }
             catch (Exception ex)
             {
