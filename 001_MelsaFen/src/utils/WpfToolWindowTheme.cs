@@ -131,9 +131,9 @@ namespace MelsaFen.utils
                 fe.Resources["TextOnBrightAccentBrush"] = HexBrush(sp.ModAccentFg);
                 // Dashboard arka planı
                 fe.Resources["DashboardBgBrush"]    = HexBrush(sp.DashboardBg);
-                { Color _dbgC = (Color)ColorConverter.ConvertFromString(sp.DashboardBg);
+                { Color dashboardBg = (Color)ColorConverter.ConvertFromString(sp.DashboardBg);
                   // Alpha 170 of 255 is about 67% opacity over the dashboard background color.
-                  fe.Resources["LoadingOverlayBrush"] = OverlayBrush(_dbgC, 170); }
+                  fe.Resources["LoadingOverlayBrush"] = OverlayBrush(dashboardBg, 170); }
                 fe.Resources["JustUpdatedRowBgBrush"] = JustUpdatedRowBrush(sp);
                 { Color _ch = (Color)ColorConverter.ConvertFromString(sp.ModChromeGlyph);
                   // Alpha 51 is about 20% opacity, giving a light wash of the chrome glyph color.
