@@ -52,8 +52,8 @@ namespace MelsaFen.utils.Restaurant
                 int catId = 0;
                 try
                 {
-                    MelsaFen.Data.utils.BARCODEDIMENSION prdt = conn.GetProduct(it.Barcode);
-                    if (prdt != null) catId = prdt.CATID;
+                    MelsaFen.Data.utils.BARCODEDIMENSION product = conn.GetProduct(it.Barcode);
+                    if (product != null) catId = product.CATID;
                 }
                 catch { }
 
@@ -172,8 +172,8 @@ namespace MelsaFen.utils.Restaurant
                 int catId = 0;
                 try
                 {
-                    MelsaFen.Data.utils.BARCODEDIMENSION prdt = conn.GetProduct(it.Barcode);
-                    if (prdt != null) catId = prdt.CATID;
+                    MelsaFen.Data.utils.BARCODEDIMENSION product = conn.GetProduct(it.Barcode);
+                    if (product != null) catId = product.CATID;
                 }
                 catch { }
 
