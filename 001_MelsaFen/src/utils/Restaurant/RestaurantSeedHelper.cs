@@ -8,7 +8,7 @@ using MelsaFen.Data.utils;
 namespace MelsaFen.utils.Restaurant
 {
     /// <summary>
-    /// Paket 2 Adım 4a — Restoran sektörü seed helper.
+    /// Restoran sektörü seed helper.
     /// Hazır menü seçildiğinde kategori + varsayılan ürün ekleme.
     /// Tüm ekleme çağrıları mevcut DBOperations metodlarından geçer (AddCategory,
     /// AddSubCat, AddBarcodeDimension). Yeni motore erişim yok — doğrudan parametreler.
