@@ -10,7 +10,6 @@ using MetroFramework;
 using MelsaFen.Model;
 using MelsaFen.utils;
 using MelsaFen.Props;
-using POSPrint = MelsaFen.utils.POSPrint;
 
 namespace MelsaFen.Component
 {
