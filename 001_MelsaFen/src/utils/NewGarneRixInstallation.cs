@@ -17,7 +17,7 @@ namespace MelsaFen.utils
     {
         #region Variables
 
-        public static string path = Directory.GetCurrentDirectory().ToString();
+        public static string path = Directory.GetCurrentDirectory();
         public static string unzipFileName = null;
         public static string rootPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\tbackup";
 
