@@ -13,7 +13,7 @@ using Newtonsoft.Json.Linq;
 using ReportServers.StandIns;
 using Xunit;
 
-namespace MelsaFen.Tests.Ring
+namespace MelsaFen.Tests
 {
     /// <summary>Sales report, its exports and the cari list, through the calls their windows make.</summary>
     [Collection("StockDatabase")]

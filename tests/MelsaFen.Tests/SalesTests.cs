@@ -12,7 +12,7 @@ using MelsaFen.Data.utils;
 using MelsaFen.utils;
 using Xunit;
 
-namespace MelsaFen.Tests.Ring
+namespace MelsaFen.Tests
 {
     /// <summary>
     /// The till (issue 6) below its WPF view: baskets as SalesPage holds them, the sale through

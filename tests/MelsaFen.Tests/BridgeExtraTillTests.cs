@@ -12,7 +12,7 @@ using MireVik;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-namespace MelsaFen.Tests.Ring
+namespace MelsaFen.Tests
 {
     /// <summary>
     /// Main till: the gateway's TCP server on a free loopback port with the in-process bridge attached (approves

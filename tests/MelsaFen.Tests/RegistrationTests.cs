@@ -9,7 +9,7 @@ using MelsaFen.utils.Register;
 using RegistrationServers.StandIns;
 using Xunit;
 
-namespace MelsaFen.Tests.Ring
+namespace MelsaFen.Tests
 {
     /// <summary>
     /// Registration, licence polling, users and password recovery (issue 9), below the WPF windows, with

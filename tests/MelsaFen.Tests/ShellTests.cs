@@ -11,7 +11,7 @@ using MelsaFen.utils;
 using MelsaFen.utils.Register;
 using Xunit;
 
-namespace MelsaFen.Tests.Ring
+namespace MelsaFen.Tests
 {
     /// <summary>Start (issues 5, 24) and registration (issue 9): what Program.Main, the login form and the
     /// registration form decide, through the methods they call; the forms themselves host WPF and do not run under Mono.</summary>

@@ -4,13 +4,13 @@ using MelsaFen.Props;
 using MelsaFen.utils;
 using Xunit;
 
-namespace MelsaFen.Tests.Ring
+namespace MelsaFen.Tests
 {
     /// <summary>Issue 15 job 3: the update check against the update store stand-in (check.xml and its files).</summary>
     [Collection("StockDatabase")]
-    public class BackupRingTests : IClassFixture<FreshStockDatabase>
+    public class UpdateCheckTests : IClassFixture<FreshStockDatabase>
     {
-        public BackupRingTests(FreshStockDatabase fx) { BackupServersForTests.PointSettings(); }
+        public UpdateCheckTests(FreshStockDatabase fx) { BackupServersForTests.PointSettings(); }
 
         [Fact]
         public void Job3_UpdateCheck_NewerVersionDownloadedMd5Checked_WrongMd5Refused()

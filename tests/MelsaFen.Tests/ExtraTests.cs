@@ -9,7 +9,7 @@ using MelsaFen.utils.Register;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-namespace MelsaFen.Tests.Ring
+namespace MelsaFen.Tests
 {
     /// <summary>
     /// The licence form (issue 9 job 2), the licence refusal kept for the registration form, and the

@@ -8,7 +8,7 @@ using MelsaFen.utils;
 using Xunit;
 using static MelsaFen.Model.Api.Response.DynamicSurveyResponse;
 
-namespace MelsaFen.Tests.Ring
+namespace MelsaFen.Tests
 {
     /// <summary>Issue 15 job 4: surveys, the Ödeal lead form and the PR customer pool against the service stand-in.</summary>
     [Collection("StockDatabase")]

@@ -15,7 +15,7 @@ using Newtonsoft.Json.Linq;
 using PaymentTerminals.StandIns;
 using Xunit;
 
-namespace MelsaFen.Tests.Ring
+namespace MelsaFen.Tests
 {
     /// <summary>
     /// Payment terminals (issue 7) through the helpers as SalesPage, the return windows and the cari

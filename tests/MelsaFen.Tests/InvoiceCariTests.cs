@@ -9,7 +9,7 @@ using MelsaFen.utils;
 using MelsaFen.utils.EInvoice;
 using Xunit;
 
-namespace MelsaFen.Tests.Ring
+namespace MelsaFen.Tests
 {
     /// <summary>Invoices and cari accounts (issue 12) through the calls WpfAddInvoiceWindow, the cari windows and their save helper make.</summary>
     [Collection("StockDatabase")]

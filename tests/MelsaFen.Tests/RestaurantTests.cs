@@ -9,7 +9,7 @@ using MelsaFen.utils.Restaurant;
 using ReportServers.StandIns;
 using Xunit;
 
-namespace MelsaFen.Tests.Ring
+namespace MelsaFen.Tests
 {
     /// <summary>
     /// Restaurant mode (issue 13) below the WPF windows: the helpers and stores the table map, the ticket

@@ -8,7 +8,7 @@ using MelsaFen.MobileBridge;
 using MelsaFen.utils;
 using Xunit;
 
-namespace MelsaFen.Tests.Ring
+namespace MelsaFen.Tests
 {
     /// <summary>Settings window (issue 8): what each tab's Save writes, read back the way the tab reopens; WPF itself does not run under Mono.</summary>
     [Collection("StockDatabase")]

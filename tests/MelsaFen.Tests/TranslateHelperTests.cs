@@ -4,7 +4,7 @@ using System.Windows.Forms;
 using MelsaFen.utils;
 using Xunit;
 
-namespace MelsaFen.Tests.Ring
+namespace MelsaFen.Tests
 {
     /// <summary>
     /// The language window's save (LANGUAGE + ChangeUnitName), then the restart: TranslateHelper and

@@ -10,7 +10,7 @@ using MelsaFen.Props;
 using MelsaFen.utils;
 using Xunit;
 
-namespace MelsaFen.Tests.Ring
+namespace MelsaFen.Tests
 {
     /// <summary>A fresh StockDatabase.sdf made by the schema script in a temp folder (payment/pos json files too).</summary>
     public sealed class FreshStockDatabase : IDisposable

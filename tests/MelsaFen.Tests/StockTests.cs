@@ -13,7 +13,7 @@ using ClosedXML.Excel;
 using Newtonsoft.Json;
 using Xunit;
 
-namespace MelsaFen.Tests.Ring
+namespace MelsaFen.Tests
 {
     /// <summary>Stock and catalog jobs (issue 10) through DBOperations and the helpers as the stock screens call them.</summary>
     [Collection("StockDatabase")]
