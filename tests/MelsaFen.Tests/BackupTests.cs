@@ -70,7 +70,7 @@ namespace MelsaFen.Tests
         }
     }
 
-    /// <summary>Issue 15 jobs 1 and 2 through BackupHelper, against the S3 and backup-API stand-ins.</summary>
+    /// <summary>Internet and local backup through BackupHelper, against the S3 and backup-API stand-ins.</summary>
     [Collection("StockDatabase")]
     public class BackupTests : IDisposable
     {

@@ -12,8 +12,8 @@ using Xunit;
 namespace MelsaFen.Tests
 {
     /// <summary>
-    /// The licence form (issue 9 job 2), the licence refusal kept for the registration form, and the
-    /// receipt-based partial return (issue 6 job 7), below the WPF windows that Mono cannot load.
+    /// The licence form, the licence refusal kept for the registration form, and the
+    /// receipt-based partial return, below the WPF windows that Mono cannot load.
     /// </summary>
     [Collection("StockDatabase")]
     public class ExtraTests : IClassFixture<FreshStockDatabase>

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace MelsaFen.Tests
 {
-    /// <summary>Invoices and cari accounts (issue 12) through the calls WpfAddInvoiceWindow, the cari windows and their save helper make.</summary>
+    /// <summary>Invoices and cari accounts through the calls WpfAddInvoiceWindow, the cari windows and their save helper make.</summary>
     [Collection("StockDatabase")]
     public class InvoiceCariTests : IClassFixture<FreshStockDatabase>
     {

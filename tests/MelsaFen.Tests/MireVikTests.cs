@@ -12,7 +12,7 @@ using Xunit;
 
 namespace MelsaFen.Tests
 {
-    /// <summary>Mobile gateway (006): jobs through MobileGatewayHost.ProcessHttp / a loopback socket, with an in-process bridge.</summary>
+    /// <summary>Mobile gateway (MireVik): requests through MobileGatewayHost.ProcessHttp / a loopback socket, with an in-process bridge.</summary>
     public class MireVikTests
     {
         private const string Secret = "mirevik-test-secret";

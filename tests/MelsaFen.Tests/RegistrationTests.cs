@@ -12,7 +12,7 @@ using Xunit;
 namespace MelsaFen.Tests
 {
     /// <summary>
-    /// Registration, licence polling, users and password recovery (issue 9), below the WPF windows, with
+    /// Registration, licence polling, users and password recovery, below the WPF windows, with
     /// the licence host and registration panel as loopback stand-ins (the licence stand-in always refuses).
     /// </summary>
     [Collection("StockDatabase")]

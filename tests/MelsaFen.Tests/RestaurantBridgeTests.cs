@@ -16,7 +16,7 @@ using Xunit;
 namespace MelsaFen.Tests
 {
     /// <summary>
-    /// Desktop bridge (issue 14) and restaurant tickets (issue 13) on a database made by the schema script:
+    /// Desktop bridge and restaurant tickets on a database made by the schema script:
     /// bridge routes through BridgeApiHandlers.Dispatch with bodies serialized as the extra PC's DesktopClientApi does.
     /// </summary>
     [Collection("StockDatabase")]

@@ -12,7 +12,7 @@ using Xunit;
 namespace MelsaFen.Tests
 {
     /// <summary>
-    /// Restaurant mode (issue 13) below the WPF windows: the helpers and stores the table map, the ticket
+    /// Restaurant mode below the WPF windows: the helpers and stores the table map, the ticket
     /// window and the setup window call, on a database made by the schema script.
     /// </summary>
     [Collection("StockDatabase")]

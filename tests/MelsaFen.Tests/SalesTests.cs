@@ -15,7 +15,7 @@ using Xunit;
 namespace MelsaFen.Tests
 {
     /// <summary>
-    /// The till (issue 6) below its WPF view: baskets as SalesPage holds them, the sale through
+    /// The till below its WPF view: baskets as SalesPage holds them, the sale through
     /// Cart.submitSales and DBOperations, the account links, discounts and the Octopus forward.
     /// Cart.AddToCart and the customer display reference WPF windows, so Mono cannot load them:
     /// baskets are filled here with the product rows AddToCart itself adds.

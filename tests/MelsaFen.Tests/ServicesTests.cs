@@ -10,7 +10,7 @@ using static MelsaFen.Model.Api.Response.DynamicSurveyResponse;
 
 namespace MelsaFen.Tests
 {
-    /// <summary>Issue 15 job 4: surveys, the Ödeal lead form and the PR customer pool against the service stand-in.</summary>
+    /// <summary>Surveys, the Ödeal lead form and the PR customer pool against the service stand-in.</summary>
     [Collection("StockDatabase")]
     public class ServicesTests : IClassFixture<FreshStockDatabase>, IDisposable
     {

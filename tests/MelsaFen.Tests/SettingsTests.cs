@@ -10,7 +10,7 @@ using Xunit;
 
 namespace MelsaFen.Tests
 {
-    /// <summary>Settings window (issue 8): what each tab's Save writes, read back the way the tab reopens; WPF itself does not run under Mono.</summary>
+    /// <summary>Settings window: what each tab's Save writes, read back the way the tab reopens; WPF itself does not run under Mono.</summary>
     [Collection("StockDatabase")]
     public class SettingsTests : IClassFixture<FreshStockDatabase>
     {

@@ -13,7 +13,7 @@ using Xunit;
 
 namespace MelsaFen.Tests
 {
-    /// <summary>Start (issues 5, 24) and registration (issue 9): what Program.Main, the login form and the
+    /// <summary>Start and registration: what Program.Main, the login form and the
     /// registration form decide, through the methods they call; the forms themselves host WPF and do not run under Mono.</summary>
     [Collection("StockDatabase")]
     public class ShellTests : IClassFixture<FreshStockDatabase>
@@ -94,7 +94,7 @@ namespace MelsaFen.Tests
             finally { File.WriteAllText(xml, held); ServerHelper.InvalidateCheckXmlCache(); }
         }
 
-        /// <summary>Issues 21 and 24: the hidden menu MainPage hands to the sidebar offers Fiyat Güncelleme (İşletme) and
+        /// <summary>The hidden menu MainPage hands to the sidebar offers Fiyat Güncelleme (İşletme) and
         /// Devir İşlemleri (Sistem), and MainPage_Load's Translate turns every text of it into English and Arabic.</summary>
         [Fact]
         public void Sidebar_PriceUpdateAndTransferInTheirGroups_EveryTextTranslated()

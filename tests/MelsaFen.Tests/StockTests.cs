@@ -15,7 +15,7 @@ using Xunit;
 
 namespace MelsaFen.Tests
 {
-    /// <summary>Stock and catalog jobs (issue 10) through DBOperations and the helpers as the stock screens call them.</summary>
+    /// <summary>Stock and catalog tasks through DBOperations and the helpers as the stock screens call them.</summary>
     [Collection("StockDatabase")]
     public class StockTests : IClassFixture<FreshStockDatabase>
     {

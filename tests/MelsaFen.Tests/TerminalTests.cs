@@ -18,7 +18,7 @@ using Xunit;
 namespace MelsaFen.Tests
 {
     /// <summary>
-    /// Payment terminals (issue 7) through the helpers as SalesPage, the return windows and the cari
+    /// Payment terminals through the helpers as SalesPage, the return windows and the cari
     /// window call them, against loopback stand-ins; every base-URL setting points at 127.0.0.1.
     /// </summary>
     [Collection("StockDatabase")]

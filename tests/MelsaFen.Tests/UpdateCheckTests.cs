@@ -6,7 +6,7 @@ using Xunit;
 
 namespace MelsaFen.Tests
 {
-    /// <summary>Issue 15 job 3: the update check against the update store stand-in (check.xml and its files).</summary>
+    /// <summary>The update check against the update store stand-in (check.xml and its files).</summary>
     [Collection("StockDatabase")]
     public class UpdateCheckTests : IClassFixture<FreshStockDatabase>
     {
