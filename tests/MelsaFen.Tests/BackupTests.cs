@@ -95,7 +95,7 @@ namespace MelsaFen.Tests
         public void Dispose() => FileProps.ClearRemoteDatabasePath();
 
         [Fact]
-        public void Job1_InternetBackup_UploadedLoggedAndStamped()
+        public void InternetBackup_UploadedLoggedAndStamped()
         {
             string insert = "INSERT INTO SALESFACT (TRANSACTIONID, BARCODE, [TIMESTAMP], QUANTITY, SALESPRICE, BUYINGPRICE, KDV) VALUES (@p0, '869', @p1, 1, 10, 8, 20)";
             BackupServersForTests.Sql(FileProps.ConnString, insert, 1, DateTime.Now.AddDays(-1));
@@ -112,7 +112,7 @@ namespace MelsaFen.Tests
         }
 
         [Fact]
-        public void Job1_InternetBackup_S3Down_FallsBackToBackupApi()
+        public void InternetBackup_S3Down_FallsBackToBackupApi()
         {
             BackupServersForTests.S3.Stop();
             try { Assert.True(new BackupHelper().DatabaseBackUp(), BackupHelper.LastError); }
@@ -123,7 +123,7 @@ namespace MelsaFen.Tests
         }
 
         [Fact]
-        public void Job2_LocalBackup_CopiesDatabaseIntoHourlySlot()
+        public void LocalBackup_CopiesDatabaseIntoHourlySlot()
         {
             new BackupHelper().LocalBackup();
 

@@ -117,7 +117,7 @@ namespace MelsaFen.Tests
 
         /// <summary>A default cashier's sale on the extra PC: scan and quick sale, id from the main till, lines and payments committed there at its prices, stock down.</summary>
         [Fact]
-        public void Job3_7_SaleThroughRemoteDataService_CommittedOnMainTill()
+        public void SaleThroughRemoteDataService_CommittedOnMainTill()
         {
             var bc = Product("8691000000010", 10, 12.5);
             _db.AddQuickSalesProductLocal(bc, 1);
@@ -148,7 +148,7 @@ namespace MelsaFen.Tests
 
         /// <summary>Remote mode with the main till's bridge gone: the gateway's message reaches the extra PC.</summary>
         [Fact]
-        public void Job7_MainTillOffline_GivesGatewayMessage()
+        public void MainTillOffline_GivesGatewayMessage()
         {
             var store = "EK" + Guid.NewGuid().ToString("N").Substring(0, 8);
             var session = ExtraTillFixture.Attach(store);
@@ -169,7 +169,7 @@ namespace MelsaFen.Tests
             Assert.True(list["items"].Any(j => (string)j[key] == value), list.ToString());
 
         [Fact]
-        public void Job4_AccountsCatalogUsersReportsSettings_FromClient_CashierRefused()
+        public void AccountsCatalogUsersReportsSettings_FromClient_CashierRefused()
         {
             var admin = new DesktopClientApi(_f.Admin);
             var cashier = new DesktopClientApi(_f.Cashier);
@@ -195,7 +195,7 @@ namespace MelsaFen.Tests
 
         /// <summary>Online yazarkasa: the main till queues a fiscal job for an online extra PC, which claims and completes it.</summary>
         [Fact]
-        public void Job5_FiscalJob_QueuedClaimedCompleted()
+        public void FiscalJob_QueuedClaimedCompleted()
         {
             var pc = new DesktopClientApi(_f.Admin);
             var dev = _f.Admin.DeviceId;
@@ -221,12 +221,12 @@ namespace MelsaFen.Tests
     public class ShippedSecretTests
     {
         [Fact]
-        public void Job1_ShippedSecret_BridgeAttachesToEmbeddedGateway_PhonePairsOverLanReadsStock()
+        public void ShippedSecret_BridgeAttachesToEmbeddedGateway_PhonePairsOverLanReadsStock()
         {
-            AppDomain.CreateDomain("job1", null, AppDomain.CurrentDomain.SetupInformation).DoCallBack(Job1);
+            AppDomain.CreateDomain("shipped-secret", null, AppDomain.CurrentDomain.SetupInformation).DoCallBack(ShippedSecretScenario);
         }
 
-        private static void Job1()
+        private static void ShippedSecretScenario()
         {
             using (new FreshStockDatabase())
             {

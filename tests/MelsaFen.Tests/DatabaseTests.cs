@@ -79,7 +79,7 @@ namespace MelsaFen.Tests
         private int User(string name) => _db.User(name);
 
         [Fact]
-        public void Job1_FirstStartCreatesTheFile_SecondStartKeepsTheData()
+        public void FirstStartCreatesTheFile_SecondStartKeepsTheData()
         {
             Assert.True(_fx.Created);
             _db.UpdateSetting("JOB1_KEY", "kalir");
@@ -88,7 +88,7 @@ namespace MelsaFen.Tests
         }
 
         [Fact]
-        public void Job2_Product_AddFindEditSoftDeleteAndFilter()
+        public void Product_AddFindEditSoftDeleteAndFilter()
         {
             var c = Catalog("2");
             Product("869000200001", c, 10, 12, 8);
@@ -112,7 +112,7 @@ namespace MelsaFen.Tests
         }
 
         [Fact]
-        public void Job3_SaleOfTwoLinesWithCashAndCard_ThenCancelRestoresStock()
+        public void SaleOfTwoLinesWithCashAndCard_ThenCancelRestoresStock()
         {
             var c = Catalog("3");
             Product("869000300001", c, 10, 5, 3);
@@ -150,7 +150,7 @@ namespace MelsaFen.Tests
         }
 
         [Fact]
-        public void Job4_Settings_StoreCaseInsensitiveDelete_PaymentKeysGoToPosPaymentSettings()
+        public void Settings_StoreCaseInsensitiveDelete_PaymentKeysGoToPosPaymentSettings()
         {
             _db.UpdateSetting("PRINTTITLE", "MARKET " + new string('x', 200));
             Assert.Equal(150, _db.GetSetting("printtitle").Length);
@@ -164,7 +164,7 @@ namespace MelsaFen.Tests
         }
 
         [Fact]
-        public void Job5_Users_LoginWithHash_WrongPasswordRefused_UserWithSalesNotDeleted()
+        public void Users_LoginWithHash_WrongPasswordRefused_UserWithSalesNotDeleted()
         {
             int seller = User("kasiyer5");
             Assert.Empty(_db.Login("kasiyer5", HashHelper.passToHash("yanlis")));
@@ -185,7 +185,7 @@ namespace MelsaFen.Tests
         }
 
         [Fact]
-        public void Job6_CustomerAccount_DebtAndCollection_BalanceReport()
+        public void CustomerAccount_DebtAndCollection_BalanceReport()
         {
             Assert.True(_db.AddAccount(1, "ACME GIDA", "Ali", "5551112233", "", "Cad. 1", "IZMIR", "KONAK", "KONAK", "1234567890", "a@b.c", 1000, 1, out string msg), msg);
             int id = _db.GetAccounts(-1, "ACME GIDA", -1, null).Single().ID;
@@ -199,7 +199,7 @@ namespace MelsaFen.Tests
         }
 
         [Fact]
-        public void Job7_PurchaseInvoice_RaisesStockAndBuyingPrice_DeleteRevertsStock()
+        public void PurchaseInvoice_RaisesStockAndBuyingPrice_DeleteRevertsStock()
         {
             var c = Catalog("7");
             Product("869000700001", c, 5, 10, 7);
@@ -267,7 +267,7 @@ namespace MelsaFen.Tests
         }
 
         [Fact]
-        public void Job8_EfAndRawSqlSeeOneDatabase()
+        public void EfAndRawSqlSeeOneDatabase()
         {
             using (var con = new SqlCeConnection(FileProps.ConnString))
             {

@@ -42,7 +42,7 @@ namespace MelsaFen.Tests
         }
 
         [Fact]
-        public void Job1_IncomingEInvoice_SavedAsTheWindowDoes_ListedSearchedEditedAndDebitsTheFirm()
+        public void IncomingEInvoice_SavedAsTheWindowDoes_ListedSearchedEditedAndDebitsTheFirm()
         {
             var c = Catalog("I1");
             _db.AddBarcodeDimension("869120000001", "un", c[0], c[1], c[2], c[3], 4, 20, 12, 10, false, 5, 0, 0, 0, 0);
@@ -77,7 +77,7 @@ namespace MelsaFen.Tests
         }
 
         [Fact]
-        public void Job2_DebtAndCashCollectionOfPickedProducts_LedgerPaidUnpaid_HistoryRemoveAndDelete()
+        public void DebtAndCashCollectionOfPickedProducts_LedgerPaidUnpaid_HistoryRemoveAndDelete()
         {
             var c = Catalog("I2");
             _db.AddBarcodeDimension("869120000002", "cay", c[0], c[1], c[2], c[3], 50, 40, 30, 10, false, 5, 0, 0, 0, 0);
@@ -113,7 +113,7 @@ namespace MelsaFen.Tests
         }
 
         [Fact]
-        public void Job3_ReturnOneLineOfAnOnCreditReceipt_RefundRowBalanceLowered_SecondReturnRefused()
+        public void ReturnOneLineOfAnOnCreditReceipt_RefundRowBalanceLowered_SecondReturnRefused()
         {
             var c = Catalog("I3");
             _db.AddBarcodeDimension("869120000004", "kahve", c[0], c[1], c[2], c[3], 10, 60, 45, 10, false, 5, 0, 0, 0, 0);
@@ -135,7 +135,7 @@ namespace MelsaFen.Tests
         }
 
         [Fact]
-        public void Job5_KgLineOnTheInvoiceForm_KeptToTheGram_AmountsInLiraAlsoAfterRepricing()
+        public void KgLineOnTheInvoiceForm_KeptToTheGram_AmountsInLiraAlsoAfterRepricing()
         {
             var c = Catalog("I5");
             if (_db.GetKG() == null) _db.AddUnit("KG");
@@ -160,7 +160,7 @@ namespace MelsaFen.Tests
         private static object Call(object o, string m, params object[] a) => o.GetType().GetMethod(m, Bf).Invoke(o, a);
 
         [Fact]
-        public async Task Job4_EDocumentList_TokenProvider_ListsTheSalesKeptOnThisPc()
+        public async Task EDocumentList_TokenProvider_ListsTheSalesKeptOnThisPc()
         {
             long tid = DateTime.UtcNow.Ticks % 1000000000L + 7000000000L;
             string basket = "BSK-I12-" + Guid.NewGuid().ToString("N");

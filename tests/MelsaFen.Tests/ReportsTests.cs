@@ -43,7 +43,7 @@ namespace MelsaFen.Tests
         private static PAYMENTHISTORY P(int type, double value) => new PAYMENTHISTORY { TYPE = (byte)type, VALUE = value };
 
         [Fact]
-        public void Job1_ReportOverTwoDays_TotalsAddUp_DeliveryAndCariSplit_TopProductQuestion()
+        public void ReportOverTwoDays_TotalsAddUp_DeliveryAndCariSplit_TopProductQuestion()
         {
             int[] c = _db.Catalog("R");
             _db.AddBarcodeDimension("0869100000011", "elma", c[0], c[1], c[2], c[3], 50, 10, 6, 10, false, 5, 0, 0, 0, 0);
@@ -102,7 +102,7 @@ namespace MelsaFen.Tests
         }
 
         [Fact]
-        public void Job2_ReportRowsExportedToXlsxAndCsv_FileHoldsTheRows()
+        public void ReportRowsExportedToXlsxAndCsv_FileHoldsTheRows()
         {
             var facts = new List<ReportSalesDimension>
             {
@@ -133,7 +133,7 @@ namespace MelsaFen.Tests
         }
 
         [Fact]
-        public void Job3_FirmAccount_InvoiceAndPayment_BalanceListedAndExported()
+        public void FirmAccount_InvoiceAndPayment_BalanceListedAndExported()
         {
             Assert.True(_db.AddAccount(2, "TOPTANCI R", "Veli", "05321112233", "", "", "", "", "", "", "", 0, 1, out string msg), msg);
             int id = _db.GetAccounts(-1, "TOPTANCI R", -1, null).Single().ID;
@@ -163,7 +163,7 @@ namespace MelsaFen.Tests
         }
 
         [Fact]
-        public async Task Job4_EBelge_LoginAgainstPortal_ListOutgoing_ViewAsReceipt()
+        public async Task EBelge_LoginAgainstPortal_ListOutgoing_ViewAsReceipt()
         {
             using (var portal = new EBelgePortalStandIn())
             {
@@ -195,7 +195,7 @@ namespace MelsaFen.Tests
         }
 
         [Fact]
-        public void Job5_RegionalTopSellers_DistrictTooSmall_FallsBackToProvince()
+        public void RegionalTopSellers_DistrictTooSmall_FallsBackToProvince()
         {
             using (var server = new RegionalReportStandIn())
             {

@@ -66,7 +66,7 @@ namespace MelsaFen.Tests
 
         /// <summary>The product's unit row is missing: search and barcode read still answer.</summary>
         [Fact]
-        public void Job2_LoginAndStockSearch_CashierRefusedAdminRoutes()
+        public void LoginAndStockSearch_CashierRefusedAdminRoutes()
         {
             var bc = "8690000000011";
             var c = _db.Catalog("RB" + bc);
@@ -88,7 +88,7 @@ namespace MelsaFen.Tests
 
         /// <summary>The extra PC's CommitSale body goes out camelCased (SALESPRICE → "salesprice").</summary>
         [Fact]
-        public void Job3_SaleFromExtraPc_KeepsItsPricesAndLowersStock()
+        public void SaleFromExtraPc_KeepsItsPricesAndLowersStock()
         {
             var bc = Product("8690000000028", 10, 12.5);
             var admin = Login("rbsatis", "Admin");
@@ -112,7 +112,7 @@ namespace MelsaFen.Tests
         }
 
         [Fact]
-        public void Job2_PartialProductUpdate_KeepsNameAndSecondPrice()
+        public void PartialProductUpdate_KeepsNameAndSecondPrice()
         {
             var bc = Product("8690000000035", 3, 7);
             var admin = Login("rbstok", "Admin");
@@ -124,7 +124,7 @@ namespace MelsaFen.Tests
         }
 
         [Fact]
-        public void Job4_AccountMovementFromPhone_IsThePhoneUsers_TillUserUnchanged()
+        public void AccountMovementFromPhone_IsThePhoneUsers_TillUserUnchanged()
         {
             var admin = Login("rbcari", "Admin");
             int adminId = _db.Login("rbcari", HashHelper.passToHash("1234")).Single().ID;
@@ -142,7 +142,7 @@ namespace MelsaFen.Tests
 
         /// <summary>Waiter app: open a table, add an item, ask for payment; the till's notifications list shows it.</summary>
         [Fact]
-        public void Job6_WaiterAsksForPayment_TillIsNotified_CancelRefusedForWaiter()
+        public void WaiterAsksForPayment_TillIsNotified_CancelRefusedForWaiter()
         {
             var area = RestaurantDataHelper.AddArea("RB Salon");
             var table = RestaurantDataHelper.AddTable(area.Id, "RB M1", 4);
@@ -168,7 +168,7 @@ namespace MelsaFen.Tests
         /// leaves the items pending; a cancelled line leaves the total.
         /// </summary>
         [Fact]
-        public void Job2_3_TableOrder_ChargesKitchenTicketAndCancel()
+        public void TableOrder_ChargesKitchenTicketAndCancel()
         {
             var bc = Product("RST-RB2", 50, 30);
             var area = RestaurantDataHelper.AddArea("RB Bahce");
@@ -194,7 +194,7 @@ namespace MelsaFen.Tests
 
         /// <summary>Embedded mode: the gateway forwards store API calls to the in-process bridge (BridgeRequestRouter).</summary>
         [Fact]
-        public void Job1_2_ThroughEmbeddedGateway_PairedPcLogsInAndSearches()
+        public void ThroughEmbeddedGateway_PairedPcLogsInAndSearches()
         {
             var bc = Product("8690000000042", 6, 21);
             Login("rbgw", "Admin");

@@ -36,7 +36,7 @@ namespace MelsaFen.Tests
         /// photos fetched from the stand-in; then back to market mode.
         /// </summary>
         [Fact]
-        public void Job1_SwitchToRestaurant_SeedsMenuOnce_FetchesPhotos_SwitchesBack()
+        public void SwitchToRestaurant_SeedsMenuOnce_FetchesPhotos_SwitchesBack()
         {
             string raised = null;
             EventHandler<string> h = (s, m) => raised = m;
@@ -90,7 +90,7 @@ namespace MelsaFen.Tests
         /// the phone's kitchen print and the bill through the PDF queue.
         /// </summary>
         [Fact]
-        public void Job2_AreasTablesModifiersCombo_CancelBehindPassword()
+        public void AreasTablesModifiersCombo_CancelBehindPassword()
         {
             int cat = Product("RTK2", 30);
             var area = RestaurantDataHelper.AddArea("RT Salon");
@@ -170,7 +170,7 @@ namespace MelsaFen.Tests
 
         /// <summary>A kitchen slip longer than its page goes on over further pages, so its last item prints too.</summary>
         [Fact]
-        public void Job2_LongKitchenSlip_GoesOnToFurtherPages()
+        public void LongKitchenSlip_GoesOnToFurtherPages()
         {
             DateTime start = DateTime.UtcNow.AddSeconds(-1);
             KitchenTicketPrinter.Print(null, null, null, Enumerable.Range(1, 90).Select(i => Item("RTK7", "YEMEK" + i, 1, 10)).ToList(), "rt", "PDF");
@@ -178,7 +178,7 @@ namespace MelsaFen.Tests
         }
 
         [Fact]
-        public void Job3_MoveSplitMerge_GuestsAndCharges()
+        public void MoveSplitMerge_GuestsAndCharges()
         {
             Product("RTK3", 30);
             var area = RestaurantDataHelper.AddArea("RT Bahce");
@@ -211,7 +211,7 @@ namespace MelsaFen.Tests
         /// the dish's recipe takes its ingredient below the critical level.
         /// </summary>
         [Fact]
-        public void Job4_Checkout_PerItemFoodCard_ThenFullCashAndCard()
+        public void Checkout_PerItemFoodCard_ThenFullCashAndCard()
         {
             Product("RTK4", 30);
             Product("RTA4", 15);
@@ -259,7 +259,7 @@ namespace MelsaFen.Tests
 
         /// <summary>Reservations, staff permissions, an hourly campaign and a category colour.</summary>
         [Fact]
-        public void Job5_ReservationsPermissionsCampaignsColours()
+        public void ReservationsPermissionsCampaignsColours()
         {
             int cat = Product("RTK5", 50);
             var area = RestaurantDataHelper.AddArea("RT Rez");
@@ -296,7 +296,7 @@ namespace MelsaFen.Tests
 
         /// <summary>A stored list that cannot be read is not saved over by the next change: the change fails instead.</summary>
         [Fact]
-        public void Job5_UnreadableStoredLists_AreNotOverwritten()
+        public void UnreadableStoredLists_AreNotOverwritten()
         {
             var keys = new[] { "REST_COMBO_MENUS", "REST_RESERVATIONS", "REST_INGREDIENTS", "REST_RECIPES" };
             foreach (var k in keys) RestaurantSettingsStore.Save(k, "[{");
@@ -316,7 +316,7 @@ namespace MelsaFen.Tests
 
         /// <summary>WpfCurrencyDialog's rates: TCMB's today.xml from the stand-in, per-unit quotes divided out.</summary>
         [Fact]
-        public void Job6_CurrencyCalculator_RatesFromStandIn()
+        public void CurrencyCalculator_RatesFromStandIn()
         {
             using (var tcmb = new RestaurantSourcesStandIn())
             {

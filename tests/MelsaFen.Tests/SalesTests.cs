@@ -71,7 +71,7 @@ namespace MelsaFen.Tests
         }
 
         [Fact]
-        public void Job1_SecondOpenSaleAtPriceTier3_RecordsTier3PriceAndKeepsTheFirstBasket()
+        public void SecondOpenSaleAtPriceTier3_RecordsTier3PriceAndKeepsTheFirstBasket()
         {
             string a = Product("869100100001", 10, 5, 4);
             Cart first = Basket(0, Tuple.Create(a, 1.0)), second = Basket(2, Tuple.Create(a, 3.0));
@@ -90,7 +90,7 @@ namespace MelsaFen.Tests
         }
 
         [Fact]
-        public void Job2_KgLineTakesGrams_DecrementRemoveAndClearKeepTheTotal()
+        public void KgLineTakesGrams_DecrementRemoveAndClearKeepTheTotal()
         {
             string kg = Product("869100200001", 10, 40, 0, true), piece = Product("869100200002", 10, 5);
             Cart cart = Basket(0, Tuple.Create(kg, 1.5), Tuple.Create(piece, 3.0));
@@ -108,7 +108,7 @@ namespace MelsaFen.Tests
         }
 
         [Fact]
-        public void Job3_PercentThenAmountDiscount_CappedAtProductTotal_AndStored()
+        public void PercentThenAmountDiscount_CappedAtProductTotal_AndStored()
         {
             var page = new SalesPage();
             Cart cart = Field<List<Cart>>(page, "cart")[0];
@@ -130,7 +130,7 @@ namespace MelsaFen.Tests
         }
 
         [Fact]
-        public void Job4_QuickSaleSlot21_FallsOnTab2_TabRenamed_TileRemoved()
+        public void QuickSaleSlot21_FallsOnTab2_TabRenamed_TileRemoved()
         {
             string a = Product("869100400001", 1, 3);
             _db.AddQuickSalesProduct(a, 21);
@@ -145,7 +145,7 @@ namespace MelsaFen.Tests
         }
 
         [Fact]
-        public void Job5_FindByNameFragment_AndPriceCheck()
+        public void FindByNameFragment_AndPriceCheck()
         {
             string a = Product("869100500001", 1, 7.5);
             Assert.Contains(_db.GetProductByName("100500001"), p => p.BARCODE == a);
@@ -153,7 +153,7 @@ namespace MelsaFen.Tests
         }
 
         [Fact]
-        public void Job6_SplitSaleWithAccountShare_WritesSaleStockPaymentAndAccountDebtAndCollection()
+        public void SplitSaleWithAccountShare_WritesSaleStockPaymentAndAccountDebtAndCollection()
         {
             Assert.True(_db.AddAccount(1, "MUSTERI S6", "", "", "", "", "", "", "", "", "", 0, 1, out string msg), msg);
             int acc = _db.GetAccounts(-1, "MUSTERI S6", -1, null).Single().ID;
@@ -200,7 +200,7 @@ namespace MelsaFen.Tests
         /// POSPrint to the PDF queue and read back with pdftotext: a discount prints as one item at its total.
         /// </summary>
         [Fact]
-        public void Job6_ReceiptOfTwoLinesAndDiscount_PrintedToThePdfQueue()
+        public void ReceiptOfTwoLinesAndDiscount_PrintedToThePdfQueue()
         {
             DateTime start = DateTime.UtcNow.AddSeconds(-1);
             string title = "FIS" + Guid.NewGuid().ToString("N").Substring(0, 8).ToUpperInvariant();
@@ -228,7 +228,7 @@ namespace MelsaFen.Tests
         }
 
         [Fact]
-        public void Job7_ReturnOfTheBasket_NegativeLinesRefundRowAndStockBack()
+        public void ReturnOfTheBasket_NegativeLinesRefundRowAndStockBack()
         {
             string a = Product("869100700001", 5, 8);
             Cart cart = Basket(0, Tuple.Create(a, 2.0));
@@ -243,7 +243,7 @@ namespace MelsaFen.Tests
         }
 
         [Fact]
-        public void Job9_ScannedBarcodeForwardedToOctopus_OnLoopback()
+        public void ScannedBarcodeForwardedToOctopus_OnLoopback()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -266,7 +266,7 @@ namespace MelsaFen.Tests
         }
 
         [Fact]
-        public void Job9_OctopusConnectionClosedAfterTheBarcode()
+        public void OctopusConnectionClosedAfterTheBarcode()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -290,7 +290,7 @@ namespace MelsaFen.Tests
         }
 
         [Fact]
-        public void Job10_StandardScaleKgFrame_ReadAsGrams_InTurkishAndEnglishCulture()
+        public void StandardScaleKgFrame_ReadAsGrams_InTurkishAndEnglishCulture()
         {
             var held = System.Threading.Thread.CurrentThread.CurrentCulture;
             try

@@ -32,7 +32,7 @@ namespace MelsaFen.Tests
         }
 
         [Fact]
-        public void Job4_SurveyFetchedAndAnswerSent_SecondAnswerRefused()
+        public void SurveyFetchedAndAnswerSent_SecondAnswerRefused()
         {
             _server.Markets.Add(_company);
             _server.Surveys[7] = new List<ServiceApiStandIn.Question> { new ServiceApiStandIn.Question { Number = 1, Type = 1, Text = "Memnun musunuz?", PossibleAnswers = "Evet;Hayır" } };
@@ -48,7 +48,7 @@ namespace MelsaFen.Tests
         }
 
         [Fact]
-        public void Job4_OdealLeadSentAndKeptInHistory_RefusedLeadSkipsSmsPanel()
+        public void OdealLeadSentAndKeptInHistory_RefusedLeadSkipsSmsPanel()
         {
             string configHome = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "services-tests-config"));

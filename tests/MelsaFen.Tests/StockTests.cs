@@ -30,7 +30,7 @@ namespace MelsaFen.Tests
         }
 
         [Fact]
-        public void Job1_StockList_PagesOf100_SortByName_StockoutAndLossFilters()
+        public void StockList_PagesOf100_SortByName_StockoutAndLossFilters()
         {
             var c = Catalog("1");
             _db.uploadBarcode(Enumerable.Range(0, 101).Select(i => new BARCODEDIMENSION
@@ -52,7 +52,7 @@ namespace MelsaFen.Tests
         }
 
         [Fact]
-        public void Job2_ProductCard_EditWritesHistory_SaveRestoresDeletedProduct()
+        public void ProductCard_EditWritesHistory_SaveRestoresDeletedProduct()
         {
             var c = Catalog("2");
             Product("869200000001", "PEYNIR", c, 4, 50, 40);
@@ -70,7 +70,7 @@ namespace MelsaFen.Tests
         }
 
         [Fact]
-        public void Job3_Catalog_DuplicateRefused_LastSubcategoryKept_DeletedBrandReAdded()
+        public void Catalog_DuplicateRefused_LastSubcategoryKept_DeletedBrandReAdded()
         {
             var c = Catalog("3");
             // AddBrand: a live row of that name means "already exists".
@@ -105,7 +105,7 @@ namespace MelsaFen.Tests
         }
 
         [Fact]
-        public void Job3_CategoryDeletedReAddedAndDeletedAgain_LiveRowDeleted()
+        public void CategoryDeletedReAddedAndDeletedAgain_LiveRowDeleted()
         {
             var c = Catalog("9");
             _db.DeleteCategory("KAT9", c[0]);
@@ -119,7 +119,7 @@ namespace MelsaFen.Tests
         }
 
         [Fact]
-        public void Job8_ExcelImport_EachSubcategoryUnderItsRowsCategory()
+        public void ExcelImport_EachSubcategoryUnderItsRowsCategory()
         {
             using (var wb = new XLWorkbook())
             {
@@ -141,7 +141,7 @@ namespace MelsaFen.Tests
         }
 
         [Fact]
-        public void Job3_EditCompany_ComboFilledOnLoad_EditTileRenamesSelectedCompany()
+        public void EditCompany_ComboFilledOnLoad_EditTileRenamesSelectedCompany()
         {
             using (var ef = new StockDatabaseEntities())
             {
@@ -159,7 +159,7 @@ namespace MelsaFen.Tests
         }
 
         [Fact]
-        public void Job4_BulkPriceChange_WritesPricesAndHistoryType21And20()
+        public void BulkPriceChange_WritesPricesAndHistoryType21And20()
         {
             var c = Catalog("4");
             Product("869400000001", "CAY", c, 10, 100, 80);
@@ -176,7 +176,7 @@ namespace MelsaFen.Tests
         }
 
         [Fact]
-        public void Job4_PriceServerBuyingChange_BarcodeNotStoredExactly_HistoryStillWritten()
+        public void PriceServerBuyingChange_BarcodeNotStoredExactly_HistoryStillWritten()
         {
             _db.UpdateProductsServer(new GetUpdateProductListResponse { BARCODE = "869400000009 ", SALESPRICE = 10, BUYINGPRICE = 9 },
                 new BARCODEDIMENSION { BARCODE = "869400000009", SALESPRICE = 10, BUYINGPRICE = 8 }, 21);
@@ -184,7 +184,7 @@ namespace MelsaFen.Tests
         }
 
         [Fact]
-        public void Job4_BasketPriceList_CategoryAddSkipsListedProduct_RowEditReadsDotAsDecimalInTurkish()
+        public void BasketPriceList_CategoryAddSkipsListedProduct_RowEditReadsDotAsDecimalInTurkish()
         {
             var c = Catalog("6");
             Product("869600000001", "TUZ", c, 1, 10, 8);
@@ -218,7 +218,7 @@ namespace MelsaFen.Tests
         }
 
         [Fact]
-        public void Job5_PriceServer_ListsByCategory_SuggestionsOlderThanLocalChangeDropped()
+        public void PriceServer_ListsByCategory_SuggestionsOlderThanLocalChangeDropped()
         {
             var c = Catalog("5");
             Product("869500000001", "KAHVE", c, 1, 30, 20);
@@ -262,7 +262,7 @@ namespace MelsaFen.Tests
         }
 
         [Fact]
-        public void Job6_UploadFile_LayoutFromResources_RestoreOnlyWhenBackupTableExists()
+        public void UploadFile_LayoutFromResources_RestoreOnlyWhenBackupTableExists()
         {
             using (var form = new Component.UploadFile.UploadFile())
             {
@@ -278,7 +278,7 @@ namespace MelsaFen.Tests
         }
 
         [Fact]
-        public void Job7_StockReset_PurgeNeedsAdmin_BulkDeleteRefusedWhileSalesExist()
+        public void StockReset_PurgeNeedsAdmin_BulkDeleteRefusedWhileSalesExist()
         {
             var c = Catalog("7");
             Product("869700000001", "UN", c, 12, 20, 15);

@@ -13,7 +13,7 @@ namespace MelsaFen.Tests
         public UpdateCheckTests(FreshStockDatabase fx) { BackupServersForTests.PointSettings(); }
 
         [Fact]
-        public void Job3_UpdateCheck_NewerVersionDownloadedMd5Checked_WrongMd5Refused()
+        public void UpdateCheck_NewerVersionDownloadedMd5Checked_WrongMd5Refused()
         {
             ServerHelper.InvalidateCheckXmlCache();
             Assert.True(new Update().CheckUpdate());
