@@ -107,6 +107,13 @@ namespace MelsaFen.Tests
             Assert.True(_db.UpdateUserPassword(ok.Username, HashHelper.passToHash("yeni")));
             Assert.Single(LoginPage.TryLocalLogin("mudur", "yeni"));
         }
+    }
+
+    /// <summary>Users on a database of their own: the first-user gate needs a users table no other test has filled.</summary>
+    [Collection("StockDatabase")]
+    public class UsersTests : IClassFixture<FreshStockDatabase>
+    {
+        private readonly DBOperations _db = new DBOperations();
 
         [Fact]
         public void Users_FirstAddEditDelete_AdminAndUserWithSalesStay()
