@@ -34,7 +34,7 @@ namespace MelsaFen.Tests
         }
     }
 
-    /// <summary>Catalog rows and users the ring tests share.</summary>
+    /// <summary>Catalog rows and users the tests share.</summary>
     public static class TestData
     {
         /// <summary>Category, subcategory (default: ALT+tag), brand and unit as the catalog dialogs add them; returns their ids.</summary>
