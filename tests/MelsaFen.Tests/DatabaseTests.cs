@@ -82,9 +82,9 @@ namespace MelsaFen.Tests
         public void FirstStartCreatesTheFile_SecondStartKeepsTheData()
         {
             Assert.True(_fx.Created);
-            _db.UpdateSetting("JOB1_KEY", "kalir");
+            _db.UpdateSetting("KALICI_AYAR", "kalir");
             Assert.False(StockDatabaseSchema.EnsureCreated());
-            Assert.Equal("kalir", new DBOperations().GetSetting("JOB1_KEY"));
+            Assert.Equal("kalir", new DBOperations().GetSetting("KALICI_AYAR"));
         }
 
         [Fact]
