@@ -769,7 +769,7 @@ namespace MireVik
                 return;
             }
 
-            var token = Convert.ToBase64String(Encoding.UTF8.GetBytes("dev|" + deviceId + "|" + entry.StoreId));
+            var token = Convert.ToBase64String(Encoding.UTF8.GetBytes("dev|" + deviceId + "|" + entry.StoreId + "|" + Guid.NewGuid().ToString("N")));
             State.RegisterDevice(entry.StoreId, deviceId, deviceName, token, clientType);
             entry.UsedAtUtc = DateTime.UtcNow;
             GatewayAuditLog.Write("pair_complete", entry.StoreId, clientType + " " + deviceName + " (" + deviceId + ")");

@@ -114,7 +114,11 @@ namespace MelsaFen.Tests
             {
                 var first = Pair(store, "d1", "10.0.2.1");
                 Assert.Equal(200, first.Status);
-                Assert.Equal("dev|d1|" + store, Encoding.UTF8.GetString(Convert.FromBase64String((string)J(first)["deviceToken"])));
+                var token = (string)J(first)["deviceToken"];
+                Assert.StartsWith("dev|d1|" + store + "|", Encoding.UTF8.GetString(Convert.FromBase64String(token)));
+                Assert.Equal(200, Call("GET", "/api/v1/stores/" + store + "/stok", "10.0.2.1", null, token).Status);
+                var forged = Convert.ToBase64String(Encoding.UTF8.GetBytes("dev|d1|" + store));
+                Assert.Equal(401, Call("GET", "/api/v1/stores/" + store + "/stok", "10.0.2.1", null, forged).Status);
                 Assert.Equal(200, Pair(store, "d2", "10.0.2.1").Status);
                 Assert.Equal(200, Pair(store, "d3", "10.0.2.1").Status);
                 Assert.Equal(403, Pair(store, "d4", "10.0.2.1").Status);
