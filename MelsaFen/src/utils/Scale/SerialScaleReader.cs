@@ -53,7 +53,8 @@ namespace MelsaFen.utils.Scale
 
                 // Set before the thread starts, otherwise the loop would exit at once.
                 _continue = true;
-                _thread = new Thread(ReadLoop) { IsBackground = true, Name = "SerialScaleReader" };
+                SerialPort own = _port;
+                _thread = new Thread(() => ReadLoop(own)) { IsBackground = true, Name = "SerialScaleReader" };
                 _thread.Start();
             }
         }
@@ -84,12 +85,12 @@ namespace MelsaFen.utils.Scale
             if (t != null && t.IsAlive)
             {
                 // Waits at most 500 ms, so the old read loop may still be running when a following
-                // Start opens a new port.
+                // Start opens a new port; it then ends on its next pass, as that port is not its own.
                 try { t.Join(500); } catch { }
             }
         }
 
-        private void ReadLoop()
+        private void ReadLoop(SerialPort own)
         {
             // The model is read once per thread, so changing it needs Stop and Start.
             ScaleModel model = _model;
@@ -99,9 +100,9 @@ namespace MelsaFen.utils.Scale
             while (_continue)
             {
                 // Stop nulls and closes the port without waiting for this thread, so the port is
-                // re-checked on every pass and the loop ends once it is gone.
+                // re-checked on every pass and the loop ends once it is gone or a later Start's.
                 SerialPort port = _port;
-                if (port == null || !port.IsOpen) break;
+                if (port != own || !port.IsOpen) break;
 
                 try
                 {
