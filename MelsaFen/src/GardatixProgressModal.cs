@@ -16,7 +16,8 @@ namespace MelsaFen
         Form formBackground = new Form();
         /// <summary>
         /// Static, so every instance shares it, and other code sets it to false to close the
-        /// dialog. Load resets it to true, losing an earlier false.
+        /// dialog. Callers set it to true before they start the dialog, so a false set before
+        /// Load still closes it.
         /// </summary>
         public static bool isLoading = true;
         private void Timer1_Tick(object sender, EventArgs e)
@@ -31,7 +32,6 @@ namespace MelsaFen
 
         private void GardatixProgressModal_Load(object sender, EventArgs e)
         {
-            isLoading = true;
             this.ControlBox = false;
             timer1.Enabled = true;
             timer1.Start();

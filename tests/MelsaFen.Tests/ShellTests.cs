@@ -122,6 +122,17 @@ namespace MelsaFen.Tests
             finally { TranslateHelper.choosenLanguage = "TR"; }
         }
 
+        /// <summary>Basket's worker shows the progress modal; the work may end before its Load.</summary>
+        [Fact]
+        public void ProgressModal_WorkEndedBeforeLoad_StillCloses()
+        {
+            GardatixProgressModal.isLoading = false;
+            var modal = new GardatixProgressModal();
+            modal.Show();
+            for (int i = 0; i < 60 && !modal.IsDisposed; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(50); }
+            Assert.True(modal.IsDisposed);
+        }
+
         [Fact]
         public void Start_BackupUploaded_NotAgainWithinTwoHours()
         {

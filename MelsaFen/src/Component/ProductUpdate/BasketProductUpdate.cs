@@ -295,6 +295,7 @@ namespace MelsaFen.Component.ProductUpdate
                     {
                         if (!bgWorkerProgressBar.IsBusy)
                         {
+                            GardatixProgressModal.isLoading = true;
                             bgWorkerProgressBar.RunWorkerAsync();
                         }
                     }
@@ -462,6 +463,7 @@ namespace MelsaFen.Component.ProductUpdate
                 {
                     if (!bgWorkerProgressBar.IsBusy)
                     {
+                        GardatixProgressModal.isLoading = true;
                         bgWorkerProgressBar.RunWorkerAsync();
                     }
                    // Values are read by cell index, which follows the column order set in the
