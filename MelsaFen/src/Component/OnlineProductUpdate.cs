@@ -339,6 +339,9 @@ namespace MelsaFen.Component
                 catch (Exception ex)
                 {
                     Logger.Error("Online product update during:updateButton_Click ", ex.Message);
+                    // Released before the message box, as in refreshList, so the modal is not left up.
+                    GardatixProgressModal.isLoading = false;
+                    GardatixMessageBox.Show(this, "Ex: " + ex.ToString(), string.Format(TranslateHelper.checkAndTranslate("Uyarı!"), null), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 }
                 finally
                 {
