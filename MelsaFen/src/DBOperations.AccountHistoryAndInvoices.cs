@@ -341,9 +341,9 @@ namespace MelsaFen
                 return RemoteDbClient.GetInvoiceDetails(invoiceid);
             }
             SqlCeConnection ConnectionRuntime = new SqlCeConnection(FileProps.ConnString);
-            // Null waybill values become empty strings. The inner joins drop lines whose barcode
-            // or unit is not found.
-            SqlCeCommand Sqlcmd = new SqlCeCommand("SELECT I.INVOICENO, I.ACCOUNTID,I.SERIALNO, I.INVOICETYPE, U.NAME as UNITNAME, CASE WHEN I.WAYBILLDATE IS NULL THEN '' ELSE I.WAYBILLDATE END as WAYBILLDATE, CASE WHEN I.WAYBILLNO IS NULL THEN '' ELSE I.WAYBILLNO END as WAYBILLNO, I.KDV as TOTALKDV, I.DISCOUNT as TOTALDISCOUNT, D.DISCOUNT, D.KDV, D.BARCODE, I.ETTN, I.TAPDK, B.NAME as BARCODENAME, D.QUANTITY, I.TIMESTAMP, D.BUYINGPRICE FROM INVOICEDETAILS AS D JOIN BARCODEDIMENSION AS B ON D.BARCODE = B.BARCODE JOIN INVOICES AS I ON D.INVOICEID = I.ID JOIN UNITDIMENSION AS U ON D.UNITID = U.UNITID" +
+            // A null waybill number becomes an empty string. The inner joins drop lines whose
+            // barcode or unit is not found.
+            SqlCeCommand Sqlcmd = new SqlCeCommand("SELECT I.INVOICENO, I.ACCOUNTID,I.SERIALNO, I.INVOICETYPE, U.NAME as UNITNAME, I.WAYBILLDATE, CASE WHEN I.WAYBILLNO IS NULL THEN '' ELSE I.WAYBILLNO END as WAYBILLNO, I.KDV as TOTALKDV, I.DISCOUNT as TOTALDISCOUNT, D.DISCOUNT, D.KDV, D.BARCODE, I.ETTN, I.TAPDK, B.NAME as BARCODENAME, D.QUANTITY, I.TIMESTAMP, D.BUYINGPRICE FROM INVOICEDETAILS AS D JOIN BARCODEDIMENSION AS B ON D.BARCODE = B.BARCODE JOIN INVOICES AS I ON D.INVOICEID = I.ID JOIN UNITDIMENSION AS U ON D.UNITID = U.UNITID" +
                 " WHERE D.INVOICEID = @INVOICEID ORDER BY I.TIMESTAMP DESC", ConnectionRuntime);
             Sqlcmd.Parameters.AddWithValue("@INVOICEID", invoiceid);
             ConnectionRuntime.Open();
@@ -368,9 +368,8 @@ namespace MelsaFen
                 _list.KDV = Convert.ToDouble(dr["KDV"]);
                 _list.DISCOUNT = Convert.ToDouble(dr["DISCOUNT"]);
                 _list.TIMESTAMP = Convert.ToDateTime(dr["TIMESTAMP"]);
-                // The waybill date is parsed from the column, which holds an empty string when no
-                // date is set.
-                _list.WAYBILLDATE = Convert.ToDateTime(dr["WAYBILLDATE"]);
+                // A null waybill date is read as DateTime.MinValue, which callers show as no date.
+                _list.WAYBILLDATE = dr["WAYBILLDATE"] == DBNull.Value ? DateTime.MinValue : Convert.ToDateTime(dr["WAYBILLDATE"]);
                 _list.ETTN = dr["ETTN"].ToString();
                 _list.TAPDK = dr["TAPDK"].ToString();
                 _namepool.Add(_list);

@@ -72,6 +72,7 @@ namespace MelsaFen.Tests
             _db.UpdateBarcodeBuyingSalesPriceAndQuantity("869120000001", 11, 22, 5, 10);
             var d = _db.GetInvoiceDetails(inv).Single();
             Assert.Equal(new[] { "GIB2024000000012", "6f1c-ettn", "" }, new[] { d.INVOICENO, d.ETTN, d.TAPDK });
+            Assert.Equal(DateTime.MinValue, d.WAYBILLDATE);
             Assert.Equal(9, _db.GetProduct("869120000001").QUANTITY);
             Assert.Single(_db.GetAccountHistory(firm, -1));
         }
