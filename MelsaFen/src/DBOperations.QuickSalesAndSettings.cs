@@ -413,6 +413,9 @@ namespace MelsaFen
             if (!favs.Contains(barcode))
             {
                 favs.Add(barcode);
+                // SETTINGS.VALUE holds 150 characters; a longer list is refused rather than cut.
+                if (string.Join(",", favs).Length > 150)
+                    throw new InvalidOperationException("Favori listesi dolu, ürün favorilere eklenemedi.");
                 UpdateSetting("FAVORITES_LIST", string.Join(",", favs));
             }
         }

@@ -45,6 +45,16 @@ namespace MelsaFen.Tests
         }
 
         [Fact]
+        public void Favorites_AddBeyondTheSettingLength_RefusedAndStoredBarcodesKeptWhole()
+        {
+            var db = new DBOperations();
+            var codes = Enumerable.Range(1, 11).Select(i => "8690009" + i.ToString("000000")).ToList();
+            foreach (var bc in codes.Take(10)) db.AddFavorite(bc);
+            Assert.Throws<InvalidOperationException>(() => db.AddFavorite(codes[10]));
+            Assert.Equal(codes.Take(10), db.GetFavorites());
+        }
+
+        [Fact]
         public void StockTools_ResetQuantitiesWritesHistory_PurgeRefusedWithoutAdminSession()
         {
             var db = new DBOperations();
