@@ -137,7 +137,13 @@ namespace MelsaFen.Component.SalesPages
 
             if (_favoriteMode)
             {
-                _dbo.AddFavorite(raw.ToUpperInvariant());
+                // A full favourites list is refused with a message; the dialog stays open.
+                try { _dbo.AddFavorite(raw.ToUpperInvariant()); }
+                catch (InvalidOperationException ex)
+                {
+                    ThemedMB.ShowFromWinForms(_salesPage, "\n\n" + ex.Message, MelsaFen.utils.TranslateHelper.checkAndTranslate("Uyarı!"), MessageBoxButton.OK, MessageBoxImage.Exclamation, true);
+                    return;
+                }
                 _salesPage?.refreshQuickSales();
             }
             else
@@ -148,7 +154,7 @@ namespace MelsaFen.Component.SalesPages
                 _salesPage?.createQuickSalesButton(_prdtNumber - _maxItemCount, raw.ToUpperInvariant(), product.NAME);
             }
 
-            // Reached only after a product was found and stored; both warning paths return and
+            // Reached only after a product was found and stored; the warning paths return and
             // leave the dialog open.
             Close();
         }
