@@ -91,7 +91,7 @@ namespace MelsaFen.MobileBridge
             if (segments.Length >= 2 && IsSeg(segments, 0, "ayarlar") && verb == "PUT" && !IsSeg(segments, 1, "pos"))
                 return WithAuth(headers, null, s => HandleSettingUpdate(segments[1], body, s));
             if (segments.Length >= 2 && IsSeg(segments, 0, "ayarlar") && verb == "DELETE" && !IsSeg(segments, 1, "pos"))
-                return WithAuth(headers, null, _ => HandleSettingDelete(segments[1]));
+                return WithAuth(headers, null, s => HandleSettingDelete(segments[1], s));
 
             // Sales
             if (IsPath(normalized, "/api/satis/yeni-fis", "/satis/yeni-fis") && verb == "GET")
@@ -482,6 +482,8 @@ namespace MelsaFen.MobileBridge
         {
             var key = Uri.UnescapeDataString(keyRaw ?? "").Trim();
             if (key.Length == 0) return BridgeHttpResult.Text(400, "Ayar anahtarı gerekli.");
+            if (!session.IsAdmin && IsPermissionSetting(key))
+                return BridgeHttpResult.Text(403, "Yetki ayarları için admin yetkisi gerekir.");
             var value = BridgeJsonHelper.Str(body, "value", "Value") ?? "";
             if (PosPaymentSettings.IsPaymentKey(key))
                 return BridgeHttpResult.Ok(new
@@ -519,13 +521,22 @@ namespace MelsaFen.MobileBridge
             }
         }
 
-        private BridgeHttpResult HandleSettingDelete(string keyRaw)
+        private BridgeHttpResult HandleSettingDelete(string keyRaw, BridgeSession session)
         {
             var key = Uri.UnescapeDataString(keyRaw ?? "").Trim();
             if (key.Length == 0) return BridgeHttpResult.Text(400, "Ayar anahtarı gerekli.");
+            if (!session.IsAdmin && IsPermissionSetting(key))
+                return BridgeHttpResult.Text(403, "Yetki ayarları için admin yetkisi gerekir.");
             var db = new DBOperations();
             db.DeleteSettingLocal(key);
             return BridgeHttpResult.Ok(new { ok = true, key, cleared = true });
+        }
+
+        // The settings BridgeAuthService builds a cashier's rights from.
+        private static bool IsPermissionSetting(string key)
+        {
+            return key.StartsWith(DBOperations.UserDashboardSettingPrefix, StringComparison.OrdinalIgnoreCase) ||
+                   new[] { "CASHIERSTOCK", "CASHIERREPORT", "CASHIERONCREDIT" }.Contains(key, StringComparer.OrdinalIgnoreCase);
         }
 
         private static string NullToZero(string s)
