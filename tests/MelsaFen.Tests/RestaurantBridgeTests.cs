@@ -84,6 +84,7 @@ namespace MelsaFen.Tests
             Assert.Equal(12.5, (double)Ok(Call("GET", "/api/stok/barkod/" + bc, token: admin))["salesPrice"]);
 
             Assert.Equal(403, Call("POST", "/api/users", new { username = "x1", password = "1" }, cashier).Status);
+            Assert.Equal(403, Call("GET", "/api/ek-kasa/sdf", token: cashier).Status);
             Assert.Equal(403, Call("PUT", "/api/ayarlar/CASHIERSTOCK", new { value = "1" }, cashier).Status);
             Assert.Equal(403, Call("DELETE", "/api/ayarlar/USERDASH_1", token: cashier).Status);
             Ok(Call("PUT", "/api/ayarlar/FAVORITES_LIST", new { value = bc }, cashier)); // other settings (favourites) stay open to a cashier

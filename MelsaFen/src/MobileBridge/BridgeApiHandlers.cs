@@ -253,6 +253,8 @@ namespace MelsaFen.MobileBridge
 
         private BridgeHttpResult HandleEkKasaSdfSnapshot(Dictionary<string, string> headers, BridgeSession session)
         {
+            if (!session.IsAdmin)
+                return BridgeHttpResult.Text(403, "SDF kopyası için admin yetkisi gerekir.");
             try
             {
                 var orig = FileProps.GetStockDatabasePath();
