@@ -90,6 +90,23 @@ namespace MelsaFen.Tests
             Ok(Call("PUT", "/api/ayarlar/FAVORITES_LIST", new { value = bc }, cashier)); // other settings (favourites) stay open to a cashier
         }
 
+        /// <summary>The second line's barcode is no product: nothing of the invoice is written.</summary>
+        [Fact]
+        public void InvoiceWithUnknownBarcode_WritesNothing()
+        {
+            var bc = Product("8690000000059", 5, 10);
+            var admin = Login("rbfatura", "Admin");
+            Ok(Call("POST", "/api/cari", new { type = 2, name = "RB TEDARIKCI", phone = "5550000001" }, admin));
+            int accountId;
+            using (var e = new StockDatabaseEntities())
+                accountId = e.ACCOUNTS.Single(a => a.NAME == "RB TEDARIKCI").ID;
+            var lines = new[] { new { barcode = bc, quantity = 3.0, price = 8.0 }, new { barcode = "8690000000066", quantity = 1.0, price = 1.0 } };
+            Assert.Equal(400, Call("POST", "/api/invoices/create", new { invoiceNo = "RB1", serialNo = "A", accountId, details = lines }, admin).Status);
+            Assert.Equal(5, _db.GetProduct(bc).QUANTITY);
+            using (var e = new StockDatabaseEntities())
+                Assert.False(e.INVOICES.Any(i => i.ACCOUNTID == accountId));
+        }
+
         /// <summary>The extra PC's CommitSale body goes out camelCased (SALESPRICE → "salesprice").</summary>
         [Fact]
         public void SaleFromExtraPc_KeepsItsPricesAndLowersStock()

@@ -1453,6 +1453,10 @@ namespace MelsaFen.MobileBridge
                 return BridgeHttpResult.Text(400, "Fatura satırı gerekli.");
             if (db.InvoiceAlreadyExistCheck(invoiceNo, null, accountId, 0))
                 return BridgeHttpResult.Text(409, "Bu fatura numarası zaten kayıtlı.");
+            // As on the desktop invoice page, every line is checked before anything is written.
+            var unknown = details.OfType<JObject>().Select(o => BridgeJsonHelper.Str(o, "barcode", "Barcode").Trim())
+                .FirstOrDefault(b => db.GetProduct(b) == null);
+            if (unknown != null) return BridgeHttpResult.Text(400, "Bilinmeyen barkod: " + unknown);
             var newId = db.AddInvoices(invoiceNo, accountId, createDate, serialNo, null, null, 0, 0, null, null, 0);
             double total = 0;
             foreach (var item in details)
