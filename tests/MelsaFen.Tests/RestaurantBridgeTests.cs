@@ -90,6 +90,16 @@ namespace MelsaFen.Tests
             Ok(Call("PUT", "/api/ayarlar/FAVORITES_LIST", new { value = bc }, cashier)); // other settings (favourites) stay open to a cashier
         }
 
+        [Fact]
+        public void UserRenamed_NewPasswordAndRoleKept()
+        {
+            var admin = Login("rbyonetici", "Admin");
+            Login("rbeski", "Kasiyer");
+            int id = _db.AddUserCheck("rbeski").Single().ID;
+            Ok(Call("PUT", "/api/users/" + id, new { username = "rbyeni", status = "Admin", password = "5678" }, admin));
+            Assert.True((bool)Ok(Call("POST", "/api/login", new { username = "rbyeni", password = "5678" }))["user"]["isAdmin"]);
+        }
+
         /// <summary>The second line's barcode is no product: nothing of the invoice is written.</summary>
         [Fact]
         public void InvoiceWithUnknownBarcode_WritesNothing()

@@ -1279,7 +1279,10 @@ namespace MelsaFen.MobileBridge
             var newPass = BridgeJsonHelper.Str(body, "password", "Password");
             if (!string.IsNullOrWhiteSpace(newName) &&
                 !string.Equals(newName, cur.USERNAME, StringComparison.Ordinal))
+            {
                 db.EditUserName(newName.Trim(), cur.USERNAME);
+                cur.USERNAME = newName.Trim();
+            }
             if (!string.IsNullOrWhiteSpace(newStatus))
                 db.EditUserStatu(cur.USERNAME, newStatus);
             if (!string.IsNullOrWhiteSpace(newPass))
